@@ -1,0 +1,144 @@
+using Eltador.RendererAssetLibrary;
+using System;
+using System.Security.Cryptography;
+
+namespace Eltador.Assets
+{
+  #region Interfaces
+
+  /// <summary>
+  /// Enables access to the asset feature implementations for the asset
+  /// source <see cref="AssetSourceType.REMOTE"/>.
+  /// </summary>
+  public interface IAssetComponentResolver
+  {
+    /// <summary>
+    /// Gets an instance of an implementation of the
+    /// <see cref="IAssetDefinitionQueryProvider"/> interface. Which
+    /// implementation to use is determined by the requested source type.
+    /// </summary>
+    /// <param name="sourceType">The asset source type.</param>
+    /// <returns>The <see cref="IAssetDefinitionQueryProvider"/> instance
+    /// for the given source type. The implementation is the implementation
+    /// of the asset system which supports offline, online and engine
+    /// assets.</returns>
+    IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
+      AssetSourceType sourceType);
+
+    /// <summary>
+    /// Gets an instance of an implementation of the
+    /// <see cref="IAssetDefinitionLoader"/> interface. Which
+    /// implementation to use is determined by the requested source type.
+    /// </summary>
+    /// <param name="sourceType">The asset source type.</param>
+    /// <returns>The <see cref="IAssetDefinitionLoader"/> instance
+    /// for the given source type. The implementation is the implementation
+    /// of the asset system which supports offline, online and engine
+    /// assets.</returns>
+    IAssetDefinitionLoader ResolveAssetDefinitionLoader(
+      AssetSourceType sourceType);
+
+    /// <summary>
+    /// Gets an instance of an implementation of the
+    /// <see cref="IAssetPackageLoader"/> interface. Which
+    /// implementation to use is determined by the requested source type.
+    /// </summary>
+    /// <param name="sourceType">The asset source type.</param>
+    /// <returns>The <see cref="IAssetPackageLoader"/> instance
+    /// for the given source type. The implementation is the implementation
+    /// of the asset system which supports offline, online and engine
+    /// assets.</returns>
+    IAssetPackageLoader ResolveAssetPackageLoader(
+      AssetSourceType sourceType);
+
+    /// <summary>
+    /// Gets an instance of an implementation of the
+    /// <see cref="IAssetFileProvider"/> interface. Which
+    /// implementation to use is determined by the requested source type.
+    /// </summary>
+    /// <param name="sourceType">The asset source type.</param>
+    /// <returns>The <see cref="IAssetFileProvider"/> instance
+    /// for the given source type. The implementation is the implementation
+    /// of the asset system which supports offline, online and engine
+    /// assets.</returns>
+    IAssetFileProvider ResolveAssetFileProvider(
+      AssetSourceType sourceType);
+  }
+
+  #endregion
+
+  /// <summary>
+  /// Enables access to the asset feature implementations for the asset
+  /// source <see cref="AssetSourceType.REMOTE"/>.
+  /// </summary>
+  public class AssetComponentResolver : IAssetComponentResolver
+  {
+    /// <summary>
+    /// Each factory is called again on every Resolve call, so callers get whatever instance the
+    /// factory hands out each time. No instance is cached here.
+    /// </summary>
+    public AssetComponentResolver(
+      Func<IAssetDefinitionQueryProvider> assetDefinitionQueryProviderFactory,
+      Func<IAssetDefinitionLoader> assetDefinitionLoaderFactory,
+      Func<IAssetPackageLoader> assetPackageLoaderFactory,
+      Func<IAssetFileProvider> assetFileProviderFactory)
+    {
+      _assetDefinitionQueryProviderFactory = assetDefinitionQueryProviderFactory;
+      _assetDefinitionLoaderFactory = assetDefinitionLoaderFactory;
+      _assetPackageLoaderFactory = assetPackageLoaderFactory;
+      _assetFileProviderFactory = assetFileProviderFactory;
+    }
+
+    /// <summary>
+    /// Checks if only asset source types which are supported exist.
+    /// </summary>
+    /// <param name="sourceType">The asset source type to check.</param>
+    /// <exception cref="NotImplementedException">Thrown if the asset
+    /// source type is not supported.</exception>
+    private void CheckAssetSourceType(AssetSourceType sourceType)
+    {
+      // Only LOCAL is rejected. Every other AssetSourceType value passes and is served by the same
+      // factories.
+      if (sourceType == AssetSourceType.LOCAL)
+      {
+        throw new NotImplementedException(
+          "IAssetComponentResolver.Resolve methods should only be called with "
+          + "AssetSourceType.Local!");
+      }
+    }
+
+    public IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
+      AssetSourceType sourceType)
+    {
+      // The check runs before the factory, so for LOCAL the factory is never invoked.
+      CheckAssetSourceType(sourceType);
+      return _assetDefinitionQueryProviderFactory();
+    }
+
+    public IAssetDefinitionLoader ResolveAssetDefinitionLoader(
+      AssetSourceType sourceType)
+    {
+      CheckAssetSourceType(sourceType);
+      return _assetDefinitionLoaderFactory();
+    }
+
+    public IAssetPackageLoader ResolveAssetPackageLoader(
+      AssetSourceType sourceType)
+    {
+      CheckAssetSourceType(sourceType);
+      return _assetPackageLoaderFactory();
+    }
+
+    public IAssetFileProvider ResolveAssetFileProvider(
+      AssetSourceType sourceType)
+    {
+      CheckAssetSourceType(sourceType);
+      return _assetFileProviderFactory();
+    }
+
+    private readonly Func<IAssetDefinitionQueryProvider> _assetDefinitionQueryProviderFactory;
+    private readonly Func<IAssetDefinitionLoader> _assetDefinitionLoaderFactory;
+    private readonly Func<IAssetPackageLoader> _assetPackageLoaderFactory;
+    private readonly Func<IAssetFileProvider> _assetFileProviderFactory;
+  }
+}

@@ -1,0 +1,10 @@
+using Eltador.Cad;
+using Eltador.Cad.Documents;
+using Eltador.Cad.Abstractions;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Eltador.Renderer.Metrics;
+using Eltador.RendererApi;
+using Eltador.RendererApi.Objects;
+using InstanceData = Eltador.RendererApi.EltadorAPI.InstanceData;
+using Vec3 = Eltador.RendererApi.EltadorAPI.Vec3;

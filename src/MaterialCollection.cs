@@ -1,0 +1,2 @@
+using Eltador.Renderer;
+using System.ComponentModel;
