@@ -169,7 +169,7 @@ namespace Eltador
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogException(ex, $"Couldn't deserialize embedded Data {raw.Key}", LogLevel.WARN);
+                    _logger.LogException(ex, $"Couldn't deserialize embedded Data {raw.Key}", LogLevel.Warning);
                 }
             }
 

@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using Eltador.Data;
 
 namespace Eltador.Collections;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Eltador.ObjectModel;
+using Eltador.ExtensionMethods;
 
 namespace Eltador.Progress
 {

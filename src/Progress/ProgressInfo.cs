@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Windows.Input;
-using Eltador.ObjectModel;
 
 namespace Eltador.Progress
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Eltador.ObjectModel;
 
 namespace Eltador.Progress
 {

@@ -29,7 +29,7 @@ public sealed class PromoCodeStorage : IPromoCodeStorage
     }
 
     /// <inheritdoc/>
-    public PromoCodeData LoadPromoCodes()
+    public PromoCodeData? LoadPromoCodes()
     {
         if (!_cachedPromoCodeData.HasValue)
         {
@@ -54,7 +54,7 @@ public sealed class PromoCodeStorage : IPromoCodeStorage
     }
 
     /// <inheritdoc/>
-    public void StorePromoCodes(PromoCodeData promoCodeData)
+    public void StorePromoCodes(PromoCodeData? promoCodeData)
     {
         // Serialized before touching the disk, so a serialization error leaves the file and cache
         // unchanged.

@@ -1,0 +1,8 @@
+using System.Diagnostics;
+
+namespace Eltador.Execution;
+
+public interface IProcessProvider
+{
+    IProcessHandle Start(ProcessStartInfo startInfo);
+}

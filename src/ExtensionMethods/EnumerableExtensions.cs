@@ -1,0 +1,9 @@
+namespace Eltador.ExtensionMethods;
+
+public static class EnumerableExtensions
+{
+    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+    {
+        foreach (var item in source) action(item);
+    }
+}

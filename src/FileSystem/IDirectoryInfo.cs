@@ -1,0 +1,6 @@
+namespace Eltador.FileSystem;
+
+public interface IDirectoryInfo
+{
+    IFileInfo[] GetFiles();
+}

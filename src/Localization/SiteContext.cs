@@ -1,0 +1,9 @@
+namespace Eltador.Localization;
+
+/// <summary>
+/// English texts of the SiteContext strings.
+/// </summary>
+public static class SiteContext
+{
+    public const string ModusTitle = "Site Context";
+}

@@ -1,0 +1,6 @@
+namespace Eltador.Logging.Collection;
+
+public enum LogFileCategory
+{
+    General
+}
