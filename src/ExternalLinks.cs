@@ -117,7 +117,9 @@ namespace Eltador
 
 		private static string BuildLink(string baseUrl, string path, Medium medium)
 		{
-			return baseUrl + path + "?utm_source=product&utm_medium=" + medium.Value;
+			// The query goes before a fragment such as "#seats_occupied", else it would be part of it.
+			var parts = path.Split('#', 2);
+			return baseUrl + parts[0] + "?utm_source=product&utm_medium=" + medium.Value + (parts.Length > 1 ? "#" + parts[1] : "");
 		}
 
 		private static string CultureSpecificLinkToEltador(CultureInfo language, string path, Medium medium)

@@ -107,15 +107,12 @@ switch (e.Action)
         AddNewItems(e);
         break;
 
-    // Reset events usually carry no items, so the collection is simply emptied.
+    // Reset events carry no items, so the mirror is rebuilt from the source.
     case NotifyCollectionChangedAction.Reset:
         Clear();
-        if (e.NewItems != null)
+        foreach (var newSourceItem in (IEnumerable)_source)
         {
-            foreach (var newSourceItem in e.NewItems)
-            {
-                Add(Transform((TSource)newSourceItem));
-            }
+            Add(Transform((TSource)newSourceItem));
         }
         break;
 }

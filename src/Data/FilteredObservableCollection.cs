@@ -124,14 +124,18 @@ public sealed class FilteredObservableCollection<T> : BaseObservableCollection<T
 
     /// <summary>
     /// Items are removed one by one at the same start index, since each removal shifts the next up.
-    /// Remove by value drops the first equal item from the view, even when it was filtered out.
+    /// A shown item is removed at its place in the view, so an equal item elsewhere stays.
     /// </summary>
     private void SourceItemsRemoved(int startingIndex, IList items)
     {
-        foreach (var removedItem in items.Cast<T>())
+        for (var i = 0; i < items.Count; i++)
         {
+            var filteredIndex = GetCurrentFilteredIndex(startingIndex);
             _sourceMatchesFilter.RemoveAt(startingIndex);
-            ObservedItems.Remove(removedItem);
+            if (filteredIndex >= 0)
+            {
+                ObservedItems.RemoveAt(filteredIndex);
+            }
         }
     }
 

@@ -65,7 +65,7 @@ public sealed class HotKey : IHotKey
     /// </summary>
     private void SettingsOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
     {
-        if (_isChanging || args.PropertyName != nameof(_pureKey.ActiveValue))
+        if (_isChanging || sender != _pureKey || args.PropertyName != nameof(_pureKey.ActiveValue))
         {
             return;
         }

@@ -149,6 +149,15 @@ namespace Eltador.Progress
                 case nameof(Value):
                     RaisePropertyChanged(nameof(Value));
                     break;
+                case nameof(Mode):
+                    RaisePropertyChanged(nameof(Mode));
+                    break;
+                case nameof(Maximum):
+                    RaisePropertyChanged(nameof(Maximum));
+                    break;
+                case nameof(CancelCommand):
+                    RaisePropertyChanged(nameof(CancelCommand));
+                    break;
                 case nameof(Completed):
                 case nameof(Canceled):
                     // Removes every finished or canceled entry, not just the sender, then
