@@ -150,13 +150,9 @@ namespace Eltador.Progress
                     RaisePropertyChanged(nameof(Value));
                     break;
                 case nameof(Mode):
-                    RaisePropertyChanged(nameof(Mode));
-                    break;
                 case nameof(Maximum):
-                    RaisePropertyChanged(nameof(Maximum));
-                    break;
                 case nameof(CancelCommand):
-                    RaisePropertyChanged(nameof(CancelCommand));
+                    RaisePropertyChanged(e.PropertyName);
                     break;
                 case nameof(Completed):
                 case nameof(Canceled):
