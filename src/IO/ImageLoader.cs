@@ -20,8 +20,8 @@ public class ImageLoader : IImageLoader {
         _logger = logger;
     }
     /// <summary>
-    /// Returns false both when the file is missing and when decoding throws; the exception is
-    /// logged, and image stays null unless loading succeeded.
+    /// Returns false when the file is missing, cannot be decoded or decoding throws; the exception
+    /// is logged, and image stays null unless loading succeeded.
     /// </summary>
     public bool TryLoadImage(string filepath, out SKBitmap? image) {
         image = null;
@@ -30,7 +30,7 @@ public class ImageLoader : IImageLoader {
                 return false;
             }
             image = LoadImage(filepath);
-            return true;
+            return image != null;
 
         } catch (Exception e) {
             _logger.LogException(e);
@@ -61,7 +61,7 @@ public class ImageLoader : IImageLoader {
         ".tga"
     ];
 
-    public (string path, byte[] data) ConvertToPng(string file) {
+    public (string filePath, byte[] imageData) ConvertToPng(string file) {
         // Each conversion gets its own GUID folder, so two sources with the same file name never
         // overwrite each other's PNG.
         var pngFilePath = Path.Combine(_applicationDirectories.Temporary, "ConvertedTextures", Guid.NewGuid().ToString(), Path.GetFileNameWithoutExtension(file) + ".png");

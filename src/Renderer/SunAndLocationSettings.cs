@@ -1,5 +1,5 @@
 using Eltador.RendererApi;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using System;
 using System.Collections.Generic;
 

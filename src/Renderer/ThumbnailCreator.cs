@@ -3,7 +3,7 @@ using Eltador.EltadorSettings;
 using Eltador.ExtensionMethods;
 using Eltador.FileSystem;
 using Eltador.RendererApi;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

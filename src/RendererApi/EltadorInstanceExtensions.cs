@@ -11,7 +11,7 @@ namespace Eltador.RendererApi
             EventHandler weakHandler = null!;
 
             weakHandler = WeakEventHandler.Build(handler, lifetime,
-                onDiscard: h => source.EltadorStarted -= weakHandler).Invoke;
+                unsubscribe: h => source.EltadorStarted -= weakHandler).Invoke;
 
             source.EltadorStarted += weakHandler;
         }
@@ -21,7 +21,7 @@ namespace Eltador.RendererApi
             EventHandler weakHandler = null!;
 
             weakHandler = WeakEventHandler.Build(handler, lifetime,
-                onDiscard: h => source.EltadorStopped -= weakHandler).Invoke;
+                unsubscribe: h => source.EltadorStopped -= weakHandler).Invoke;
 
             source.EltadorStopped += weakHandler;
         }

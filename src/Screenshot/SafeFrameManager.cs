@@ -1,4 +1,3 @@
-using Eltador.ObjectModel;
 using Eltador.RendererApi;
 
 namespace Eltador.Screenshot

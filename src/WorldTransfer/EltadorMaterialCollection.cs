@@ -50,7 +50,7 @@ public class EltadorMaterialCollection : IEltadorMaterialCollection
         id = _registeredMaterials.GetOrAdd(materialId, key =>
         {
             newValue = true;
-            return _idManager.GetId();
+            return (int)_idManager.GetId();
         });
         
         return newValue;
@@ -105,7 +105,7 @@ public class EltadorMaterialCollection : IEltadorMaterialCollection
         // new registration.
         _registeredMaterials.Clear();
         _idManager.Reset();
-        _defaultId = _idManager.GetId();
+        _defaultId = (int)_idManager.GetId();
     }
 
     public event EventHandler<MaterialAddedEventArgs> MaterialAdded;

@@ -1,7 +1,6 @@
 using System;
 using Eltador.Cad.ExportedWorld;
 using Eltador.RendererApi;
-using Eltador.RendererApi.EltadorRenderer;
 
 namespace Eltador.WorldTransfer
 {

@@ -46,6 +46,9 @@ namespace Eltador.Cad.ExportedWorld
 
     public sealed record WorldGraphMaterial(string Name);
 
+    /// <summary>A material as the renderer takes it, with the texture file it uses, if any.</summary>
+    public sealed record ExportedMaterial(string? Name, Eltador.RendererApi.MaterialParameter Material, Eltador.RendererApi.TextureParams Texture, string? TextureFile);
+
     public sealed class ExportedWorld(ExportedModelInstance geometry, Dictionary<ExportId, WorldGraphMaterial> materials)
     {
         public ExportedModelInstance Geometry { get; } = geometry;
