@@ -307,14 +307,37 @@ namespace Eltador.RendererApi
         }
 
         // Utilities
+        /// <summary>Decodes what SkiaSharp can, else an uncompressed true-color TGA; false for anything else.</summary>
         public bool TryConvertToPng(byte[] imageData, out byte[] pngData)
         {
             using var data = SKData.CreateCopy(imageData);
             using var codec = SKCodec.Create(data);
-            using var bitmap = codec == null ? null : SKBitmap.Decode(codec);
+            using var bitmap = codec == null ? ReadTga(imageData) : SKBitmap.Decode(codec);
             using var png = bitmap?.Encode(SKEncodedImageFormat.Png, 100);
             pngData = png?.ToArray() ?? [];
             return png != null;
+        }
+
+        /// <summary>
+        /// TGA image type 2 without colour map, 24 or 32 bits per pixel in BGR(A) order after the
+        /// 18-byte header and the id field; rows run bottom-up unless bit 5 of the descriptor is set.
+        /// </summary>
+        private static SKBitmap? ReadTga(byte[] d)
+        {
+            if (d.Length < 18 || d[1] != 0 || d[2] != 2 || d[16] is not (24 or 32)) return null;
+            int width = d[12] | d[13] << 8, height = d[14] | d[15] << 8, size = d[16] / 8, start = 18 + d[0];
+            if (width == 0 || height == 0 || d.Length < start + width * height * size) return null;
+            var bitmap = new SKBitmap(width, height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
+            for (var y = 0; y < height; y++)
+            {
+                var row = start + ((d[17] & 0x20) != 0 ? y : height - 1 - y) * width * size;
+                for (var x = 0; x < width; x++)
+                {
+                    var i = row + x * size;
+                    bitmap.SetPixel(x, y, new SKColor(d[i + 2], d[i + 1], d[i], size == 4 ? d[i + 3] : (byte)255));
+                }
+            }
+            return bitmap;
         }
 
         /// <summary>Valid when the file exists and has a known video extension.</summary>
