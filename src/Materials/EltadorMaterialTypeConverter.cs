@@ -63,7 +63,7 @@ namespace Eltador.Materials
                 MaterialType.ClearCoat => EltadorMaterialType.CLEARCOAT,
                 MaterialType.Default => EltadorMaterialType.DEFAULT,
                 MaterialType.Glass => EltadorMaterialType.GLASS,
-                _ => throw new ArgumentException($"{nameof(EltadorMaterialType)}.{matType} not mapped.")
+                _ => throw new ArgumentException($"{nameof(MaterialType)}.{matType} not mapped.")
             };
         }
     }

@@ -42,7 +42,8 @@ public class RendererApiTests
     public void MaterialType_UnknownFallsBackToDefaultButThrowsBack()
     {
         Assert.Equal(MaterialType.Default, ConvertToRenderingApiMaterialType((EltadorMaterialType)99));
-        Assert.Throws<ArgumentException>(() => ConvertFromRenderingApiMaterial(new() { materialType = (MaterialType)99 }));
+        var e = Assert.Throws<ArgumentException>(() => ConvertFromRenderingApiMaterial(new() { materialType = (MaterialType)99 }));
+        Assert.StartsWith("MaterialType.99", e.Message);
     }
 
     /// <summary>Without a lifetime, subscribes with one that nothing keeps.</summary>
