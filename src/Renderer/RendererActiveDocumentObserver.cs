@@ -74,15 +74,15 @@ namespace Eltador.Renderer
 
     private void OnDocumentClosed(object sender, DocumentClosedEventArgs e)
     {
-      // The comparison runs on the calling thread, while clearing the source is deferred to the UI
-      // thread.
-      if (_source == e.Document)
+      // Compared on the UI thread, after the context changes posted before it have been applied,
+      // so closing a document the viewport has just left does not clear the new source.
+      Dispatcher.UIThread.Post(() =>
       {
-        Dispatcher.UIThread.Post(() =>
+        if (_source == e.Document)
         {
           Source = null;
-        });
-      }
+        }
+      });
     }
 
     private void ViewportContextProviderOnPropertyChanged(object sender, PropertyChangedEventArgs e)

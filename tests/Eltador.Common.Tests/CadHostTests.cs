@@ -115,18 +115,17 @@ public class CadHostTests
         Dispatcher.UIThread.RunJobs();
         Assert.Equal((a, true), (observer.Source, observer.IsSourceAccessible));
         host.ViewportContext = new(b, null);
-        Dispatcher.UIThread.RunJobs();
         host.SetAccessible(false, a);
         host.CloseDocument(a);
         Dispatcher.UIThread.RunJobs();
-        Assert.Equal((b, 4), (observer.Source, names.Count));
+        Assert.Equal((b, 5), (observer.Source, names.Count));
         host.SetAccessible(false, b);
         Dispatcher.UIThread.RunJobs();
         Assert.False(observer.IsSourceAccessible);
         host.CloseDocument(b);
         Dispatcher.UIThread.RunJobs();
         Assert.Null(observer.IsSourceAccessible);
-        Assert.Equal(["Source", "IsSourceAccessible", "Source", "IsSourceAccessible", "IsSourceAccessible", "Source", "IsSourceAccessible"], names);
+        Assert.Equal(["Source", "IsSourceAccessible", "Source", "IsSourceAccessible", "IsSourceAccessible", "IsSourceAccessible", "Source", "IsSourceAccessible"], names);
     }
 
     [Fact]
