@@ -21,5 +21,10 @@ namespace Eltador.EltadorViews
         /// If such data does not already exist, it is created and saved.
         /// </summary>
         public (Guid Id, EmbeddedData<EltadorViewData> Data) GetOrCreateEmbeddedData(string viewName);
+
+        /// <summary>
+        /// Returns the view data stored under the id.
+        /// </summary>
+        EltadorViewData GetPayload(Guid id);
     }
 }

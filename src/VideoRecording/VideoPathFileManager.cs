@@ -54,7 +54,7 @@ public sealed class VideoPathFileManager
 		VideoPath value;
 		if (document == null || !_videoCaptureState.VideoPaths.TryGetValue(document, out value))
 		{
-			throw new InvalidOperationException(Commands.VideoSavePath_Error_NoPath_Body);
+			throw new InvalidOperationException(Eltador.Localization.Commands.VideoSavePath_Error_NoPath_Body);
 		}
 		_projectSettings.SetLastUsedPath("VideoPathFileManager", videoPathFilename);
 		_fileSystemProvider.WriteAllBytes(videoPathFilename, value.Data);
@@ -70,7 +70,7 @@ public sealed class VideoPathFileManager
 	{
 		if (!CanLoadPath)
 		{
-			throw new InvalidOperationException(string.Format(Commands.Shared_Error_InvalidOperation_Body, Commands.VideoLoadPath_Title));
+			throw new InvalidOperationException(string.Format(Eltador.Localization.Commands.Shared_Error_InvalidOperation_Body, Eltador.Localization.Commands.VideoLoadPath_Title));
 		}
 		if (!string.IsNullOrEmpty(videoPathFilename))
 		{
@@ -82,7 +82,7 @@ public sealed class VideoPathFileManager
 			}
 			catch (Exception inner)
 			{
-				throw new InvalidOperationException(string.Format(Commands.VideoLoadPath_Error_InvalidPath, Path.GetFileName(videoPathFilename)), inner);
+				throw new InvalidOperationException(string.Format(Eltador.Localization.Commands.VideoLoadPath_Error_InvalidPath, Path.GetFileName(videoPathFilename)), inner);
 			}
 		}
 	}

@@ -83,8 +83,8 @@ namespace Eltador.ViewManagement
                     {
                         GeoLocation = new GeoLocation
                         {
-                            Latitude = date.latitude,
-                            Longitude = date.longitude,
+                            Latitude = Calculator.DegreeToRadian(date.latitude),
+                            Longitude = Calculator.DegreeToRadian(date.longitude),
                             NorthAngle = 0,
                         },
                         LocalTime = new DateTimeOffset(date.year, date.month, date.day, 0, 0, 0, TimeSpan.FromHours(date.diffHoursToGMT)) + TimeSpan.FromHours(date.hour)

@@ -55,7 +55,7 @@ namespace Eltador.RendererApi
         }
 
         /// <summary>
-        /// Date, place and sun of the scene. GEOGRAPHIC uses latitude and longitude (radians), date,
+        /// Date, place and sun of the scene. GEOGRAPHIC uses latitude and longitude (degrees, as ProjectLocation), date,
         /// hour (local, fractional) and diffHoursToGMT; VECTOR uses the sun direction sunX/Y/Z.
         /// </summary>
         public struct TimeData

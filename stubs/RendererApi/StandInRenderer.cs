@@ -292,8 +292,8 @@ namespace Eltador.RendererApi
         public EltadorResult SetProjectLocation(ProjectLocation location)
         {
             (Location, ExplicitSun, _date.sunMode) = (location, null, SunMode.GEOGRAPHIC);
-            _date.latitude = (float)(Math.PI / 180 * location.Latitude);
-            _date.longitude = (float)(Math.PI / 180 * location.Longitude);
+            _date.latitude = (float)location.Latitude;
+            _date.longitude = (float)location.Longitude;
             _date.diffHoursToGMT = (float)location.TimeZone;
             return Success;
         }
