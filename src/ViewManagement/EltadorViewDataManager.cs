@@ -222,6 +222,14 @@ namespace Eltador.ViewManagement
                                 await _embeddedEltadorViewsProvider.SetAsync(id, eltadorDataWithFavInvalid);
                             }
                             break;
+                        // A link to a deleted preset is dropped; the rest stays stored.
+                        case EltadorViewDataValidationStates.InvalidVisualSettings:
+                            if (_embeddedEltadorViewsProvider.TryGetPayload(id, out var eltadorDataWithSettingsInvalid))
+                            {
+                                eltadorDataWithSettingsInvalid.Payload.VisualSettings = null;
+                                await _embeddedEltadorViewsProvider.SetAsync(id, eltadorDataWithSettingsInvalid);
+                            }
+                            break;
                     }
                 }
                 catch (Exception e)

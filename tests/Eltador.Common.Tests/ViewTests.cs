@@ -78,4 +78,17 @@ public class ViewTests
         var json = serializer.Serialize(new EltadorViewData()).Replace("\"EltadorView\"", $"\"{typeName}\"").Replace("\"Version\":1", $"\"Version\":{version}");
         Assert.Throws<NotSupportedException>(() => serializer.Deserialize(json));
     }
+
+    [Fact]
+    public void ExportedView_FollowsViewportContextAndClearsWithIt()
+    {
+        var contexts = new ViewportContextProvider();
+        var exported = new ExportedViewProvider(contexts);
+        var doc = _host.OpenDocument("d");
+        var view = _host.AddView(doc, "v");
+        contexts.Context = new(doc, view);
+        Assert.Equal((view, doc), (exported.ExportedView, exported.ExportedDocument));
+        contexts.Context = null!;
+        Assert.Null(exported.ExportedDocument);
+    }
 }
