@@ -1,218 +1,84 @@
-using Eltador.BasicTypes;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
-namespace Eltador.EltadorSettings
+namespace Eltador.EltadorSettings;
+
+/// <summary>
+/// A bag of setting values keyed by setting type (the classes of <see cref="Setting"/>); a type it
+/// does not hold reads as that setting's default. Serialized to JSON as one property per setting,
+/// named after its class.
+/// </summary>
+[JsonConverter(typeof(SettingsDataJsonConverter))]
+public class SettingsData
 {
 	/// <summary>
-	/// Field initialisers hold the default for each setting; fields without one keep the language
-	/// default, such as false, 0, null or the first enum member.
+	/// Every setting class, by name.
 	/// </summary>
-	public class SettingsData
-	{
-		/// <summary>
-		/// One shared instance built once; code that changes its fields alters the defaults
-		/// everyone else sees.
-		/// </summary>
-		public static SettingsData DefaultSettings { get; } = new SettingsData();
+	internal static readonly IReadOnlyDictionary<string, Type> SettingTypes = typeof(SettingsData).Assembly.GetTypes()
+		.Where(t => t.Namespace == "Eltador.EltadorSettings.Setting" && typeof(ISettingValue).IsAssignableFrom(t) && !t.IsAbstract)
+		.ToDictionary(t => t.Name);
 
-		public SettingsData()
+	private readonly Dictionary<Type, ISingleValueObject> _values = new();
+
+	/// <summary>
+	/// The setting values this data holds.
+	/// </summary>
+	public IReadOnlyCollection<ISingleValueObject> Values => _values.Values;
+
+	/// <summary>
+	/// Stores the value under its setting type, replacing the one held before.
+	/// </summary>
+	public void Set(ISingleValueObject value) => _values[value.GetType()] = value;
+
+	public bool TryGet(Type settingType, out ISingleValueObject value) => _values.TryGetValue(settingType, out value!);
+
+	/// <summary>
+	/// The held value of the setting type, else a new setting at its default.
+	/// </summary>
+	public ISingleValueObject Get(Type settingType) => TryGet(settingType, out var value) ? value : CreateDefault(settingType);
+
+	public TSetting Get<TSetting>() where TSetting : ISingleValueObject => (TSetting)Get(typeof(TSetting));
+
+	internal static ISingleValueObject CreateDefault(Type settingType) => (ISingleValueObject)Activator.CreateInstance(settingType)!;
+
+	internal static ISingleValueObject Copy(ISingleValueObject value)
+	{
+		var copy = (ISettingValue)CreateDefault(value.GetType());
+		copy.Assign(value.Value);
+		return copy;
+	}
+
+	private sealed class SettingsDataJsonConverter : JsonConverter<SettingsData>
+	{
+		public override void WriteJson(JsonWriter writer, SettingsData? value, JsonSerializer serializer)
 		{
+			var json = new JObject();
+			foreach (var setting in value!.Values)
+			{
+				json[setting.GetType().Name] = setting.Value is null ? JValue.CreateNull() : JToken.FromObject(setting.Value, serializer);
+			}
+
+			json.WriteTo(writer);
 		}
 
-		#region Public members
-
-		public bool ShowOnScreenHelp = true;
-
-		public float DofFocalPoint = 2;
-
-		public float FieldOfView = 90;
-
-		public bool GrassRendering = true;
-
-		public bool ReplaceRpc = true;
-
-		public float CloudDensity = 50;
-
-		public float SunPower = 80;
-
-		public bool DofAutofocus = true;
-
-		public MaterialSelection MaterialSelection;
-
-		public StereoMode StereoMode;
-
-		public RenderingStyle RenderingStyle;
-
-		public bool TwoPointPrespectiveEnabled;
-
-		public float DofStrength;
-
-		public string SkyboxFile = string.Empty;
-
 		/// <summary>
-		/// Cached file bytes; SettingsSanitizer treats null here as "not loaded yet".
+		/// Properties that name no setting class are skipped.
 		/// </summary>
-		public byte[] SkyboxFileContent;
-
-		public bool SkyboxFromFile;
-
-		public bool SkyboxUseSunSpot;
-
-		public bool SkyboxNormalize = true;
-
-		public float SkyboxNormalizeBrightness = 2000;
-
-		public bool RenderSoundSources = true;
-
-		public uint ScreenshotResolutionX = 1920;
-
-		public uint ScreenshotResolutionY = 1080;
-
-		public string ScreenshotDefaultExtension = "png";
-
-		public bool ScreenshotViewportAspectRatio;
-
-		public bool ScreenshotAutoFileNameEnabled;
-
-		public bool ScreenshotShowSafeFrameIndicator;
-
-		public float ScreenshotDepthRange = 20f;
-
-		public ScreenshotResolution ScreenshotResolution = ScreenshotResolution.FULL_HD;
-
-		public string ScreenshotAutoFolder = string.Empty;
-
-		public bool ExportBackgroundMask;
-
-		public int ScreenshotHotKey_ModifierKeys = 4;
-
-		public int ScreenshotHotKey_PureKey = 100;
-
-		public BitrateMode RecordBitrateMode = BitrateMode.MAXIMUM;
-
-		public FramesPerSecond FramesPerSecond = FramesPerSecond._30;
-
-
-		public PanoramaResolution PanoramaResolution = PanoramaResolution._4096;
-
-		public float ColorTemperature = 6600;
-
-		public float MouseSmoothing = 1.5f;
-
-		public float TonemapHighlights;
-
-		public float TonemapShadows;
-
-		public float BloomIntensity = 15;
-
-		public float AmbientAmount = 50;
-
-		public float LensflareIntensity = 50;
-
-		public float VignetteIntensity = 30;
-
-		public float GodraysDensity = 10;
-
-		public float FogHeight = 70;
-
-		public float OutlineThickness;
-
-		public float PolystyrolTransmission = 50;
-
-		public float MotionBlur = 50;
-
-		public float Saturation = 100;
-
-		public float MouseSpeedMultiplier = 1.0f;
-
-		public float ChromaticAberration = 0.25f;
-
-		public float MoveSpeedMultiplier = 1.0f;
-
-		public float SkyboxRotation;
-
-		public bool AutoContrast;
-
-		public bool SpaceMouseInvert = true;
-
-		public float CameraMovementSmoothing;
-
-		public bool MouseInvertX;
-
-		public bool MouseInvertY;
-
-		public bool GamepadInvertY;
-
-		public bool LightViewAuto = true;
-
-		public float LightViewMinimum = 500;
-
-		public float LightViewMaximum = 90000;
-
-		public bool AutoExposure = true;
-
-		public float ExposureBrightness = 50;
-
-		public float CloudCirrusAmount = 50;
-
-		public float CloudVariety = 100;
-
-		public float CloudX = 5000;
-
-		public float CloudY = 5000;
-
-		public int CloudContrails = 2;
-
-		public float StarsMoonPower = 100;
-
-		public float ShadowSharpness = 50;
-
-		public float MoonSize = 100;
-
-		public float SpectatorHeight = 1.68f;
-
-		public float SpectatorWidth = 0.5f;
-
-		public float LightBrightness = 100;
-
-		public string HorizonPlate = "whiteGround.png";
-
-		public float HorizonPlateRotation;
-
-		public bool CustomLoadingScreenEnabled;
-
-		public string CustomLoadingScreenFile = string.Empty;
-
-		public byte[] CustomLoadingScreenFileContent;
-
-		public bool CustomUiOverlayEnabled;
-
-		public string CustomUiOverlayFile = string.Empty;
-
-		public byte[] CustomUiOverlayFileContent;
-
-		/// <summary>
-		/// Stored as a plain int, not as an AnchorPoint.
-		/// </summary>
-		public int CustomUiOverlayAnchor = 7;
-
-		public bool CustomWindowCaptionEnabled;
-
-		public string CustomWindowCaption = string.Empty;
-
-		public bool CustomIconEnabled;
-
-		public string CustomIconFile = string.Empty;
-
-		public byte[] CustomIconFileContent;
-
-		public RenderQuality RenderQuality = RenderQuality.HIGH;
-
-		public bool AutoResolution = true;
-
-		public bool WhiteBackground;
-
-		public bool DisplayHiddenUi;
-
-		#endregion
+		public override SettingsData ReadJson(JsonReader reader, Type objectType, SettingsData? existingValue, bool hasExistingValue, JsonSerializer serializer)
+		{
+			var data = new SettingsData();
+			foreach (var property in JObject.Load(reader).Properties())
+			{
+				if (SettingTypes.TryGetValue(property.Name, out var type))
+				{
+					var setting = (ISettingValue)CreateDefault(type);
+					setting.Assign(property.Value.ToObject(setting.ValueType, serializer));
+					data.Set(setting);
+				}
+			}
+
+			return data;
+		}
 	}
 }

@@ -1,4 +1,3 @@
-using Eltador.Common;
 
 namespace Eltador.EltadorSettings;
 

@@ -1,4 +1,3 @@
-using Eltador.Common;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 

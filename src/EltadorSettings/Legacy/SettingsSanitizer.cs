@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Eltador.FileSystem;
 
-namespace Eltador.EltadorSettings
+namespace Eltador.EltadorSettings.Legacy
 {
 	public class SettingsSanitizer : ISettingsSanitizer
 	{

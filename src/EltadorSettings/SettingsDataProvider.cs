@@ -1,0 +1,57 @@
+using System.IO;
+using Eltador.FileSystem;
+using Newtonsoft.Json;
+
+namespace Eltador.EltadorSettings;
+
+/// <summary>
+/// Holds the current settings, all at their defaults to start, and keeps the user's profile in
+/// <see cref="IApplicationDirectories.UserSettingsJson"/>.
+/// </summary>
+public class SettingsDataProvider : ISettingsDataProvider
+{
+	private readonly IApplicationDirectories _directories;
+	private readonly IFileSystemProvider _fileSystemProvider;
+
+	public SettingsDataProvider(IApplicationDirectories directories, IFileSystemProvider fileSystemProvider)
+	{
+		_directories = directories;
+		_fileSystemProvider = fileSystemProvider;
+	}
+
+	public ObservableSettingsData CurrentSettingsData { get; } = new();
+
+	public event EventHandler<SettingsChangedEventArgs>? SettingsDataChanged;
+
+	public void LoadDefaults(ISet<Type> settingsScope) => LoadSettings(SettingsChangeType.User, new SettingsData(), settingsScope);
+
+	/// <summary>
+	/// With a scope, each setting of the scope takes the given value or its default, and the others
+	/// stay; without one, the given values are taken over.
+	/// </summary>
+	public void LoadSettings(SettingsChangeType changeType, SettingsData settings, ISet<Type>? settingsScope = null)
+	{
+		var changed = CurrentSettingsData.Load(settingsScope == null ? settings : SettingsProjector.CreateProjection(settings, settingsScope).SettingsData);
+		SettingsDataChanged?.Invoke(this, new SettingsChangedEventArgs(changeType, changed));
+	}
+
+	/// <summary>
+	/// The settings saved in the user's profile; empty when nothing was saved yet.
+	/// </summary>
+	public SettingsData RetrieveUserProfileSettings()
+	{
+		var file = _directories.UserSettingsJson;
+		return _fileSystemProvider.Exists(file) ? JsonConvert.DeserializeObject<SettingsData>(_fileSystemProvider.ReadAllText(file))! : new SettingsData();
+	}
+
+	/// <summary>
+	/// Writes every current setting into the user's profile.
+	/// </summary>
+	public void SaveGeneralSettings()
+	{
+		var file = _directories.UserSettingsJson;
+		_fileSystemProvider.CreateDirectory(Path.GetDirectoryName(file));
+		var settings = CurrentSettingsData.GetSettingsProjection(SettingsData.SettingTypes.Values.ToHashSet()).SettingsData;
+		_fileSystemProvider.WriteAllText(file, JsonConvert.SerializeObject(settings, Formatting.Indented));
+	}
+}
