@@ -12,11 +12,20 @@ public class SettingsDataProvider : ISettingsDataProvider
 {
 	private readonly IApplicationDirectories _directories;
 	private readonly IFileSystemProvider _fileSystemProvider;
+	private bool _isLoading;
 
 	public SettingsDataProvider(IApplicationDirectories directories, IFileSystemProvider fileSystemProvider)
 	{
 		_directories = directories;
 		_fileSystemProvider = fileSystemProvider;
+		// A setting written directly (not loaded) is the user's change.
+		CurrentSettingsData.SettingChanged += (_, e) =>
+		{
+			if (!_isLoading)
+			{
+				SettingsDataChanged?.Invoke(this, new SettingsChangedEventArgs(SettingsChangeType.User, [e.SettingType]));
+			}
+		};
 	}
 
 	public ObservableSettingsData CurrentSettingsData { get; } = new();
@@ -31,7 +40,17 @@ public class SettingsDataProvider : ISettingsDataProvider
 	/// </summary>
 	public void LoadSettings(SettingsChangeType changeType, SettingsData settings, ISet<Type>? settingsScope = null)
 	{
-		var changed = CurrentSettingsData.Load(settingsScope == null ? settings : SettingsProjector.CreateProjection(settings, settingsScope).SettingsData);
+		_isLoading = true;
+		IReadOnlyList<Type> changed;
+		try
+		{
+			changed = CurrentSettingsData.Load(settingsScope == null ? settings : SettingsProjector.CreateProjection(settings, settingsScope).SettingsData);
+		}
+		finally
+		{
+			_isLoading = false;
+		}
+
 		SettingsDataChanged?.Invoke(this, new SettingsChangedEventArgs(changeType, changed));
 	}
 

@@ -116,25 +116,18 @@ public class VisualSettingsManager : ObservableObject
     {
         // If the document's presets have been changed from another PI, we need to refresh our visual settings.
         // We know we have to load them from the doc if there was a visual settings change that was not ours.
+        // The old provider's handler is removed first; providers are cached per document, so the
+        // same provider is handed out again and would otherwise collect one handler per update.
+        if (_embeddedSettingsProvider != null)
+        {
+            _embeddedSettingsProvider.DataChanged -= EmbeddedSettingsProvider_DataChanged;
+        }
         _embeddedSettingsProvider = _rendererActiveDocumentObserver.Source is not null && _rendererActiveDocumentObserver.IsSourceAccessible != false
             ? _settingsProviderFactory.CreateForDocument(_rendererActiveDocumentObserver.Source)
             : null;
         if (_embeddedSettingsProvider != null)
         {
-            _embeddedSettingsProvider.DataChanged += (_, _) =>
-            {
-                // A nonzero count means the change came from our own write, so reloading would
-                // overwrite the settings we just saved.
-                if (Interlocked.CompareExchange(ref _embeddedSettingsUpdateCount, 0, 0) == 0)
-                {
-                    _userSettingsProvider.LoadSettings(
-                        SettingsChangeType.PresetLoad,
-                        GetActivePresetSettings(),
-                        SettingsGroups.Visual
-                    );
-                    RaisePropertyChanged(nameof(AllPresets));
-                }
-            };
+            _embeddedSettingsProvider.DataChanged += EmbeddedSettingsProvider_DataChanged;
         }
 
         // Always load from user if the source document is swapped out.
@@ -145,6 +138,21 @@ public class VisualSettingsManager : ObservableObject
             SettingsGroups.Visual
         );
         RaisePropertyChanged(nameof(AllPresets));
+    }
+
+    private void EmbeddedSettingsProvider_DataChanged(object sender, StoredDataObjectsModificationsEventArgs e)
+    {
+        // A nonzero count means the change came from our own write, so reloading would
+        // overwrite the settings we just saved.
+        if (Interlocked.CompareExchange(ref _embeddedSettingsUpdateCount, 0, 0) == 0)
+        {
+            _userSettingsProvider.LoadSettings(
+                SettingsChangeType.PresetLoad,
+                GetActivePresetSettings(),
+                SettingsGroups.Visual
+            );
+            RaisePropertyChanged(nameof(AllPresets));
+        }
     }
 
     public async Task CreatePresetAsync(string name)

@@ -32,7 +32,7 @@ public sealed class TestDirectories(string root, params string[] logs) : IApplic
     public string AssetConverterGltfExe => root;
     public string CustomAssetEditorLauncherExe => root;
     public string AppSettingsJson => root;
-    public string UserSettingsJson => root;
+    public string UserSettingsJson => Path.Combine(root, "UserSettings.json");
 }
 
 /// <summary>Records the messages logged.</summary>
