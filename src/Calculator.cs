@@ -15,4 +15,11 @@ public static class Calculator
     public static double FovVerticalToHorizontal(double verticalFov, double aspectRatio) => 2 * Math.Atan(Math.Tan(verticalFov / 2) * aspectRatio);
 
     public static double FovHorizontalToVertical(double horizontalFov, double aspectRatio) => 2 * Math.Atan(Math.Tan(horizontalFov / 2) / aspectRatio);
+
+    /// <summary>
+    /// The orientation that looks in the same direction as the given one, without roll about the view axis
+    /// (the renderer's up axis is z; see <see cref="ViewManagement.Calculations.CameraOrientation"/>).
+    /// </summary>
+    public static GlmSharp.dquat RemoveRoll(GlmSharp.dquat orientation) =>
+        ViewManagement.Calculations.CameraOrientation.FromDirection(orientation * ViewManagement.Calculations.CameraOrientation.Forward);
 }

@@ -2,7 +2,6 @@ using Avalonia.Threading;
 using Eltador.RendererApi;
 using Eltador.ViewManagement;
 using Eltador.ViewManagement.Calculations;
-using Eltador.Vulkan.Math;
 using GlmSharp;
 using System;
 

@@ -119,7 +119,7 @@ public interface IRendererAssetWorldState
     /// <param name="instance">The id of the asset to retrieve.</param>
     /// <param name="data">The found data if available, <c>null</c> otherwise.</param>
     /// <returns>Returns <c>true</c> if the instance id is valid, <c>false</c> otherwise.</returns>
-    bool TryGetAssetInstance(RendererInstanceId instance, out (SentModelInstance? SentModelInstance, dmat4 Transformation) data);
+    bool TryGetAssetInstance(RendererInstanceId instance, out (SentModelInstance data, dmat4 transformation) data);
 
     /// <summary>
     /// Gets the transformation of a placeholder asset.

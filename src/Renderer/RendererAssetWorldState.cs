@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Threading;
 using Eltador.Assets;
-using Eltador.Common.Modern.Renderer;
 using Eltador.ExtensionMethods;
 using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
@@ -31,7 +30,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
     private bool _suppressInstanceRemovedNotifications;
 
     private readonly IEltadorInstance _instance;
-    private readonly ConcurrentDictionary<RendererInstanceId, (SentModelInstance model, dmat4 matrix)> _localAssetInstanceTransforms = new();
+    private readonly ConcurrentDictionary<RendererInstanceId, (SentModelInstance data, dmat4 transformation)> _localAssetInstanceTransforms = new();
     private readonly ConcurrentDictionary<AssetModelKey, SentAssetModel> _sentAssets = new();
     private readonly ConcurrentDictionary<int, SentModel> _sentRpcReplacements = new();
     private readonly ConcurrentDictionary<RendererInstanceId, bool> _readonlyStates = new();
@@ -208,7 +207,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         _readonlyStates.TryAdd(new RendererInstanceId(modelId, instanceId, SceneEntityType.ModelEntity), isReadonly);
     }
 
-    public bool TryGetAssetInstance(RendererInstanceId instance, out ValueTuple<SentModelInstance, dmat4> data)
+    public bool TryGetAssetInstance(RendererInstanceId instance, out (SentModelInstance data, dmat4 transformation) data)
     {
         return _localAssetInstanceTransforms.TryGetValue(instance, out data);
     }
@@ -240,7 +239,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         if (foundInstance != default &&
             TryGetAssetInstance(foundInstance, out var data))
         {
-            transformation = data.matrix;
+            transformation = data.transformation;
             return true;
         }
 
@@ -351,10 +350,10 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         }
     }
 
-    public void AddPlaceholderInstances((PlaceholderModel placholder, uint instanceId, PlaceholderTransformation transformation)[] instanceData, PlaceholderModelType type = PlaceholderModelType.Selectable)
+    public void AddPlaceholderInstances((PlaceholderModel placeholderModel, uint instanceId, PlaceholderTransformation placeholderTransformation)[] instanceData, PlaceholderModelType type = PlaceholderModelType.Selectable)
     {
         // Every entry must reference a known model; otherwise nothing is sent.
-        bool foundModel = instanceData.All(instance => _sentPlaceholders.Values.Any(placeholders => placeholders.Id == instance.placholder.Id));
+        bool foundModel = instanceData.All(instance => _sentPlaceholders.Values.Any(placeholders => placeholders.Id == instance.placeholderModel.Id));
         if (!foundModel)
         {
             throw new ArgumentException("Unable to add placeholder instance for unknown model.");
@@ -365,12 +364,12 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         if (scope.TryGetPlaceholderApi(out var placeholderApi))
         {
             var modelEntityTransforms =
-                instanceData.Select(data => (new ModelEntityId(data.placholder.Id, data.instanceId), data.transformation));
+                instanceData.Select(data => (new ModelEntityId(data.placeholderModel.Id, data.instanceId), data.placeholderTransformation));
             rendererResult = placeholderApi.AddPlaceholderInstances(modelEntityTransforms, out var results);
             // Zip pairs each input with its result by position, so results must come back in input
             // order. The query is lazy and is evaluated again on each use below.
             var addedInstances =
-                instanceData.Zip(results).Where(item => item.Second == EltadorResult.Success).Select(item => (item.First.placholder, item.First.instanceId));
+                instanceData.Zip(results).Where(item => item.Second == EltadorResult.Success).Select(item => (item.First.placeholderModel, item.First.instanceId));
 
             foreach ((var placeholderModel, uint instanceId) in addedInstances)
             {
@@ -382,7 +381,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
             {
                 WithEntityGroupApi(api => api.AddPlaceholderInstancesToEntityGroup(
                                        EntityGroupId,
-                                       addedInstances.Select(x => new ModelEntityId(x.placholder.Id, x.instanceId)),
+                                       addedInstances.Select(x => new ModelEntityId(x.placeholderModel.Id, x.instanceId)),
                                        out _));
             }
 

@@ -11,7 +11,7 @@ public class SentModelInstance
     /// Ids are cast to uint unchecked, so a negative id wraps to a large value. Model must be set
     /// before the conversion.
     /// </summary>
-    public static explicit operator RendererInstanceId(SentModelInstance instance)
+    public static implicit operator RendererInstanceId(SentModelInstance instance)
     {
         return new RendererInstanceId
         {

@@ -1,6 +1,7 @@
 // Stand-in for the CAD host API (Eltador.Cad.Views): views, their cameras and sun positions, and view events.
 using Eltador.Cad.Documents;
 using Eltador.Cad.FlatWorld;
+using GlmSharp;
 
 namespace Eltador.Cad.Views
 {
@@ -36,12 +37,24 @@ namespace Eltador.Cad.Views
         public ICadView View { get; } = view;
     }
 
+    /// <summary>A perspective camera in world coordinates (z up).</summary>
     public class Camera
     {
+        public dvec3 Position { get; set; }
+        /// <summary>The direction the camera looks in.</summary>
+        public dvec3 Direction { get; set; } = new(0, 1, 0);
+        public dvec3 Up { get; set; } = new(0, 0, 1);
+        /// <summary>Horizontal field of view in degrees; null leaves it to the renderer.</summary>
+        public double? FieldOfView { get; set; }
+        /// <summary>Whether vertical lines stay vertical; null leaves it to the renderer.</summary>
+        public bool? TwoPointPerspective { get; set; }
     }
 
+    /// <summary>A parallel-projection camera; Width and Height are the visible extent in world units.</summary>
     public class OrthogonalCamera : Camera
     {
+        public double Width { get; set; }
+        public double Height { get; set; }
     }
 
     public abstract class SunPosition

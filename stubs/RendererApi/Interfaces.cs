@@ -43,6 +43,10 @@ namespace Eltador.RendererApi
     {
         EltadorResult GetCamera(out CameraParams camera);
         EltadorResult SubscribeToMovementModeChanged(Action<MovementMode> callback, out IDisposable subscription);
+        /// <summary>Queues the camera; onFinished gets the outcome once it is set. Optional fields count only where ActiveFields names them.</summary>
+        EltadorResult SetCamera(CameraParams camera, CameraTransitionFlags transitionFlags, Action<EltadorResult> onFinished);
+        /// <summary>The callback gets each camera change, with ActiveFields naming the optional fields it carries.</summary>
+        EltadorResult SubscribeToCameraChanged(Action<CameraParams> callback, out IDisposable subscription);
     }
 
     public delegate void EntitySelectionStatusChangeCallback(int modelId, int instanceId, EntitySelectionTargetType targetType, SelectionStatusChange statusChange, ref vec3 worldspacePosition);

@@ -20,6 +20,7 @@ namespace Eltador.RendererApi
         private static readonly string[] VideoExtensions = [".mp4", ".mov", ".avi", ".mkv", ".webm", ".wmv"];
 
         private readonly Callbacks<Action<MovementMode>> _movementModeCallbacks = new();
+        private readonly Callbacks<Action<CameraParams>> _cameraCallbacks = new();
         private readonly Callbacks<EntitySelectionStatusChangeCallback> _entitySelectionCallbacks = new();
         private readonly Callbacks<Action<int, SelectionStatusChange>> _annotationCallbacks = new();
         private readonly Callbacks<(KeyScancode Key, bool Down, Action Callback)> _keyCallbacks = new();
@@ -47,6 +48,8 @@ namespace Eltador.RendererApi
         public IReadOnlyDictionary<int, ModelGeometry> Models => _models;
         public IReadOnlyDictionary<ModelEntityId, ModelInstanceParams> ModelInstances => _modelInstances;
         public bool SafeFrameVisible { get; private set; }
+        /// <summary>The transition flags of the last camera set through the API.</summary>
+        public CameraTransitionFlags LastCameraTransitionFlags { get; private set; }
         public bool SelectionModeEnabled { get; private set; }
         public bool IsInSceneInteractionMode { get; private set; }
         public int HoverEffectsDeactivated { get; private set; }
@@ -62,7 +65,7 @@ namespace Eltador.RendererApi
         public void Start()
         {
             if (IsRunning) return;
-            _movementModeCallbacks.Clear(); _entitySelectionCallbacks.Clear(); _annotationCallbacks.Clear();
+            _movementModeCallbacks.Clear(); _cameraCallbacks.Clear(); _entitySelectionCallbacks.Clear(); _annotationCallbacks.Clear();
             _keyCallbacks.Clear(); _inputDeviceCallbacks.Clear();
             _settings.Clear(); _entityGroups.Clear(); _placeholderModels.Clear(); _placeholderInstances.Clear();
             _materials.Clear(); _models.Clear(); _modelInstances.Clear();
@@ -122,8 +125,34 @@ namespace Eltador.RendererApi
             return Success;
         }
 
-        /// <summary>Plays the user moving the camera or resizing the viewport.</summary>
-        public void SetCamera(CameraParams camera) => _camera = camera;
+        /// <summary>Sets the camera at once: position, orientation and ortho window always, the optional fields ActiveFields names.</summary>
+        public EltadorResult SetCamera(CameraParams camera, CameraTransitionFlags transitionFlags, Action<EltadorResult> onFinished)
+        {
+            var current = _camera.GetValueOrDefault();
+            (current.Position, current.Orientation, current.OrthoWindow) = (camera.Position, camera.Orientation, camera.OrthoWindow);
+            if (camera.ActiveFields.HasFlag(CameraParams.Fields.TwoPoint)) current.TwoPoint = camera.TwoPoint;
+            if (camera.ActiveFields.HasFlag(CameraParams.Fields.Fov)) (current.Fov, current.FovType) = (camera.Fov, camera.FovType);
+            if (camera.ActiveFields.HasFlag(CameraParams.Fields.ProjectionType)) current.ProjectionType = camera.ProjectionType;
+            current.ActiveFields |= camera.ActiveFields;
+            _camera = current;
+            LastCameraTransitionFlags = transitionFlags;
+            foreach (var callback in _cameraCallbacks.Snapshot()) callback(camera);
+            onFinished(Success);
+            return Success;
+        }
+
+        public EltadorResult SubscribeToCameraChanged(Action<CameraParams> callback, out IDisposable subscription)
+        {
+            subscription = _cameraCallbacks.Add(callback);
+            return Success;
+        }
+
+        /// <summary>Plays the user moving the camera or resizing the viewport; the change is reported as given.</summary>
+        public void SetCamera(CameraParams camera)
+        {
+            _camera = camera;
+            foreach (var callback in _cameraCallbacks.Snapshot()) callback(camera);
+        }
 
         public void ChangeMovementMode(MovementMode mode)
         {
