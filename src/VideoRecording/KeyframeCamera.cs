@@ -1,20 +1,8 @@
 using GlmSharp;
 
-namespace Eltador.VideoRecording
-{
-    /// <summary>
-    /// Where a keyframe's camera stands and where it looks.
-    /// </summary>
-    public class KeyframeCamera
-    {
-        public KeyframeCamera(vec3 position, vec3 lookAt)
-        {
-            Position = position;
-            LookAt = lookAt;
-        }
+namespace Eltador.VideoRecording;
 
-        public vec3 Position { get; }
-
-        public vec3 LookAt { get; }
-    }
-}
+/// <summary>
+/// Where a keyframe's camera stands and the point it looks at.
+/// </summary>
+public readonly record struct KeyframeCamera(vec3 Position, vec3 LookAt);

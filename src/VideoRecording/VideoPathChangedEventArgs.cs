@@ -1,23 +1,16 @@
-using System;
 using System.Collections.Specialized;
 
-namespace Eltador.VideoRecording
+namespace Eltador.VideoRecording;
+
+/// <summary>
+/// Tells how the video path changed: Reset when it was replaced or cleared, null when nothing changed.
+/// </summary>
+public class VideoPathChangedEventArgs : EventArgs
 {
-    /// <summary>
-    /// How the video path changed: Reset for a new or cleared path, another action for an edit,
-    /// null when nothing changed.
-    /// </summary>
-    public class VideoPathChangedEventArgs : EventArgs
-    {
-        public NotifyCollectionChangedAction? Action { get; }
+    public NotifyCollectionChangedAction? Action { get; }
 
-        public VideoPathChangedEventArgs(NotifyCollectionChangedAction? action)
-        {
-            Action = action;
-        }
-    }
-
-    public class PreviewStoppedEventArgs : EventArgs
+    public VideoPathChangedEventArgs(NotifyCollectionChangedAction? action)
     {
+        Action = action;
     }
 }
