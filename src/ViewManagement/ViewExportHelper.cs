@@ -4,6 +4,7 @@ using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
 using Eltador.Renderer;
+using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.ViewManagement
 {

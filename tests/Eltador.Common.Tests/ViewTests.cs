@@ -1,7 +1,11 @@
+using Avalonia.Threading;
 using Eltador.Cad;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.Views;
+using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
+using Eltador.FileSystem;
+using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.ViewManagement;
 using Xunit;
@@ -22,6 +26,32 @@ public class ViewTests
         _renderer.GetDate(out var date);
         return SunPositionConverter.FromTimeData(date);
     }
+
+    InMemoryCadDocument _doc = null!;
+    InMemoryCadView _view = null!;
+    VisualSettingsManager _presets = null!;
+    EmbeddedEltadorViewsProviderFactory _viewsFactory = null!;
+    RendererActiveDocumentObserver _observer = null!;
+
+    /// <summary>The renderer shows a document with view "v" and preset "p"; the manager is joined as the program joins it.</summary>
+    async Task<EltadorViewDataManager> Manager()
+    {
+        _doc = _host.OpenDocument("d");
+        _view = _host.AddView(_doc, "v");
+        var contexts = new ViewportContextProvider();
+        _host.ViewportContextChanged += (_, _) => contexts.Context = _host.ViewportContext!;
+        _observer = new RendererActiveDocumentObserver(contexts, _host);
+        var settings = new EmbeddedSettingsProviderFactory(_host, new EmbeddedSettingSerializer(), _log);
+        _presets = new VisualSettingsManager(new SettingsDataProvider(new TestDirectories("/none"), new FileSystemProvider()), new SettingsImporterExporter(new FileSystemProvider()), _observer, settings, _log);
+        _viewsFactory = ViewsFactory();
+        var manager = new EltadorViewDataManager(_viewsFactory, settings, _host, _presets, _observer, _log);
+        _host.ViewportContext = new(_doc, null);
+        Dispatcher.UIThread.RunJobs();
+        await _presets.CreatePresetAsync("p");
+        return manager;
+    }
+
+    PresetSettingsSource Link() => new() { Identifier = _presets.ActivePreset.Id, Name = _presets.ActivePreset.Name };
 
     EmbeddedEltadorViewsProviderFactory ViewsFactory()
         => new(_host, new EmbeddedEltadorViewsSerializer(new EltadorViewsSerializer(new TypeNameResolver(new DummyExternalTypeRepositoryProvider()))), _log);
@@ -90,5 +120,77 @@ public class ViewTests
         Assert.Equal((view, doc), (exported.ExportedView, exported.ExportedDocument));
         contexts.Context = null!;
         Assert.Null(exported.ExportedDocument);
+    }
+
+    [Fact]
+    public async Task ViewData_SavesFavouriteLinkedPresetAndSun()
+    {
+        var manager = await Manager();
+        var changes = 0;
+        manager.EltadorViewsDataChanged += (_, _) => changes++;
+        await manager.SaveViewDataAsync(_doc, "v", Link(), true, new ViewSunPosition { SunX = 1 });
+        Assert.True(manager.IsFavoriteView(_view) && manager.IsLinkedToSettings(_view) && manager.HasExplicitSunPosition(_view));
+        Assert.True(manager.TryGetLinkedSettingsName(_view, out var name) && manager.TryGetLinkedSettings(_view, out _));
+        Assert.Equal("p", name);
+        Assert.True(changes > 0);
+        await manager.SaveViewDataAsync(_doc, "v", null!, false, null!);
+        Assert.False(manager.IsFavoriteView(_view) || manager.IsLinkedToSettings(_view) || manager.HasExplicitSunPosition(_view));
+    }
+
+    [Fact]
+    public async Task ViewData_FollowsRenameExceptDuringEditingOperation()
+    {
+        var manager = await Manager();
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.RenameView(_view, "w");
+        Assert.True(manager.IsFavoriteView(_view));
+        using (manager.BeginEditingOperation())
+        {
+            Assert.Throws<InvalidOperationException>(() => manager.BeginEditingOperation());
+            _host.RenameView(_view, "x");
+        }
+        Assert.False(manager.IsFavoriteView(_view));
+        Assert.False(manager.IsEditingOperationInProgress);
+    }
+
+    [Fact]
+    public async Task ViewData_DeletedWhenItsViewIsRemovedButNotForAnotherDocument()
+    {
+        var manager = await Manager();
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.RemoveView(_host.AddView(_host.OpenDocument("other"), "v"));
+        Assert.True(manager.IsFavoriteView(_view));
+        _host.RemoveView(_view);
+        Assert.Empty(_host.GetAllStoredData(_doc).Where(o => o.Data.Contains("EltadorView")));
+    }
+
+    [Fact]
+    public async Task ViewData_PresetsChangePrunesDeadLinksAndDataOfMissingViews()
+    {
+        var manager = await Manager();
+        var dead = Link();
+        await _presets.CreatePresetAsync("q");
+        await manager.SaveViewDataAsync(_doc, "v", dead, true, null!);
+        _viewsFactory.CreateForDocument(_doc).GetOrCreateEmbeddedData("ghost");
+        var changed = new TaskCompletionSource();
+        manager.EltadorViewsDataChanged += (_, _) => changed.TrySetResult();
+        await _presets.DeletePresetAsync(dead.Identifier);
+        await changed.Task;
+        Assert.False(manager.IsLinkedToSettings(_view));
+        Assert.True(manager.IsFavoriteView(_view));
+        Assert.Equal("v", Assert.Single(_viewsFactory.CreateForDocument(_doc).AllMetadata).Name);
+    }
+
+    [Fact]
+    public async Task ViewData_RendererDocumentChangeSwitchesToThatDocumentsData()
+    {
+        var manager = await Manager();
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        var changes = 0;
+        manager.EltadorViewsDataChanged += (_, _) => changes++;
+        _host.ViewportContext = new(_host.OpenDocument("e"), null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(manager.IsFavoriteView(_view));
+        Assert.True(changes > 0);
     }
 }
