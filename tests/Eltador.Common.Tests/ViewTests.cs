@@ -193,4 +193,18 @@ public class ViewTests
         Assert.False(manager.IsFavoriteView(_view));
         Assert.True(changes > 0);
     }
+
+    [Fact]
+    public void Snapshot_TakesDocumentOfActiveViewWithRendererCameraAndSun()
+    {
+        var doc = _host.OpenDocument("d");
+        var contexts = new ViewportContextProvider { Context = new(doc, _host.AddView(doc, "v")) };
+        var snapshots = new ViewportSnapshotProvider(_renderer, contexts);
+        Assert.Equal(EltadorResult.NO_DOCUMENT_OPEN, Assert.Throws<EltadorRendererException>(snapshots.CaptureCurrentViewport).ErrorCode);
+        _renderer.SetCamera(CameraConverter.ToCameraParams(new Camera { Position = new(1, 2, 3) }));
+        SendAndReadBack(new CadSun { Azimuth = 90, Altitude = 45 });
+        var snapshot = snapshots.CaptureCurrentViewport();
+        Assert.Equal((doc, 3d), (snapshot.Document, snapshot.Camera!.Position.z));
+        Assert.Equal(90, Assert.IsType<CadSun>(snapshot.SunPosition).Azimuth, 3);
+    }
 }
