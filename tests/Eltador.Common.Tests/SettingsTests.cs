@@ -1,4 +1,5 @@
 using Setting = Eltador.EltadorSettings.Setting;
+using Eltador.CustomAssetEditor.Settings;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Converter;
 using Eltador.EltadorSettings.Setting;
@@ -101,6 +102,26 @@ public class SettingsTests : TempDirTest
 
         Assert.Equal(SettingsGroups.Visual_Camera.Select(t => t.Name).Order(), renderer.Settings.Keys.Order());
         Assert.Equal(("0.5", "2.5", "1"), (renderer.Settings["ExposureBrightness"], renderer.Settings["DofFocalPoint"], renderer.Settings["AutoExposure"]));
+    }
+
+    [Fact]
+    public void CustomAssetSettings_SavedLoadedValidated()
+    {
+        var manager = new CustomAssetSettingsManager(Fs, new TestDirectories(Dir));
+        Directory.CreateDirectory(P("local"));
+        CustomAssetSettings? saved = null;
+        manager.SettingsSaved += (_, e) => saved = e.Settings;
+        Assert.False(manager.Validate());
+
+        manager.Save(new CustomAssetSettings { ProjectDirectory = Dir, OutputDirectory = P("out") });
+
+        Assert.Equal(P("out"), manager.Load().OutputDirectory);
+        Assert.Equal(Dir, saved!.ProjectDirectory);
+        Assert.False(manager.Validate());
+        Directory.CreateDirectory(P("out"));
+        Assert.True(manager.Validate());
+        File.WriteAllText(P("local", "CustomAssetEditorSettings.json"), "{broken");
+        Assert.Null(manager.Load().ProjectDirectory);
     }
 
     private sealed class QueuingOwner : ISettingsOwner
