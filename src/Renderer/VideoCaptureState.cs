@@ -115,7 +115,7 @@ public sealed class VideoCaptureState : ObservableObject, ICaptureState, INotify
 
         foreach (var deferredEvent in deferredEvents)
         {
-            DocumentsProviderOnDocumentClosed(sender: null, deferredEvent);
+            DocumentsProviderOnDocumentClosed(null, deferredEvent);
         }
 
         UpdateActiveVideoPath();

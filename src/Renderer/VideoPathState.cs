@@ -18,6 +18,11 @@ namespace Eltador.Renderer
         /// <summary>
         /// State is not saved
         /// </summary>
-        Modified
+        Modified,
+
+        /// <summary>
+        /// The path was replaced or emptied in the video editor
+        /// </summary>
+        Reset
     }
 }
