@@ -92,10 +92,10 @@ public struct GraphicsDriverVersionAnalysis
 
     private static AdapterType GetAdapterType(VideoProcessorDesc videoProcessorDesc)
     {
-        // Matching is case-insensitive across three fields; throws if any of them is null.
-        var adapterCompatibilityLowered = videoProcessorDesc.AdapterCompatibility.ToLowerInvariant();
-        var descriptionLowered = videoProcessorDesc.Description.ToLowerInvariant();
-        var videoProcessorLowered = videoProcessorDesc.VideoProcessor.ToLowerInvariant();
+        // Matching is case-insensitive across three fields; a null field matches nothing.
+        var adapterCompatibilityLowered = videoProcessorDesc.AdapterCompatibility?.ToLowerInvariant() ?? "";
+        var descriptionLowered = videoProcessorDesc.Description?.ToLowerInvariant() ?? "";
+        var videoProcessorLowered = videoProcessorDesc.VideoProcessor?.ToLowerInvariant() ?? "";
 
         // NVIDIA is tested first, so a description mentioning both vendors counts as Nvidia.
         if (adapterCompatibilityLowered.Contains("nvidia") || descriptionLowered.Contains("nvidia") ||

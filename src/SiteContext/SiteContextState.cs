@@ -1,5 +1,3 @@
-using Eltador.ObjectModel;
-
 namespace Eltador.SiteContext
 {
     /// <summary>

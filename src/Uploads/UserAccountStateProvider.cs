@@ -110,7 +110,7 @@ public class UserAccountStateProvider : ObservableObject
 						// result for a just-replaced license is discarded.
 						statusChangedCts.Token.ThrowIfCancellationRequested();
 					}
-					catch (OperationCanceledException e) when (e.CancellationToken == statusChangedCts.Token) { }
+					catch (OperationCanceledException e) when (e.CancellationToken == statusChangedCts.Token && !cancellationToken.IsCancellationRequested) { }
 					finally
 					{
 						// Clears the shared source only if it is still this attempt's, leaving one

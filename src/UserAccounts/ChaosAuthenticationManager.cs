@@ -1,4 +1,5 @@
 using Eltador.Account.Authentication;
+using Eltador.EltadorSettings;
 using Eltador.License;
 using Eltador.UserAccount.Client;
 using JetBrains.Annotations;
@@ -22,10 +23,10 @@ namespace Eltador.UserAccounts
 		private AuthenticationStatus _lastAuthenticatonStatus;
 
 		/// <summary>
-		/// The active provider follows the project's endpoint setting: the API endpoint uses
+		/// The active provider follows the project's endpoint setting: the Production endpoint uses
 		/// Production, anything else uses Sandbox.
 		/// </summary>
-		private ChaosOAuthProvider AuthProvider => _projectSettings.WebservicesEndpoint == WebservicesEndpoint.API ? _authProviders.Production : _authProviders.Sandbox;
+		private ChaosOAuthProvider AuthProvider => _projectSettings.WebservicesEndpoint == PluginEndpointType.Production ? _authProviders.Production : _authProviders.Sandbox;
 
 		public ChaosAuthenticationManager(
 			ChaosOAuthProviders authProviders,

@@ -40,7 +40,7 @@ namespace Eltador.UserAccounts
 			: base(
 				httpProvider,
 				oAuthTokenCache,
-				AuthenticationTarget,
+				AuthenticationTarget + "@" + host,
 				host + AuthorizePath,
 				host + TokenUriPath,
 				ClientId,
@@ -55,11 +55,11 @@ namespace Eltador.UserAccounts
 
 		protected override void OnAuthenticationResultReceived(HttpListenerContext context, string oauthError)
 		{
-			// On an error the base handling runs first, then the redirect below is still applied
-			// to the same response.
+			// On an error the base handling shows the error and closes the response.
 			if (oauthError != null)
 			{
 				base.OnAuthenticationResultReceived(context, oauthError);
+				return;
 			}
 
 			// jump to website after authentication
