@@ -82,8 +82,8 @@ namespace Eltador.License
 
 		public async Task<(string LicenseKey, LicenseInfo License)> GetLicenseKeyAsync()
 		{
-			await AnswerAsync();
 			var key = _selectedKey ?? throw new UnauthorizedAccessException("No licence is held.");
+			await AnswerAsync();
 			return (key, _byKey[key]);
 		}
 
@@ -93,6 +93,6 @@ namespace Eltador.License
 			return _byKey.TryGetValue(licenseKey, out var license) ? license : throw new UnauthorizedAccessException("The licence key is not held.");
 		}
 
-		private Task AnswerAsync() => ResponseDelay > TimeSpan.Zero ? Task.Delay(ResponseDelay) : Task.CompletedTask;
+		private Task AnswerAsync() => ResponseDelay != TimeSpan.Zero ? Task.Delay(ResponseDelay) : Task.CompletedTask;
 	}
 }
