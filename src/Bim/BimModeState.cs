@@ -27,13 +27,13 @@ namespace Eltador.Bim
             PropertyChangedWeakEventManager.AddHandler(rendererActiveDocumentObserver, RendererActiveDocumentObserver_OnPropertyChanged, this);
         }
 
-        private void EltadorInstance_OnStopped(object sender, EventArgs e)
+        private void EltadorInstance_OnStopped(object? sender, EventArgs e)
         {
             _liveUpdatesState.RemoveBlockingReason(LiveUpdateBlockingReason.BimMode);
             ResetState();
         }
 
-        private void RendererActiveDocumentObserver_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void RendererActiveDocumentObserver_OnPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(IsAvailable));
         }

@@ -26,13 +26,13 @@ namespace Eltador.SiteContext
             PropertyChangedWeakEventManager.AddHandler(siteContextState, OnAvailabilityChanged, this, nameof(SiteContextState.IsImporting));
         }
 
-        private void EltadorInstance_OnStopped(object sender, EventArgs e)
+        private void EltadorInstance_OnStopped(object? sender, EventArgs e)
         {
             _siteContextState.IsEditModeEnabled = false;
             ResetState();
         }
 
-        private void OnAvailabilityChanged(object sender, PropertyChangedEventArgs e)
+        private void OnAvailabilityChanged(object? sender, PropertyChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(IsAvailable));
         }

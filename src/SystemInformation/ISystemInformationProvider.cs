@@ -17,15 +17,15 @@ public interface ISystemInformationProvider
 
 public sealed class OperatingSystemInformation
 {
-	public string Name { get; init; }
-	public string Version { get; init; }
+	public string? Name { get; init; }
+	public string? Version { get; init; }
 	public ulong? TotalVisibleMemorySizeKb { get; init; }
 }
 
 public sealed class ProcessorInformation
 {
-	public string Name { get; init; }
-	public string Manufacturer { get; init; }
+	public string? Name { get; init; }
+	public string? Manufacturer { get; init; }
 	public uint? MaxClockSpeed { get; init; }
 	public uint? NumberOfCores { get; init; }
 }
