@@ -3,7 +3,6 @@ using Eltador.BasicTypes;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Setting;
 using Eltador.Hmd;
-using Eltador.Hmd.Detection;
 using Eltador.RendererApi;
 using Eltador.ViewManagement;
 using System;

@@ -7,7 +7,6 @@ using static Eltador.RendererApi.EltadorAPI;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Renderer;
 
@@ -116,9 +115,10 @@ public class ThumbnailCreator
         var settingsProjection = _settingsDataProvider.CurrentSettingsData.GetSettingsProjection(settingsScope);
         var currentSettings = settingsProjection.SettingsData;
 
+        // Occupied first, so a busy capture throws before any setting is overridden.
+        _captureState.Start();
         // Must run before the capture starts so the renderer uses the overridden resolution.
         _settingsDataProvider.LoadSettings(SettingsChangeType.Automated, settings, settingsScope);
-        _captureState.Start();
 
         var tcs = new TaskCompletionSource<byte[]>();
         captureApi.StartScreenshotCapturing(tempScreenshotFilename, code =>

@@ -1,0 +1,157 @@
+using Avalonia.Threading;
+using Eltador.BasicTypes;
+using Eltador.Cad;
+using Eltador.EltadorSettings;
+using Eltador.Hmd;
+using Eltador.Renderer;
+using Eltador.Renderer.Help;
+using Eltador.RendererApi;
+using Eltador.Stubs.Host;
+using Eltador.ViewManagement;
+using Xunit;
+using static Eltador.RendererApi.EltadorAPI;
+using Setting = Eltador.EltadorSettings.Setting;
+
+namespace Eltador.Common.Tests;
+
+/// <summary>Renderer states over the settings: projection mode, thumbnails, caption, help panel, user textures.</summary>
+public class CaptureTests : TempDirTest
+{
+    readonly StandInRenderer _r = new();
+    readonly ApiCaptureState _lock = new();
+    readonly StandInShutdownManager _shutdown = new();
+    readonly TestViewExportManager _exports = new();
+    readonly SettingsDataProvider _settings;
+
+    public CaptureTests() => _settings = new SettingsDataProvider(new TestDirectories(Dir), Fs);
+
+    ObservableSettingsData Current => _settings.CurrentSettingsData;
+
+    [Fact]
+    public void ProjectionMode_MirroredBetweenSettingAndRenderer()
+    {
+        var screenshot = new ScreenshotCaptureState(_lock, _shutdown);
+        var sync = new CameraSyncState(_lock, new RendererCameraSetter(_r), new(() => _exports));
+        var state = new EltadorCameraProjectionState(_settings, new RendererCameraObserver(_r), sync, new HmdState(), screenshot, new(() => _exports));
+        _r.Start();
+        Assert.Equal(ProjectionModes.PERSPECTIVE, state.GetProjectionMode());
+        Current.SetValue<Setting.ProjectionMode, ProjectionModes>(ProjectionModes.ORTHOGRAPHIC);
+        Assert.True(state.IsInOrthographicMode && !state.IsInPerspectiveMode);
+
+        _r.SetCamera(new CameraParams { TwoPoint = true, ActiveFields = CameraParams.Fields.TwoPoint });
+        Assert.Equal((ProjectionModes.TWO_POINT, ProjectionModes.TWO_POINT), (state.GetProjectionMode(), Current.GetValue<Setting.ProjectionMode, ProjectionModes>()));
+        _r.SetCamera(new CameraParams { ActiveFields = CameraParams.Fields.ProjectionType });
+        Assert.True(state.IsInPerspectiveMode);
+
+        screenshot.Start();
+        _r.SetCamera(new CameraParams { ProjectionType = ProjectionType.Orthographic, ActiveFields = CameraParams.Fields.ProjectionType });
+        Assert.True(state.IsInPerspectiveMode);
+        state.SetToProjectionMode((ProjectionModes)99);
+        Assert.Throws<InvalidDataException>(() => state.GetProjectionMode());
+    }
+
+    [Theory]
+    [InlineData(ProjectionType.Orthographic, CameraParams.Fields.ProjectionType, ProjectionModes.ORTHOGRAPHIC)]
+    [InlineData(ProjectionType.Perspective, CameraParams.Fields.ProjectionType | CameraParams.Fields.TwoPoint, ProjectionModes.TWO_POINT)]
+    [InlineData(ProjectionType.Perspective, CameraParams.Fields.ProjectionType, ProjectionModes.PERSPECTIVE)]
+    [InlineData(ProjectionType.Orthographic, CameraParams.Fields.Fov, null)]
+    public void ProjectionMode_ReadFromCameraOnlyWhenItsTypeIsGiven(ProjectionType type, CameraParams.Fields fields, ProjectionModes? expected)
+    {
+        var found = new CameraParams { ProjectionType = type, TwoPoint = true, ActiveFields = fields }.TryGetProjectionMode(out var mode);
+        Assert.Equal(expected, found ? mode : null);
+    }
+
+    [Fact]
+    public async Task Thumbnail_JpegBytesWithTheSettingsRestored()
+    {
+        var capture = new ScreenshotCaptureState(_lock, _shutdown);
+        var creator = new ThumbnailCreator(_r, _settings, capture, Fs);
+        _r.Start();
+        _r.SetCamera(new CameraParams { Resolution = new(1000, 1000) });
+        var widths = new List<uint>();
+        Current.SettingChanged += (_, e) =>
+        {
+            if (e.SettingType == typeof(Setting.ScreenshotResolutionX))
+                widths.Add(Current.GetValue<Setting.ScreenshotResolutionX, uint>());
+        };
+        var jpeg = await creator.CreateThumbnailWithWindowAspectRatioAsync();
+        Assert.Equal([0xFF, 0xD8], jpeg[..2]);
+        Assert.Equal([168u, 1920u], widths);
+        Assert.Equal((1, true), (_r.HoverEffectsDeactivated, _lock.IsAvailable));
+        Assert.Empty(Directory.GetFiles(FileSystem.TempPath.GetTempPath(), "EltadorThumbnail_*"));
+
+        Assert.NotEmpty(await creator.CreateViewportScreenshotAsync());
+        Assert.Equal(ScreenshotResolution.FULL_HD, Current.GetValue<Setting.ScreenshotResolution, ScreenshotResolution>());
+    }
+
+    [Fact]
+    public async Task Thumbnail_BusyCaptureLeavesTheSettingsAlone()
+    {
+        var creator = new ThumbnailCreator(_r, _settings, new ScreenshotCaptureState(_lock, _shutdown), Fs);
+        _r.Start();
+        _lock.Occupy(CaptureStates.CapturePanorama);
+        var changed = 0;
+        Current.SettingChanged += (_, _) => changed++;
+        await Assert.ThrowsAsync<CaptureStateCouldNotOccupyException>(() => creator.CreateViewportScreenshotAsync());
+        Assert.Equal((0, ScreenshotResolution.FULL_HD), (changed, Current.GetValue<Setting.ScreenshotResolution, ScreenshotResolution>()));
+        await Assert.ThrowsAsync<EltadorNotStartedException>(() => new ThumbnailCreator(new StandInRenderer(), _settings, null!, Fs).CreateViewportScreenshotAsync());
+    }
+
+    [Fact]
+    public void WindowCaption_FromSettingOrDocumentName()
+    {
+        var host = new InMemoryCadHost();
+        var contexts = new ViewportContextProvider();
+        host.ViewportContextChanged += (_, _) => contexts.Context = host.ViewportContext!;
+        var captions = new EltadorWindowCaptionManager(host, new RendererActiveDocumentObserver(contexts, host), _settings);
+        var changes = 0;
+        captions.PropertyChanged += (_, _) => changes++;
+        var plan = host.OpenDocument("Plan");
+        host.ViewportContext = new(plan, null);
+        Dispatcher.UIThread.RunJobs();
+        host.RenameDocument(plan, "Site");
+        Assert.Equal(("\u00A0- Site", "Eltador\u00A0- Site"), (captions.Caption, captions.BrandedCaption));
+        Current.SetValue<Setting.CustomWindowCaption, string>("Mine");
+        Current.SetValue<Setting.CustomWindowCaptionEnabled, bool>(true);
+        Assert.Equal(("Mine", "Mine"), (captions.Caption, captions.BrandedCaption));
+        Assert.True(changes >= 8);
+    }
+
+    [Fact]
+    public void HelpPanel_FollowsAndSavesTheSetting()
+    {
+        var help = new HelpPanelState(_settings);
+        var changes = 0;
+        help.PropertyChanged += (_, _) => changes++;
+        Assert.True(help.IsExpanded);
+        help.IsExpanded = false;
+        Assert.Contains("\"ShowOnScreenHelp\": false", File.ReadAllText(new TestDirectories(Dir).UserSettingsJson));
+        Current.SetValue<Setting.ShowOnScreenHelp, bool>(true);
+        Current.SetValue<Setting.FieldOfView, float>(60);
+        Assert.Equal((true, 2), (help.IsExpanded, changes));
+    }
+
+    [Fact]
+    public void UserTextures_CopiedWhereTheRendererReadsThemAndDeletedOnDispose()
+    {
+        var provider = new EltadorFileSystemProvider(new TestDirectories(Dir), Fs, new RecordingLogger());
+        var copier = new FileToRendererCopier(provider, Fs);
+        File.WriteAllText(P("overlay.png"), "png");
+        File.WriteAllText(P("empty.png"), "");
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.UiOverlay, out var copy));
+        Assert.Equal((P("Data", "Textures", "CustomUIOverlay.png"), "png"), (copy, File.ReadAllText(copy)));
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.CustomIcon, out var icon));
+        Assert.False(copier.TryCopyFile(P("empty.png"), SettingsFileType.Skybox, out _));
+
+        File.Delete(copy);
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.UiOverlay, out _));
+        Assert.False(File.Exists(copy));
+        File.SetLastWriteTime(P("overlay.png"), DateTime.Now.AddMinutes(1));
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.UiOverlay, out _));
+        Assert.True(File.Exists(copy));
+
+        provider.Dispose();
+        Assert.False(File.Exists(copy) || File.Exists(icon));
+        Assert.Equal(string.Empty, provider.CopyFileToEltador(P("gone.png"), SettingsFileType.LoadingScreenBackground));
+    }
+}
