@@ -4,7 +4,6 @@ using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
 using Eltador.Renderer;
-using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.ViewManagement
 {

@@ -1,3 +1,4 @@
+using Autofac;
 using Avalonia.Threading;
 using Eltador.Cad;
 using Eltador.Cad.EmbeddedData;
@@ -5,9 +6,13 @@ using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
 using Eltador.FileSystem;
+using Eltador.Hmd;
 using Eltador.Renderer;
 using Eltador.RendererApi;
+using Eltador.Stubs.Host;
+using Eltador.VideoRecording;
 using Eltador.ViewManagement;
+using Eltador.WorldTransfer;
 using Xunit;
 using CadSun = Eltador.Cad.Views.ExplicitSunPosition;
 
@@ -31,20 +36,47 @@ public class ViewTests
     InMemoryCadView _view = null!;
     VisualSettingsManager _presets = null!;
     EmbeddedEltadorViewsProviderFactory _viewsFactory = null!;
-    RendererActiveDocumentObserver _observer = null!;
+    IContainer _c = null!;
 
-    /// <summary>The renderer shows a document with view "v" and preset "p"; the manager is joined as the program joins it.</summary>
+    /// <summary>
+    /// The module's classes joined as the program joins them, over the stand-in host and renderer; the renderer runs and
+    /// shows a document with view "v" and preset "p".
+    /// </summary>
+    internal static IContainer Join(InMemoryCadHost host, StandInRenderer renderer, ILogger log)
+    {
+        var b = new ContainerBuilder();
+        b.RegisterInstance(host).AsImplementedInterfaces();
+        b.RegisterInstance(renderer).AsImplementedInterfaces();
+        b.RegisterInstance(log);
+        b.RegisterInstance(new TestDirectories("/none")).As<IApplicationDirectories>();
+        b.RegisterInstance(new StandInVideoEditor(renderer)).AsSelf().As<IVideoEditor>();
+        foreach (var type in new[]
+        {
+            typeof(FileSystemProvider), typeof(ViewportContextProvider), typeof(RendererActiveDocumentObserver), typeof(SettingsDataProvider),
+            typeof(SettingsImporterExporter), typeof(EmbeddedSettingSerializer), typeof(EmbeddedSettingsProviderFactory), typeof(VisualSettingsManager),
+            typeof(RendererSettingsSetter), typeof(EmbeddedEltadorViewsSerializer), typeof(EltadorViewsSerializer), typeof(TypeNameResolver),
+            typeof(DummyExternalTypeRepositoryProvider), typeof(EmbeddedEltadorViewsProviderFactory), typeof(EltadorViewDataManager),
+            typeof(ExportedViewProvider), typeof(ViewExportHelper), typeof(ViewExportManager), typeof(SunSettingsUpdater), typeof(LiveUpdatesState),
+            typeof(RendererCameraSetter), typeof(RendererCameraObserver), typeof(NavigationState), typeof(EltadorCameraProjectionState),
+            typeof(CameraSyncState), typeof(HmdState), typeof(ScreenshotCaptureState), typeof(ApiCaptureState), typeof(StandInShutdownManager),
+            typeof(VideoCaptureState), typeof(ViewManagementModeState), typeof(VideoEditorModeState)
+        })
+            b.RegisterType(type).AsSelf().AsImplementedInterfaces().SingleInstance();
+        var c = b.Build();
+        var contexts = c.Resolve<ViewportContextProvider>();
+        host.ViewportContextChanged += (_, _) => contexts.Context = host.ViewportContext!;
+        return c;
+    }
+
     async Task<EltadorViewDataManager> Manager()
     {
+        _c = Join(_host, _renderer, _log);
         _doc = _host.OpenDocument("d");
         _view = _host.AddView(_doc, "v");
-        var contexts = new ViewportContextProvider();
-        _host.ViewportContextChanged += (_, _) => contexts.Context = _host.ViewportContext!;
-        _observer = new RendererActiveDocumentObserver(contexts, _host);
-        var settings = new EmbeddedSettingsProviderFactory(_host, new EmbeddedSettingSerializer(), _log);
-        _presets = new VisualSettingsManager(new SettingsDataProvider(new TestDirectories("/none"), new FileSystemProvider()), new SettingsImporterExporter(new FileSystemProvider()), _observer, settings, _log);
-        _viewsFactory = ViewsFactory();
-        var manager = new EltadorViewDataManager(_viewsFactory, settings, _host, _presets, _observer, _log);
+        _presets = _c.Resolve<VisualSettingsManager>();
+        _viewsFactory = _c.Resolve<EmbeddedEltadorViewsProviderFactory>();
+        var manager = _c.Resolve<EltadorViewDataManager>();
+        _renderer.Start();
         _host.ViewportContext = new(_doc, null);
         Dispatcher.UIThread.RunJobs();
         await _presets.CreatePresetAsync("p");
