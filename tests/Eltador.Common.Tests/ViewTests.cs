@@ -15,6 +15,7 @@ using Eltador.ViewManagement;
 using Eltador.WorldTransfer;
 using Xunit;
 using CadSun = Eltador.Cad.Views.ExplicitSunPosition;
+using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Common.Tests;
 
@@ -193,7 +194,7 @@ public class ViewTests
         _host.RemoveView(_host.AddView(_host.OpenDocument("other"), "v"));
         Assert.True(manager.IsFavoriteView(_view));
         _host.RemoveView(_view);
-        Assert.Empty(_host.GetAllStoredData(_doc).Where(o => o.Data.Contains("EltadorView")));
+        Assert.DoesNotContain(_host.GetAllStoredData(_doc), o => o.Data.Contains("EltadorView"));
     }
 
     [Fact]
@@ -238,5 +239,99 @@ public class ViewTests
         var snapshot = snapshots.CaptureCurrentViewport();
         Assert.Equal((doc, 3d), (snapshot.Document, snapshot.Camera!.Position.z));
         Assert.Equal(90, Assert.IsType<CadSun>(snapshot.SunPosition).Azimuth, 3);
+    }
+
+    [Fact]
+    public async Task Export_PreselectsWalksExportsGeometryAndSendsCameraStoredSunLinkedPresetAndCameraSettings()
+    {
+        var manager = await Manager();
+        var link = Link();
+        await _presets.CreatePresetAsync("q");
+        _view.Camera = new Camera { Position = new(1, 2, 3) };
+        await manager.SaveViewDataAsync(_doc, "v", link, false, new ViewSunPosition { SunZ = 2 });
+        var result = await _c.Resolve<IViewExportManager>().ExportViewAsyncAndAwaitCameraTransitionAsync(_view);
+        Assert.Equal((SetCameraResult.Complete, _view, _view, _view), (result, _host.PreselectedView, _host.ReportedView, _c.Resolve<IExportedViewProvider>().ExportedView));
+        Assert.Equal("0", _renderer.Settings["sp_fly"]);
+        _renderer.GetCamera(out var camera);
+        _renderer.GetDate(out var date);
+        Assert.Equal((3f, EltadorAPI.SunMode.VECTOR, 2f), (camera.Position.z, date.sunMode, date.sunZ));
+        Assert.Equal("p", _presets.ActivePreset.Name);
+        Assert.True(_renderer.Settings.ContainsKey(nameof(Setting.ExposureBrightness)));
+    }
+
+    [Fact]
+    public async Task Export_GeometryOnlyForAnotherDocumentUnlessForcedElseViewSun()
+    {
+        await Manager();
+        var exports = _c.Resolve<IViewExportManager>();
+        var second = _host.AddView(_doc, "w");
+        second.SunPosition = new CadSun { Azimuth = 120, Altitude = 10 };
+        await exports.ExportViewAsync(second);
+        Assert.Equal((null, second), (_host.ExportedView, _host.ReportedView));
+        Assert.Equal(120, _renderer.ExplicitSun!.Azimuth);
+        var settings = _c.Resolve<ISettingsDataProvider>().CurrentSettingsData;
+        settings.SetValue<Setting.ExportViewGeometryWithinSameProject, bool>(true);
+        await exports.ExportViewAsync(second);
+        Assert.Equal(second, _host.ExportedView);
+        settings.SetValue<Setting.ExportViewGeometryWithinSameProject, bool>(false);
+        var elsewhere = _host.AddView(_host.OpenDocument("e"), "x");
+        await exports.ExportViewAsync(elsewhere);
+        Assert.Equal(elsewhere, _host.ExportedView);
+    }
+
+    [Theory]
+    [InlineData(HostCad.Rhino, false, false)]
+    [InlineData(HostCad.Rhino, true, true)]
+    [InlineData(HostCad.UnrealEngine, false, true)]
+    public async Task ExportHelper_GeometryOfSameDocumentOnlyWhenForcedOrNotConfigurable(HostCad cad, bool forced, bool required)
+    {
+        await Manager();
+        _host.HostCad = cad;
+        _c.Resolve<ISettingsDataProvider>().CurrentSettingsData.SetValue<Setting.ExportViewGeometryWithinSameProject, bool>(forced);
+        Assert.Equal(required, _c.Resolve<ViewExportHelper>().IsGeometryExportRequired(_doc));
+    }
+
+    [Fact]
+    public async Task Export_OrthographicViewKeepsItsProjectionAfterPreset()
+    {
+        await Manager();
+        _c.Resolve<ISettingsDataProvider>().CurrentSettingsData.SetValue<Setting.ProjectionMode, BasicTypes.ProjectionModes>(BasicTypes.ProjectionModes.ORTHOGRAPHIC);
+        _view.Camera = new OrthogonalCamera { Width = 8, Height = 4 };
+        await _c.Resolve<IViewExportManager>().ExportViewAsyncAndAwaitCameraTransitionAsync(_view);
+        _renderer.GetCamera(out var camera);
+        Assert.Equal(EltadorAPI.ProjectionType.Orthographic, camera.ProjectionType);
+    }
+
+    [Fact]
+    public async Task Export_SecondConcurrentExportRefusedAndViewManagementUnavailableMeanwhile()
+    {
+        await Manager();
+        var exports = _c.Resolve<IViewExportManager>();
+        var mode = _c.Resolve<ViewManagementModeState>();
+        Task? second = null;
+        bool? availableDuringExport = null;
+        exports.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName != nameof(exports.IsExportInProgress) || !exports.IsExportInProgress) return;
+            availableDuringExport = mode.IsAvailable;
+            second ??= exports.ExportViewAsync(_view);
+        };
+        await exports.ExportViewAsync(_view);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => second!);
+        Assert.Equal((false, false, true), (availableDuringExport, exports.IsExportInProgress, mode.IsAvailable));
+        Assert.Equal(_view, _host.ReportedView);
+    }
+
+    [Fact]
+    public async Task ViewManagementMode_NeedsAccessibleDocumentAndIsResetWhenRendererStops()
+    {
+        await Manager();
+        var mode = _c.Resolve<ViewManagementModeState>();
+        Assert.True(await mode.TrySetEnabledAsync(true));
+        _renderer.Stop();
+        Assert.False(mode.IsEnabled);
+        _host.SetAccessible(false, _doc);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(await mode.TrySetEnabledAsync(true));
     }
 }
