@@ -14,21 +14,17 @@ using Eltador.CustomAssetEditor.Settings;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Legacy;
 using Eltador.EltadorViews;
+using Eltador.Execution;
 using Eltador.FileSystem;
-using Eltador.Gui.WindowManagement;
 using Eltador.Hmd;
 using Eltador.Hotkeys;
 using Eltador.Network;
 using Eltador.IO;
 using Eltador.Interop.Win32;
-using Eltador.InfoCenter;
 using Eltador.Interop.OSX;
 using Eltador.License;
 using Eltador.Localization;
 using Eltador.Logging.Collection;
-using Eltador.Logging.Collection.Mac;
-using Eltador.Logging.Collection.Win;
-using Eltador.LogCollection.Mac;
 using Eltador.Materials.Library;
 using Eltador.Panorama;
 using Eltador.PromoCodes;
@@ -36,7 +32,6 @@ using Eltador.Progress;
 using Eltador.Registry;
 using Eltador.Renderer;
 using Eltador.Renderer.Commands;
-using Eltador.Renderer.Help;
 using Eltador.Renderer.Input;
 using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
@@ -47,11 +42,8 @@ using Eltador.StandaloneExport;
 using Eltador.SystemInformation;
 using Eltador.Uploads;
 using Eltador.UploadsMigration;
-using Eltador.UserAccount.Adapter;
 using Eltador.ViewManagement;
 using Eltador.VideoRecording;
-using Eltador.WebServices.Core;
-using Eltador.WebStandalone;
 using Eltador.WorldExport;
 using Eltador.WorldTransfer;
 using Eltador.UserAccounts;
@@ -73,18 +65,15 @@ namespace Eltador
 		/// </summary>
 		public static void RegisterCommonTypes(this ContainerBuilder builder)
 		{
+			builder.RegisterType<FileLogger>().As<ILogger>().SingleInstance();
+			builder.RegisterType<FileSystemProvider>().As<IFileSystemProvider>().SingleInstance();
+			builder.RegisterType<ApplicationDirectories>().As<IApplicationDirectories>().SingleInstance();
+			builder.RegisterType<ProcessProvider>().As<IProcessProvider>().SingleInstance();
+
 			// AsSelf and the interface come from one registration, so both resolve to the same
 			// single instance.
 			builder.RegisterType<SettingsDataProvider>()
 			       .As<ISettingsDataProvider>()
-			       .AsSelf()
-			       .SingleInstance();
-
-			builder.RegisterType<SettingsSerializer>()
-			       .AsSelf()
-			       .SingleInstance();
-
-			builder.RegisterType<SkyboxValidator>()
 			       .AsSelf()
 			       .SingleInstance();
 
@@ -93,10 +82,6 @@ namespace Eltador
 			builder.RegisterType<ViewportInformationProvider>()
 			       .As<IViewportInformationProvider>()
 			       .AsSelf()
-			       .SingleInstance();
-
-			builder.RegisterType<RendererSunAndLocationObserver>()
-			       .As<IRendererSunAndLocationObserver>()
 			       .SingleInstance();
 
 			builder.RegisterType<CustomAssetSettingsManager>()
@@ -117,17 +102,10 @@ namespace Eltador
 			builder.RegisterType<VraySceneExportState>().SingleInstance();
 
 			// There is no lifetime call, so every consumer gets a fresh setter.
-			builder.RegisterType<RendererSettingsSetter>();
-
-			builder.RegisterType<SimpleAuralizationLogic>()
-			       .As<IAuralizationLogic>()
-			       .SingleInstance();
+			builder.RegisterType<RendererSettingsSetter>().As<IRendererSettingsUpdater>();
 
 			builder.RegisterType<EltadorCameraProjectionState>()
 			       .As<IEltadorCameraProjectionState>()
-			       .SingleInstance();
-
-			builder.RegisterType<CameraParamsBuilder>()
 			       .SingleInstance();
 
 			builder.RegisterType<SunSettingsUpdater>()
@@ -146,14 +124,6 @@ namespace Eltador
 
 			builder.RegisterType<RendererActiveDocumentObserver>()
 			       .As<IRendererActiveDocumentObserver>()
-			       .SingleInstance();
-
-			builder.RegisterType<RendererRayTracedSunShadowsState>()
-			       .As<IRendererRayTracedSunShadowsState>()
-			       .SingleInstance();
-
-			builder.RegisterType<RendererRayTracedArtificialLightsState>()
-			       .As<IRendererRayTracedArtificialLightsState>()
 			       .SingleInstance();
 
 			// This is not a single instance, so each consumer receives its own provider.
@@ -227,18 +197,12 @@ namespace Eltador
 			       .As<IVideoTextureHandler>()
 			       .SingleInstance();
 
-			builder.RegisterType<SmartLogFileFilter>().SingleInstance();
-
 			builder.RegisterType<WebProxyProvider>()
 			       .As<IWebProxyProvider>()
 			       .SingleInstance();
 
 			builder.RegisterType<HttpProvider>()
 			       .As<IHttpProvider>()
-			       .SingleInstance();
-
-			builder.RegisterType<HttpLoader>()
-			       .As<IHttpLoader>()
 			       .SingleInstance();
 
 			builder.RegisterType<ApplicationState>()
@@ -276,15 +240,6 @@ namespace Eltador
 			// A fresh ExportProgress is created for every resolve.
 			builder.RegisterType<ExportProgress>();
 
-			builder.RegisterType<UploadsMigrationDataProvider>()
-			       .As<IUploadsMigrationDataProvider>()
-			       .SingleInstance();
-
-			builder.RegisterType<UploadsMigrationController>()
-			       .SingleInstance();
-
-			builder.RegisterType<RendererConfigurationParser>();
-
 			builder.RegisterType<SelectionState>()
 			       .As<ISelectionState>()
 			       .SingleInstance();
@@ -312,9 +267,8 @@ namespace Eltador
 			       .SingleInstance();
 
 			builder.RegisterType<ScreenshotExecutor>()
-			       .SingleInstance();
-
-			builder.RegisterType<UploadsMigrationState>()
+			       .As<IScreenshotExecutor>()
+			       .AsSelf()
 			       .SingleInstance();
 
 			// Every interface the manager implements maps to this one shared instance. The
@@ -329,20 +283,6 @@ namespace Eltador
 			// The cache is per dependency. A token cached in one instance is not visible through
 			// another resolved instance.
 			builder.RegisterType<OAuthTokenCache>();
-
-			// Consumers of ILocalPanoramaProvider and of the concrete type share one instance.
-			builder.RegisterType<LocalPanoramaProvider>()
-			       .As<ILocalPanoramaProvider>()
-			       .AsSelf()
-			       .SingleInstance();
-
-			// Each consumer gets its own PanoramaCreator, while IPanoramaProvider below is shared.
-			builder.RegisterType<PanoramaCreator>()
-			       .As<IPanoramaCreator>();
-
-			builder.RegisterType<PanoramaProvider>()
-			       .As<IPanoramaProvider>()
-			       .SingleInstance();
 
 			builder.RegisterType<VideoPathFileManager>()
 			       .SingleInstance();
@@ -431,7 +371,7 @@ namespace Eltador
 			builder.RegisterType<LocalAssetDefinitionCache>()
 			       .AsSelf();
 
-			builder.RegisterType<LocalAssetDefinitionLoader>()
+			builder.RegisterType<FileSystemAssetDefinitionLoader>()
 			       .As<IAssetDefinitionLoader>();
 
 			builder.RegisterType<LocalAssetPackageLoader>()
@@ -449,20 +389,10 @@ namespace Eltador
 			       .As<IFileSystemCategoryProvider>()
 			       .SingleInstance();
 
-			// A single registration with several As calls would give one shared instance. These
-			// three registrations do not.
+			// One registration with several As calls, so the three services share one instance.
 			builder.RegisterType<AssetQueryExecutor>()
 			       .As<ICategoryQueryExecutor>()
-			       .SingleInstance();
-
-			// Each registration keeps its own single instance. ICategoryQueryExecutor,
-			// IAssetQueryExecutor and IOfflineAssetMemoryCache therefore resolve to three separate
-			// AssetQueryExecutor objects that share no state through the container.
-			builder.RegisterType<AssetQueryExecutor>()
 			       .As<IAssetQueryExecutor>()
-			       .SingleInstance();
-
-			builder.RegisterType<AssetQueryExecutor>()
 			       .As<IOfflineAssetMemoryCache>()
 			       .SingleInstance();
 
@@ -494,20 +424,8 @@ namespace Eltador
 			       .As<IEltadorMaterialCollection>()
 			       .SingleInstance();
 
-			// Per dependency. This CategoryQueryExecutor registration is separate from the
-			// ICategoryQueryExecutor mapping above.
-			builder.RegisterType<CategoryQueryExecutor>()
-			       .AsSelf();
-
 			builder.RegisterType<MaterialEnvironment>().AsSelf();
 			builder.RegisterType<ZipArchiveExtractor>().AsSelf();
-
-			// Authentication
-			builder.RegisterType<TokenAuthenticateHttpProvider>()
-			       .As<IAuthenticateHttpProvider>();
-
-			builder.RegisterType<HttpProviders>()
-			       .As<IHttpProviders>();
 
 			builder.RegisterType<EltadorWindowCaptionManager>()
 			       .As<IEltadorWindowCaptionManager>()
@@ -519,30 +437,9 @@ namespace Eltador
 			builder.RegisterType<UserAccountAuthenticationTokenProvider>()
 			       .As<IAuthenticationTokenProvider>();
 
-			builder.RegisterType<AccountPanoramaProvider>()
-			       .As<IAccountPanoramaProvider>();
-
-			builder.RegisterType<OnlinePanoramaProvider>()
-			       .As<IOnlinePanoramaProvider>();
-
 			builder.RegisterType<StandaloneExportState>().SingleInstance();
-			// The exporter is new per resolve, while StandaloneExportState is shared across
-			// exports.
-			builder.RegisterType<StandaloneExporter>()
-			       .As<IStandaloneExporter>();
-
-			// IWebStandaloneProvider and the online and account variants are three separate single
-			// instances.
-			builder.RegisterType<WebStandaloneProvider>()
-			       .As<IWebStandaloneProvider>()
-			       .SingleInstance();
-			builder.RegisterType<OnlineWebStandaloneProvider>().SingleInstance();
-			builder.RegisterType<AccountWebStandaloneProvider>().SingleInstance();
 
 			builder.RegisterType<UserAccountStateProvider>()
-			       .SingleInstance();
-
-			builder.RegisterType<WindowStateStore>()
 			       .SingleInstance();
 
 			builder.RegisterType<LiveUpdatesState>()
@@ -553,10 +450,6 @@ namespace Eltador
 			       .As<IModifiableWorldTree>()
 			       .SingleInstance();
 
-			builder.RegisterType<ModifiableMaterialsCollection>()
-			       .As<IModifiableMaterialsCollection>()
-			       .SingleInstance();
-
 			builder.RegisterType<ThumbnailCreator>().SingleInstance();
 			builder.RegisterType<CustomAssetEditorController>().SingleInstance();
 
@@ -565,10 +458,8 @@ namespace Eltador
 			builder.RegisterGeneric(typeof(EltadorUiCommand<>));
 			builder.RegisterGeneric(typeof(EltadorUiAsyncCommand<>));
 
-			// Collectors are registered before the platform types. Collections of
-			// ILogFileCollector list them in registration order, so WindowsEventLogFileCollector
-			// comes last. On an unsupported OS the throw happens here, before any platform type is
-			// added.
+			// Collectors are registered before the platform types. On an unsupported OS the throw
+			// happens here, before any platform type is added.
 			RegisterLogFileCollectors( builder );
 			RegisterPlatformSpecificTypes( builder );
 			RegisterDummyTypes( builder );
@@ -580,75 +471,17 @@ namespace Eltador
 			       .As<ILogFileCollector>()
 			       .SingleInstance();
 
-			// The host-program collectors exist per OS. Windows gets the boot-error and standalone
-			// collectors; macOS gets the crash report parser. Code resolving one of these types
-			// directly fails on the other OS.
-			if (OperatingSystem.IsWindows())
+			// This fails the whole registration on any OS but Windows and macOS rather than leaving
+			// the log collection partly wired.
+			if (!OperatingSystem.IsWindows() && !OperatingSystem.IsMacOS())
 			{
-				builder.RegisterType<LegacyBootErrorLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<ArchicadWinPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<RevitWinPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<RhinoWinPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<SketchupWinPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<VectorworksWinPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<StandaloneHostLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-			}
-			else if (OperatingSystem.IsMacOS())
-			{
-				// The parser has no lifetime call, so each consumer gets its own instance. It is
-				// resolvable only on macOS.
-				builder.RegisterType<MacCrashReportParser>()
-				       .AsSelf();
-
-				builder.RegisterType<ArchicadMacPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<RhinoMacPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<SketchupMacPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-
-				builder.RegisterType<VectorworksMacPluginLogFileCollector>()
-				       .As<ILogFileCollector>()
-				       .SingleInstance();
-			}
-			else
-			{
-				// This fails the whole registration rather than leaving the log collection partly
-				// wired.
 				throw new PlatformNotSupportedException();
 			}
 		}
 
 		private static void RegisterPlatformSpecificTypes(this ContainerBuilder builder)
 		{
-			// IRegistryProvider and the Windows event log collector are registered only on
-			// Windows. On macOS, resolving IRegistryProvider fails, and the collector list lacks
-			// the event log.
+			// IRegistryProvider is registered only on Windows. On macOS, resolving it fails.
 			if (OperatingSystem.IsWindows())
 			{
 				builder.RegisterType<WindowsSystemInformationProvider>()
@@ -659,26 +492,14 @@ namespace Eltador
 				       .As<IRegistryProvider>()
 				       .SingleInstance();
 
-				builder.RegisterType<DeploymentSettingsWindowsProvider>()
-				       .As<IDeploymentSettingsProvider>()
-				       .SingleInstance();
-
 				builder.RegisterType<SafeWindowsClipboard>()
 				       .As<ISafeClipboard>()
-				       .SingleInstance();
-
-				builder.RegisterType<WindowsEventLogFileCollector>()
-				       .As<ILogFileCollector>()
 				       .SingleInstance();
 			}
 			else if (OperatingSystem.IsMacOS())
 			{
 				builder.RegisterType<MacOsSystemInformationProvider>()
 				       .As<ISystemInformationProvider>()
-				       .SingleInstance();
-
-				builder.RegisterType<DeploymentSettingsMacProvider>()
-				       .As<IDeploymentSettingsProvider>()
 				       .SingleInstance();
 
 				builder.RegisterType<SafeMacClipboard>()

@@ -3,7 +3,6 @@ using Autofac;
 using Eltador.Authentication;
 using Eltador.AvaloniaTheme;
 using Eltador.FileSystem;
-using Eltador.Gui.WindowManagement;
 using Eltador.Hmd;
 using Eltador.IO;
 using Eltador.Materials.Library;
@@ -29,7 +28,6 @@ namespace Eltador
             builder.RegisterType<HmdState>().As<IHmdState>().SingleInstance();
             builder.RegisterType<DeletionQueue>().As<IDeletionQueue>().SingleInstance();
             builder.RegisterType<HttpProvider>().As<IHttpProvider>().SingleInstance();
-            builder.RegisterType<HttpLoader>().As<IHttpLoader>().SingleInstance();
             builder.RegisterType<WorldInfoProvider>().As<IWorldInfoProvider>().SingleInstance();
             // Not a single instance: each resolution gets a fresh object.
             builder.RegisterType<ExportProgress>();
@@ -41,12 +39,8 @@ namespace Eltador
             builder.Register<Func<IProgressInfo>>(_ => () => new ProgressInfo());
             builder.RegisterType<MaterialEnvironment>().AsSelf();
             builder.RegisterType<ZipArchiveExtractor>().As<IZipArchiveExtractor>().AsSelf();
-            builder.RegisterType<TokenAuthenticateHttpProvider>().As<IAuthenticateHttpProvider>();
-            builder.RegisterType<HttpProviders>().As<IHttpProviders>();
             builder.RegisterType<UserDataProvider>().As<IUserDataProvider>();
-            builder.RegisterType<WindowStateStore>().SingleInstance();
             builder.RegisterType<ModifiableWorldTree>().As<IModifiableWorldTree>().SingleInstance();
-            builder.RegisterType<ModifiableMaterialsCollection>().As<IModifiableMaterialsCollection>().SingleInstance();
 
             // Only Windows and macOS have a clipboard implementation; loading this module on any
             // other platform throws, so the container cannot be built there.
