@@ -44,7 +44,7 @@ public interface IApplicationState : INotifyPropertyChanged
     /// A task that completes with a value indicating whether the mode could be entered:
     /// <c>true</c> upon success, <c>false</c> otherwise, as well as the current <see cref="EntitySelectionEventArgs"/>.
     /// </returns>
-    Task<(bool, EntitySelectionEventArgs)> TryEnterSelectionGuiModeAsync(GuiMode mode);
+    Task<(bool success, EntitySelectionEventArgs? entities)> TryEnterSelectionGuiModeAsync(GuiMode mode);
 
     /// <summary>
     /// Returns a value indicating whether the application is in a GUI mode from whose current state the specified other mode can be entered.
