@@ -1,4 +1,9 @@
+using Autofac;
+using Avalonia.Threading;
+using Eltador.Cad;
+using Eltador.Renderer;
 using Eltador.RendererApi;
+using Eltador.Stubs.Host;
 using Eltador.VideoRecording;
 using GlmSharp;
 using Xunit;
@@ -7,6 +12,22 @@ namespace Eltador.Common.Tests;
 
 public class VideoTests
 {
+    readonly InMemoryCadHost _host = new();
+    readonly StandInRenderer _renderer = new();
+    readonly IContainer _c;
+    readonly InMemoryCadDocument _doc;
+
+    /// <summary>The module's classes joined over the stand-ins; the running renderer shows a document.</summary>
+    public VideoTests()
+    {
+        _c = ViewTests.Join(_host, _renderer, new RecordingLogger());
+        _doc = _host.OpenDocument("d");
+        _c.Resolve<IRendererActiveDocumentObserver>();
+        _renderer.Start();
+        _host.ViewportContext = new(_doc, null);
+        Dispatcher.UIThread.RunJobs();
+    }
+
     [Fact]
     public void KeyframeWrapper_MapsUnsetToNullAndWritesThroughToRendererKeyframe()
     {
@@ -32,5 +53,47 @@ public class VideoTests
         properties.ShakyCam = true;
         var api = properties.GetRenderingApiVidepPathParams();
         Assert.Equal((60f, true, false), (api.TotalDuration, api.ShakyCam, api.EasingInOut));
+    }
+
+    [Fact]
+    public async Task VideoEditorMode_ShowsPathWhileEnabledAndLeavesKeyframeAndPreviewOnDisable()
+    {
+        var mode = _c.Resolve<VideoEditorModeState>();
+        var editor = _c.Resolve<StandInVideoEditor>();
+        editor.SetVideoPathVisibility(false);
+        editor.InsertNewKeyframeAt(new VideoPathKeyframe(), 0);
+        Assert.True(await mode.TrySetEnabledAsync(true));
+        Assert.True(editor.GetVideoPathVisibility());
+        editor.EnterKeyframeAt(0);
+        editor.StartPreviewAt(0);
+        Assert.True(await mode.TrySetEnabledAsync(false));
+        Assert.False(editor.GetVideoPathVisibility() || editor.IsPreviewing || editor.CheckHasEntereKeyframe());
+    }
+
+    [Fact]
+    public async Task VideoEditorMode_DisableWaitsForRunningVideoExport()
+    {
+        var mode = _c.Resolve<VideoEditorModeState>();
+        var capture = _c.Resolve<IApiCaptureState>();
+        await mode.TrySetEnabledAsync(true);
+        capture.Occupy(CaptureStates.CaptureVideo);
+        var disabling = mode.TrySetEnabledAsync(false);
+        Assert.False(disabling.IsCompleted);
+        capture.Release(CaptureStates.CaptureVideo);
+        Assert.True(await disabling);
+    }
+
+    [Fact]
+    public async Task VideoEditorMode_UnavailableInOrthographicProjectionAndResetWhenRendererStops()
+    {
+        var mode = _c.Resolve<VideoEditorModeState>();
+        Assert.True(await mode.TrySetEnabledAsync(true));
+        _renderer.Stop();
+        Assert.False(mode.IsEnabled);
+        var changed = false;
+        mode.PropertyChanged += (_, e) => changed |= e.PropertyName == nameof(mode.IsAvailable);
+        _c.Resolve<Eltador.EltadorSettings.ISettingsDataProvider>().CurrentSettingsData.SetValue<Eltador.EltadorSettings.Setting.ProjectionMode, BasicTypes.ProjectionModes>(BasicTypes.ProjectionModes.ORTHOGRAPHIC);
+        Assert.True(changed);
+        Assert.False(mode.IsAvailable);
     }
 }
