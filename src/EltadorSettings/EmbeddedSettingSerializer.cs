@@ -13,6 +13,12 @@ public class EmbeddedSettingSerializer : IEmbeddedDataSerializer<SettingsData>
 	public EmbeddedData<SettingsData> Deserialize(string jsonSerializedData) =>
 		JsonConvert.DeserializeObject<EmbeddedData<SettingsData>>(jsonSerializedData)!;
 
+	/// <summary>
+	/// Objects without a preset payload (other data of the same document, such as view data) are
+	/// refused, so the preset providers leave them out.
+	/// </summary>
 	public string ExtractEmbeddedName(string jsonSerializedData) =>
-		JObject.Parse(jsonSerializedData).Value<string>(nameof(EmbeddedData<SettingsData>.Name))!;
+		JObject.Parse(jsonSerializedData) is var json && json[nameof(EmbeddedData<SettingsData>.Payload)] is JObject
+			? json.Value<string>(nameof(EmbeddedData<SettingsData>.Name))!
+			: throw new InvalidDataException("The embedded object holds no preset.");
 }

@@ -166,6 +166,7 @@ public class ViewTests
         Assert.True(manager.TryGetLinkedSettingsName(_view, out var name) && manager.TryGetLinkedSettings(_view, out _));
         Assert.Equal("p", name);
         Assert.True(changes > 0);
+        Assert.DoesNotContain(_presets.AllPresets, p => p.Name == "v");
         await manager.SaveViewDataAsync(_doc, "v", null!, false, null!);
         Assert.False(manager.IsFavoriteView(_view) || manager.IsLinkedToSettings(_view) || manager.HasExplicitSunPosition(_view));
     }
