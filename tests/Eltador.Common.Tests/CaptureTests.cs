@@ -108,7 +108,7 @@ public class CaptureTests : TempDirTest
         captions.PropertyChanged += (_, _) => changes++;
         var plan = host.OpenDocument("Plan");
         host.ViewportContext = new(plan, null);
-        Dispatcher.UIThread.RunJobs();
+        Jobs.RunUntil(() => captions.Caption == "\u00A0- Plan");
         host.RenameDocument(plan, "Site");
         Assert.Equal(("\u00A0- Site", "Eltador\u00A0- Site"), (captions.Caption, captions.BrandedCaption));
         Current.SetValue<Setting.CustomWindowCaption, string>("Mine");

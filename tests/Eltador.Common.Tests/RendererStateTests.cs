@@ -1,12 +1,17 @@
-using System.Collections.Specialized;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Eltador.Assets;
 using Eltador.BasicTypes;
 using Eltador.Cad;
 using Eltador.Cad.Views;
+using Eltador.Commands;
 using Eltador.Hmd;
+using Eltador.License;
 using Eltador.Renderer;
+using Eltador.Renderer.Commands;
 using Eltador.Renderer.Input;
 using Eltador.RendererApi;
 using Eltador.RendererApi.DataModel;
@@ -28,6 +33,37 @@ sealed class TestViewExportManager : ObservableObject, IViewExportManager
     public bool IsCameraUpdateInProgress { get; set; }
     public Task ExportViewAsync(ICadView view) => throw new NotSupportedException();
     public Task<SetCameraResult> ExportViewAsyncAndAwaitCameraTransitionAsync(ICadView view) => throw new NotSupportedException();
+}
+
+/// <summary>Sets Avalonia's headless platform up once, so windows can open in tests.</summary>
+static class HeadlessUi
+{
+    static readonly Lazy<bool> Setup = new(() =>
+    {
+        if (Application.Current == null)
+            AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).SetupWithoutStarting();
+        return true;
+    });
+
+    public static void Ensure() => _ = Setup.Value;
+}
+
+static class Jobs
+{
+    /// <summary>Runs the UI jobs until done holds; other tests may run them on their threads meanwhile.</summary>
+    public static void RunUntil(Func<bool> done) => Assert.True(SpinWait.SpinUntil(() => { Dispatcher.UIThread.RunJobs(); return done(); }, 5000));
+}
+
+sealed class ThrowingCommand(Exception error) : Command
+{
+    public Exception Error { get; set; } = error;
+    public void Enable(bool enabled) => IsEnabled = enabled;
+    protected override void OnExecute() => throw Error;
+}
+
+sealed class ThrowingAsyncCommand(Exception error) : AsyncCommand
+{
+    protected override async Task OnExecuteAsync() { await Task.Yield(); throw error; }
 }
 
 public class RendererStateTests : TempDirTest
@@ -258,17 +294,17 @@ public class RendererStateTests : TempDirTest
         Assert.Empty(_r.EntityGroups[1]);
         Assert.True(world.TryGetPlaceholderModel(key with { ParametricOptions = "b" }, out _));
         world.RemovePlaceholderInstance(placeholder, 1, PlaceholderModelType.Unselectable);
-        Dispatcher.UIThread.RunJobs();
+        Jobs.RunUntil(() => _r.PlaceholderModels.Count == 0);
         Assert.False(world.TryGetPlaceholderModel(key with { ParametricOptions = "b" }, out _));
         Assert.Empty(_r.PlaceholderModels);
     }
 
     // Video paths
 
-    static void Activate(InMemoryCadHost host, InMemoryCadDocument document)
+    static void Activate(InMemoryCadHost host, VideoCaptureState state, InMemoryCadDocument document)
     {
         host.ViewportContext = new(document, null);
-        Dispatcher.UIThread.RunJobs();
+        Jobs.RunUntil(() => state.SourceDocument == document);
     }
 
     (InMemoryCadHost, StandInVideoEditor, VideoCaptureState) Video()
@@ -286,13 +322,13 @@ public class RendererStateTests : TempDirTest
     {
         var (host, editor, state) = Video();
         var (a, b) = (host.OpenDocument("a"), host.OpenDocument("b"));
-        Activate(host, a);
+        Activate(host, state, a);
         editor.InsertNewKeyframeAt(new VideoPathKeyframe(), 0);
         editor.InsertNewKeyframeAt(new VideoPathKeyframe(), 1);
         Assert.Equal((2, VideoPathState.Modified, true), (state.ActiveVideoPath!.KeyframeCount, state.ActiveVideoPath.State, state.HasValidPath));
-        Activate(host, b);
+        Activate(host, state, b);
         Assert.Equal((0, null), (editor.GetVideoPathkeyframeCount(), state.ActiveVideoPath));
-        Activate(host, a);
+        Activate(host, state, a);
         Assert.Equal(2, editor.GetVideoPathkeyframeCount());
 
         state.Start();
@@ -309,7 +345,7 @@ public class RendererStateTests : TempDirTest
     {
         var (host, editor, state) = Video();
         var a = host.OpenDocument("a");
-        Activate(host, a);
+        Activate(host, state, a);
         Assert.Throws<EndOfStreamException>(() => state.LoadVideoPath(a, [1, 2]));
         Assert.Empty(state.VideoPaths);
         editor.InsertNewKeyframeAt(new VideoPathKeyframe(), 0);
@@ -375,7 +411,7 @@ public class RendererStateTests : TempDirTest
         _r.Start();
         foreach (var press in new Action[] { () => _r.PressKey(KeyScancode.KeyLeftShift), () => _r.PressKey(KeyScancode.KeyB), () => _r.PressKey(KeyScancode.KeyB), () => _r.ReleaseKey(KeyScancode.KeyB) })
             press();
-        Dispatcher.UIThread.RunJobs();
+        Jobs.RunUntil(() => log.Count == 3);
         Assert.Equal(["down ShiftLeft Shift", "down B Shift", "up B"], log);
         hmd.IsEnabled = true;
         _r.PressKey(KeyScancode.KeyC);
@@ -408,5 +444,50 @@ public class RendererStateTests : TempDirTest
         map.IsMiniMapActive = hmd.IsEnabled = true;
         map.IsMiniMapActive = hmd.IsEnabled = true;
         Assert.Equal(["IsEnabled", "IsMiniMapActive"], names);
+    }
+
+    // UI commands
+
+    static List<Window> OpenedWindows()
+    {
+        HeadlessUi.Ensure();
+        var opened = new List<Window>();
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => { lock (opened) opened.Add(w); });
+        return opened;
+    }
+
+    static (string, string?) Dialog(Window w) => (w.Title!, ((TextBlock)((StackPanel)w.Content!).Children[0]).Text);
+
+    [Fact]
+    public void UiCommands_ShowTheNotStartedAndUnlicensedDialogs()
+    {
+        var opened = OpenedWindows();
+        var logger = new RecordingLogger();
+        new EltadorUiCommand<ThrowingCommand>(new Border(), new(new EltadorNotStartedException()), logger).Execute(null!);
+        new EltadorUiAsyncCommand<ThrowingAsyncCommand>(new Border(), new(new EltadorLicenseInvalidException("Expired.")), logger).Execute(null!);
+        Jobs.RunUntil(() => opened.Count == 2);
+        Assert.Equal([(Localization.Commands.Shared_EltadorNotStarted_Title, Localization.Commands.Shared_EltadorNotStarted_Body),
+            (Localization.Commands.Shared_Unlicensed_Title, string.Format(Localization.Commands.Shared_Unlicensed_Body, "Expired."))], opened.Select(Dialog));
+        Assert.Empty(logger.Messages);
+        opened.ForEach(w => w.Close());
+    }
+
+    [Fact]
+    public void UiCommand_LogsOtherErrorsIgnoresCancellationAndMirrorsState()
+    {
+        var opened = OpenedWindows();
+        var logger = new RecordingLogger();
+        var command = new ThrowingCommand(new OperationCanceledException());
+        var ui = new EltadorUiCommand<ThrowingCommand>(new Border(), command, logger);
+        var changed = 0;
+        ui.CanExecuteChanged += (_, _) => changed++;
+        ui.Execute(null!);
+        command.Error = new InvalidOperationException("Broken");
+        ui.Execute(null!);
+        command.Enable(false);
+        Jobs.RunUntil(() => changed == 1);
+        Assert.Equal((false, 1, "Broken"), (ui.CanExecute(null!), changed, Assert.Single(logger.Messages)));
+        Assert.Equal((Localization.Commands.Shared_GenericError_Title, "Broken"), Dialog(Assert.Single(opened)));
+        opened[0].Close();
     }
 }
