@@ -20,6 +20,7 @@ using Eltador.Screenshot;
 using Eltador.Stubs.Host;
 using Eltador.VideoRecording;
 using Eltador.ViewManagement;
+using Eltador.WorldTransfer;
 using GlmSharp;
 using Xunit;
 using static Eltador.RendererApi.EltadorAPI;
@@ -444,6 +445,27 @@ public class RendererStateTests : TempDirTest
         map.IsMiniMapActive = hmd.IsEnabled = true;
         map.IsMiniMapActive = hmd.IsEnabled = true;
         Assert.Equal(["IsEnabled", "IsMiniMapActive"], names);
+    }
+
+    // Sun, date and location
+
+    [Fact]
+    public void Sun_SentOnlyWhileLiveUpdatesAreOnUnlessForced()
+    {
+        var live = new LiveUpdatesState();
+        var sun = new SunSettingsUpdater(_r, live);
+        _r.Start();
+        sun.SendSunAndLocation(SunAndLocationSettings.Default);
+        sun.SendTimeData(new TimeData { year = 2020 });
+        Assert.Equal(EltadorResult.Error, _r.GetDate(out _));
+        sun.SendSunAndLocation(SunAndLocationSettings.Default, ignoreLiveUpdateState: true);
+        Assert.True(_r.GetDate(out var date) == EltadorResult.Success && date.year == 2017 && _r.Location!.Latitude == 12);
+
+        live.AreLiveUpdatesRequested = live.AreLiveUpdateChangesPossible = true;
+        sun.SendSunAndLocation(new() { Location = new() { NorthAngle = 90 }, ExplicitSun = new() { Altitude = 30 }, DateTime = new(2001, 1, 1) });
+        Assert.True(_r.ExplicitSun!.Altitude == 30 && _r.GetDate(out date) == 0 && date.year == 2017);
+        sun.SendSunAndLocation(new() { FullTimeData = new TimeData { year = 1999 }, Location = new() { Latitude = 1 } });
+        Assert.True(_r.GetDate(out date) == 0 && date.year == 1999 && _r.Location.NorthAngle == 90 && _r.ExplicitSun == null);
     }
 
     // UI commands
