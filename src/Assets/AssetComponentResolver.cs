@@ -4,69 +4,6 @@ using System.Security.Cryptography;
 
 namespace Eltador.Assets
 {
-  #region Interfaces
-
-  /// <summary>
-  /// Enables access to the asset feature implementations for the asset
-  /// source <see cref="AssetSourceType.REMOTE"/>.
-  /// </summary>
-  public interface IAssetComponentResolver
-  {
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetDefinitionQueryProvider"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetDefinitionQueryProvider"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetDefinitionLoader"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetDefinitionLoader"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetDefinitionLoader ResolveAssetDefinitionLoader(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetPackageLoader"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetPackageLoader"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetPackageLoader ResolveAssetPackageLoader(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetFileProvider"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetFileProvider"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetFileProvider ResolveAssetFileProvider(
-      AssetSourceType sourceType);
-  }
-
-  #endregion
-
   /// <summary>
   /// Enables access to the asset feature implementations for the asset
   /// source <see cref="AssetSourceType.REMOTE"/>.

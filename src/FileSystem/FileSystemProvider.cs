@@ -25,6 +25,7 @@ public sealed class FileSystemProvider : IFileSystemProvider
     public Stream OpenWrite(string path) => new FileStream(path, FileMode.Create, FileAccess.Write);
     public byte[] ReadAllBytes(string path) => File.ReadAllBytes(path);
     public string ReadAllText(string path) => File.ReadAllText(path);
+    public Task<string> ReadAllTextAsync(string path) => File.ReadAllTextAsync(path);
     public void WriteAllBytes(string path, byte[] bytes) => File.WriteAllBytes(path, bytes);
     public void WriteAllText(string path, string contents) => File.WriteAllText(path, contents);
     public Task WriteAllTextAsync(string path, string contents) => File.WriteAllTextAsync(path, contents);

@@ -25,6 +25,7 @@ public interface IFileSystemProvider
 
     byte[] ReadAllBytes(string path);
     string ReadAllText(string path);
+    Task<string> ReadAllTextAsync(string path);
     void WriteAllBytes(string path, byte[] bytes);
     void WriteAllText(string path, string contents);
     Task WriteAllTextAsync(string path, string contents);

@@ -1,5 +1,4 @@
 using Eltador.Assets;
-using Eltador.FileSystem.Watcher;
 
 namespace Eltador.Assets.Local;
 

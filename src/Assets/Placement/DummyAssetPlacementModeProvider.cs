@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Eltador.Core;
 
 namespace Eltador.Assets.Placement
 {
