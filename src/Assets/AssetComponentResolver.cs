@@ -6,7 +6,7 @@ namespace Eltador.Assets
 {
   /// <summary>
   /// Enables access to the asset feature implementations for the asset
-  /// source <see cref="AssetSourceType.REMOTE"/>.
+  /// source <see cref="AssetSourceType.LOCAL"/>: the components that read assets from disk.
   /// </summary>
   public class AssetComponentResolver : IAssetComponentResolver
   {
@@ -34,9 +34,8 @@ namespace Eltador.Assets
     /// source type is not supported.</exception>
     private void CheckAssetSourceType(AssetSourceType sourceType)
     {
-      // Only LOCAL is rejected. Every other AssetSourceType value passes and is served by the same
-      // factories.
-      if (sourceType == AssetSourceType.LOCAL)
+      // Only LOCAL is served; every other AssetSourceType value is rejected.
+      if (sourceType != AssetSourceType.LOCAL)
       {
         throw new NotImplementedException(
           "IAssetComponentResolver.Resolve methods should only be called with "
@@ -47,7 +46,7 @@ namespace Eltador.Assets
     public IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
       AssetSourceType sourceType)
     {
-      // The check runs before the factory, so for LOCAL the factory is never invoked.
+      // The check runs before the factory, so for a rejected source the factory is never invoked.
       CheckAssetSourceType(sourceType);
       return _assetDefinitionQueryProviderFactory();
     }

@@ -88,7 +88,7 @@ namespace Eltador.Assets
             // A known property returns false without consuming its value. The outer loop then
             // walks into that value, and any property names nested inside it are checked again
             // here.
-            if (AssetDefinitionProperties.Contains(reader.Value!))
+            if (AssetDefinitionProperties.Contains((string)reader.Value!))
             {
               return false;
             }

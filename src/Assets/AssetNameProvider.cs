@@ -36,9 +36,10 @@ public sealed class AssetNameProvider : IAssetNameProvider
     {
       foreach (var assetRefsBySource in assets.GroupBy(x => x.AssetSource))
       {
-        // LOCAL assets go through the query executor unless legacy offline assets are in use.
-        // Every other source is resolved through the definition loader.
-        if (assetRefsBySource.Key is AssetSourceType.LOCAL && !_assetLibrarySourceState.UseLegacyOfflineAssets)
+        // REMOTE (server) assets go through the query executor unless legacy offline assets are in
+        // use. LOCAL assets, and the offline copies of server assets, are read from disk through the
+        // definition loader.
+        if (assetRefsBySource.Key is Cad.Assets.AssetSourceType.REMOTE && !_assetLibrarySourceState.UseLegacyOfflineAssets)
         {
           var toQuery = assetRefsBySource.Select(i => i.Id);
           var queryResult = await _assetQueryExecutor.QueryAsync(null, null, null, toQuery, cancellationToken).ConfigureAwait(false);
@@ -61,7 +62,7 @@ public sealed class AssetNameProvider : IAssetNameProvider
         }
         else
         {
-          var assetDefinitionLoader = _assetComponentResolver.ResolveAssetDefinitionLoader(assetRefsBySource.Key);
+          var assetDefinitionLoader = _assetComponentResolver.ResolveAssetDefinitionLoader(AssetSourceType.LOCAL);
           foreach (var assetRef in assetRefsBySource)
           {
             // Definitions are loaded one at a time, in sequence.

@@ -4,13 +4,11 @@ using Autofac;
 using Eltador.AssetDeployment2.Dto.Assets;
 using Eltador.AssetDeployment2.Dto.Variants;
 using Eltador.Assets;
-using Eltador.AssetsModernApi.ContentProvider;
 using Eltador.EltadorSettings.Localization;
 using Eltador.FileSystem;
 using Eltador.Network;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ExtensionTypeService.Models;
 
 namespace Eltador.AssetsModernApi;
 

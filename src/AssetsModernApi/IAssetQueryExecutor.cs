@@ -1,8 +1,8 @@
 using System.Globalization;
-using AssetDownloader;
 using Eltador.AssetDeployment2.Dto.Assets;
 using Eltador.AssetDeployment2.Dto.Variants;
 using Eltador.Localization.Dto;
+using AssetQueryResult = Eltador.IPagedQueryResult<Eltador.AssetDeployment2.Dto.Assets.AssetResponse>;
 
 namespace Eltador.AssetsModernApi;
 
@@ -63,10 +63,10 @@ public interface IAssetQueryExecutor : ICategoryQueryExecutor
     /// <summary>
     /// Queries the list of asset tags by a collection of tag ids.
     /// </summary>
-    /// <param name="tagIds">The list of identifiers.</param>
+    /// <param name="tagIds">The list of identifiers; <c>null</c> for all tags.</param>
     /// <param name="cancellationToken">Cancellation token for the async API request.</param>
     /// <returns>A task that can be awaited to receive the matching tags.</returns>
-    Task<ICollection<AssetTag>> QueryTagsAsync(IEnumerable<Guid> tagIds, CancellationToken cancellationToken = default);
+    Task<ICollection<AssetTag>> QueryTagsAsync(IEnumerable<Guid>? tagIds = null, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Takes a <see cref="Localized{String}"/> reference about an API entity and returns its best user-facing display value.

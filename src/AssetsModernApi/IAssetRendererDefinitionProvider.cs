@@ -1,6 +1,7 @@
 using Eltador.AssetDeployment2.Dto.Assets;
 using Eltador.Assets;
 using Eltador.Cad.Assets;
+using AssetSourceType = Eltador.Assets.AssetSourceType;
 using Asset = Eltador.FileFormats.AssetFormat.Asset;
 
 namespace Eltador.AssetsModernApi;

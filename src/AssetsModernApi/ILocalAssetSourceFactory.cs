@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Eltador.AssetDeployment2.Dto.Assets;
+using AssetQueryResult = Eltador.IPagedQueryResult<Eltador.AssetDeployment2.Dto.Assets.AssetResponse>;
 
 namespace Eltador.AssetsModernApi;
 

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
-using AssetDownloader;
+using static Eltador.AssetsModernApi.AssetDownloader;
+using AssetQueryResult = Eltador.IPagedQueryResult<Eltador.AssetDeployment2.Dto.Assets.AssetResponse>;
 using Eltador.AssetDeployment2;
 using Eltador.AssetDeployment2.Dto.Assets;
 using Eltador.AssetDeployment2.Dto.Variants;

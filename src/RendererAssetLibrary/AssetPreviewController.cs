@@ -1,11 +1,9 @@
 using Eltador.AssetDeployment2;
-using Eltador.AssetDeployment2.Assets;
 using Eltador.Assets;
 using Eltador.Assets.Customization;
 using Eltador.AssetsModernApi;
 using Eltador.Cad.Assets;
 using Eltador.Cad.ExportedWorld;
-using Eltador.Core.Types;
 using Eltador.ExtensionMethods;
 using Eltador.FileFormats.AssetFormat.Serialization;
 using Eltador.Renderer;
@@ -14,6 +12,7 @@ using Eltador.WorldTransfer;
 using GlmSharp;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
+using AssetSourceType = Eltador.Assets.AssetSourceType;
 
 namespace Eltador.RendererAssetLibrary;
 
@@ -123,7 +122,7 @@ public class AssetPreviewController
         newInstance.Model.UsageCount--;
 
         if (newInstance.Model.UsageCount == 0)
-            _rendererAssetWorldState.RemoveModel(newInstance.Model);
+            _rendererAssetWorldState.RemoveModel((SentAssetModel)newInstance.Model);
 
         RendererInstanceId? result;
         if (oldInstanceData is PlaceholderInstanceData placeholder)
@@ -131,9 +130,8 @@ public class AssetPreviewController
             _rendererAssetWorldState.AddPlaceholderInstance(placeholder.Model, placeholder.InstanceId, placeholder.Transform, PlaceholderModelType.Selectable);
 
             // The placeholder model is unpinned only if no other remaining customisation preview
-            // still refers to it. The current entry is still in the dictionary at this point, so
-            // its own model always matches.
-            if (!_customisationPreviews.Values.Select(t => t.oldInstanceData).OfType<PlaceholderInstanceData>().Any(p => p.Model == placeholder.Model))
+            // still refers to it; the current entry, still in the dictionary, is left out.
+            if (!_customisationPreviews.Where(p => !p.Key.Equals(asset)).Select(p => p.Value.oldInstanceData).OfType<PlaceholderInstanceData>().Any(p => p.Model == placeholder.Model))
                 placeholder.Model.Unpin();
 
             result = new RendererInstanceId(placeholder.Model.Id, placeholder.InstanceId, SceneEntityType.Placeholder);
@@ -278,7 +276,7 @@ public class AssetPreviewController
 
                 if (!_rendererAssetWorldState.TryGetModel(assetModelKey, out var sentModel))
                 {
-                    var modelId = _eltadorViewIdManager.ModelIds.GetId();
+                    var modelId = (int)_eltadorViewIdManager.ModelIds.GetId();
 
                     var assetId = _assetRendererDataProvider.FindAssetId(assetModelKey) ?? assetModelKey.VariantId;
                     
@@ -311,7 +309,7 @@ public class AssetPreviewController
                     instanceData = new OriginalAssetModelInstance
                     {
                         Instance = originalInstance.data,
-                        Model = originalInstance.data.Model,
+                        Model = (SentAssetModel)originalInstance.data.Model,
                         Transform = assetPlacement
                     };
 
@@ -407,7 +405,7 @@ public class AssetPreviewController
         // When no instance id is given, a new one is taken from the model's id pool and written
         // back into instanceId. The returned SentModelInstance then carries the id that was
         // actually used.
-        var result = api.AddModelInstance(model.ModelId, instanceId ?? (instanceId = model.InstanceIds.GetId()).Value, ref modelInstanceParams);
+        var result = api.AddModelInstance(model.ModelId, instanceId ?? (instanceId = (int)model.InstanceIds.GetId()).Value, ref modelInstanceParams);
         if (result != EltadorResult.Ok)
             throw new EltadorRendererException(result, $"Failed to preview asset {model.VariantId}");
 

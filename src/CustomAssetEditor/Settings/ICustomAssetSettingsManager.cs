@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Eltador.FileSystem;
-using Eltador.Interface;
 using Newtonsoft.Json.Linq;
 
 namespace Eltador.CustomAssetEditor.Settings;
