@@ -9,7 +9,7 @@ using Eltador.RendererAssetLibrary;
 
 namespace Eltador.Stubs.Host;
 
-public class StandInRendererAssetInteractionController(IRendererAssetWorldState worldState, EltadorViewIdManager ids) : ObservableObject, IRendererAssetInteractionController
+public class StandInRendererAssetInteractionController(IEltadorInstance instance, IRendererAssetWorldState worldState, EltadorViewIdManager ids) : ObservableObject, IRendererAssetInteractionController
 {
     private readonly Dictionary<RendererInstanceId, IAssetOperation> _pending = new();
     private AssetInteractionTool _activeTool;
@@ -32,7 +32,11 @@ public class StandInRendererAssetInteractionController(IRendererAssetWorldState 
     {
         var key = (AssetModelKey)definition;
         if (!worldState.TryGetPlaceholderModel(key, out var model))
+        {
             worldState.AddPlaceholderModel(key, model = new PlaceholderModel(ids.PlaceholderIds.GetId(), definition.ToPlaceholderData()));
+            using var scope = instance.BeginApiScope();
+            if (scope.TryGetPlaceholderApi(out var api)) api.AddPlaceholderModel(model.Id, model.Data);
+        }
         var instanceId = ++_lastInstanceId;
         worldState.AddPlaceholderInstance(model!, instanceId, placeholderTransformation);
         var id = new RendererInstanceId(model!.Id, instanceId, SceneEntityType.Placeholder);

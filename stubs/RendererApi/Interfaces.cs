@@ -77,6 +77,7 @@ namespace Eltador.RendererApi
         EltadorResult GetPlaceholderTransformation(uint modelId, uint instanceId, out mat4 transformation);
         EltadorResult RemovePlaceholderInstance(uint modelId, uint instanceId);
         EltadorResult RemovePlaceholderModel(uint modelId);
+        EltadorResult AddPlaceholderModel(uint modelId, PlaceholderData data);
     }
 
     public interface IEltadorEntityGroupApi
