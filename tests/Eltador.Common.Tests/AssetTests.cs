@@ -316,11 +316,13 @@ public class AssetTests : AssetHostTest
         Service.Tags.Add(tag);
         Service.Categories.Add(new AssetCategory { Guid = Guid.NewGuid(), Name = LocalizedString.Of("en-US", "Seats") });
         var (a, b) = (AddServerAsset("Chair", variants: 2, tag: tag.Guid), AddServerAsset("Table", revision: 4));
+        b.ContentProviderGuid = Guid.NewGuid();
+        Service.ContentProviders.Add((b.ContentProviderGuid.Value, 1, new Uri(Service.Publish("logo", [9]))));
         var progress = new List<(int, int)>();
         var result = await R<AssetDownloader>().DownloadAllAssetsAsync(P("mirror"), new SyncProgress(progress.Add));
         Assert.Equal(new[] { a.Guid, b.Guid }.Order(), result.LoadedAssetIds.Order());
         Assert.Equal((2, 2), progress.Last());
-        Assert.True(File.Exists(P("mirror", "RendererData", $"{b.Guid}.zip")));
+        Assert.True(File.Exists(P("mirror", "RendererData", $"{b.Guid}.zip")) && File.Exists(P("mirror", "ContentProviders", b.ContentProviderGuid.ToString()!)));
         Settings.SetValue<OfflineAssetsDirectory, string>(P("mirror"));
         var source = R<ILocalAssetSourceFactory>().FromOfflineAssets();
         Assert.Equal((2, "red", "Seats"), (source.Assets.Count, source.Tags.Single().Name[CultureInfo.GetCultureInfo("en-US")], source.Categories.Single().Name["en-US"]));
@@ -367,6 +369,20 @@ public class AssetTests : AssetHostTest
         Assert.Equal(5, (await executor.QueryAllAssetsAsync()).Count);
         R<IOfflineAssetMemoryCache>().Invalidate();
         Assert.Equal(6, (await executor.QueryAllAssetsAsync()).Count);
+    }
+
+    [Fact]
+    public async Task RendererData_CachesServerPackagesAndMapsVariantsToAssets()
+    {
+        var asset = AddServerAsset("Lamp", variants: 2);
+        var (v0, v1, unknown) = (asset.Variants.First().Guid, asset.Variants.Last().Guid, Guid.NewGuid());
+        var provider = R<IAssetRendererDataProvider>();
+        var result = await provider.DownloadAssetsToCacheAsync([v0, v1, unknown]);
+        Assert.Equal((asset.Guid, asset.Guid, unknown), (result.Succeeded[v0], result.Succeeded[v1], result.Failed.Single()));
+        var key = new AssetModelKey(v1, AssetSourceType.REMOTE, null);
+        Assert.Equal(asset.Guid, provider.FindAssetId(key));
+        Assert.Equal(["wood"], R<IAssetRendererDefinitionProvider>().GetAssetRendererDefinition(asset.Guid, AssetSourceType.REMOTE).Materials);
+        Assert.True(File.Exists(provider.GetPathToCachedAssetRendererData(key)));
     }
 
     sealed class SyncProgress(Action<(int, int)> report) : IProgress<(int Completed, int Total)>
