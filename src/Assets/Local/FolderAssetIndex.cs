@@ -136,11 +136,9 @@ public abstract class FolderAssetIndex : IAssetIndex
 
     private void OnDefinitionChanged(string file)
     {
+        // A file still being written does not parse yet; its next change event reads it again.
         if (TryReadHead(file) is not { } entry)
-        {
-            Interlocked.Increment(ref _errorCount);
             return;
-        }
         lock (_sync)
         {
             if (_entries is not null) _entries[entry.Id] = (file, entry.Head);
