@@ -321,7 +321,7 @@ public class AssetTests : AssetHostTest
         var progress = new List<(int, int)>();
         var result = await R<AssetDownloader>().DownloadAllAssetsAsync(P("mirror"), new SyncProgress(progress.Add));
         Assert.Equal(new[] { a.Guid, b.Guid }.Order(), result.LoadedAssetIds.Order());
-        Assert.Equal((2, 2), progress.Last());
+        Assert.Equal((2, 2), progress.Max());
         Assert.True(File.Exists(P("mirror", "RendererData", $"{b.Guid}.zip")) && File.Exists(P("mirror", "ContentProviders", b.ContentProviderGuid.ToString()!)));
         Settings.SetValue<OfflineAssetsDirectory, string>(P("mirror"));
         var source = R<ILocalAssetSourceFactory>().FromOfflineAssets();
@@ -387,6 +387,6 @@ public class AssetTests : AssetHostTest
 
     sealed class SyncProgress(Action<(int, int)> report) : IProgress<(int Completed, int Total)>
     {
-        public void Report((int Completed, int Total) value) => report(value);
+        public void Report((int Completed, int Total) value) { lock (this) report(value); }
     }
 }
