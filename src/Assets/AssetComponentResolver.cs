@@ -4,72 +4,9 @@ using System.Security.Cryptography;
 
 namespace Eltador.Assets
 {
-  #region Interfaces
-
   /// <summary>
   /// Enables access to the asset feature implementations for the asset
-  /// source <see cref="AssetSourceType.REMOTE"/>.
-  /// </summary>
-  public interface IAssetComponentResolver
-  {
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetDefinitionQueryProvider"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetDefinitionQueryProvider"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetDefinitionLoader"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetDefinitionLoader"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetDefinitionLoader ResolveAssetDefinitionLoader(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetPackageLoader"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetPackageLoader"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetPackageLoader ResolveAssetPackageLoader(
-      AssetSourceType sourceType);
-
-    /// <summary>
-    /// Gets an instance of an implementation of the
-    /// <see cref="IAssetFileProvider"/> interface. Which
-    /// implementation to use is determined by the requested source type.
-    /// </summary>
-    /// <param name="sourceType">The asset source type.</param>
-    /// <returns>The <see cref="IAssetFileProvider"/> instance
-    /// for the given source type. The implementation is the implementation
-    /// of the asset system which supports offline, online and engine
-    /// assets.</returns>
-    IAssetFileProvider ResolveAssetFileProvider(
-      AssetSourceType sourceType);
-  }
-
-  #endregion
-
-  /// <summary>
-  /// Enables access to the asset feature implementations for the asset
-  /// source <see cref="AssetSourceType.REMOTE"/>.
+  /// source <see cref="AssetSourceType.LOCAL"/>: the components that read assets from disk.
   /// </summary>
   public class AssetComponentResolver : IAssetComponentResolver
   {
@@ -97,9 +34,8 @@ namespace Eltador.Assets
     /// source type is not supported.</exception>
     private void CheckAssetSourceType(AssetSourceType sourceType)
     {
-      // Only LOCAL is rejected. Every other AssetSourceType value passes and is served by the same
-      // factories.
-      if (sourceType == AssetSourceType.LOCAL)
+      // Only LOCAL is served; every other AssetSourceType value is rejected.
+      if (sourceType != AssetSourceType.LOCAL)
       {
         throw new NotImplementedException(
           "IAssetComponentResolver.Resolve methods should only be called with "
@@ -110,7 +46,7 @@ namespace Eltador.Assets
     public IAssetDefinitionQueryProvider ResolveAssetDefinitionQueryProvider(
       AssetSourceType sourceType)
     {
-      // The check runs before the factory, so for LOCAL the factory is never invoked.
+      // The check runs before the factory, so for a rejected source the factory is never invoked.
       CheckAssetSourceType(sourceType);
       return _assetDefinitionQueryProviderFactory();
     }
