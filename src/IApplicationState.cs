@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Eltador.Notifications;
 using Eltador.Renderer;
 
 namespace Eltador;
