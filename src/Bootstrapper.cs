@@ -448,10 +448,6 @@ namespace Eltador
 			       .As<ILiveUpdatesState>()
 			       .SingleInstance();
 
-			builder.RegisterType<ModifiableWorldTree>()
-			       .As<IModifiableWorldTree>()
-			       .SingleInstance();
-
 			builder.RegisterType<ThumbnailCreator>().SingleInstance();
 			builder.RegisterType<CustomAssetEditorController>().SingleInstance();
 

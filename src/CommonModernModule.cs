@@ -40,7 +40,6 @@ namespace Eltador
             builder.RegisterType<MaterialEnvironment>().AsSelf();
             builder.RegisterType<ZipArchiveExtractor>().As<IZipArchiveExtractor>().AsSelf();
             builder.RegisterType<UserDataProvider>().As<IUserDataProvider>();
-            builder.RegisterType<ModifiableWorldTree>().As<IModifiableWorldTree>().SingleInstance();
 
             // Only Windows and macOS have a clipboard implementation; loading this module on any
             // other platform throws, so the container cannot be built there.
