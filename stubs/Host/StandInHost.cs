@@ -63,6 +63,9 @@ public sealed class StandInHost : IDisposable
 
 		configure?.Invoke(builder);
 		var container = builder.Build();
+		// The CAD program reports its active viewport; the loading program hands it to the module.
+		var contexts = container.Resolve<ViewportContextProvider>();
+		Cad.ViewportContextChanged += (_, _) => contexts.Context = Cad.ViewportContext!;
 		// Constructing the links is what links the source state to the controllers.
 		container.Resolve<AssetLibrarySourceState.LinkToRendererAssetInteractionController>();
 		container.Resolve<AssetLibrarySourceState.LinkToAssetPlacementController>();

@@ -2,7 +2,18 @@ using Xunit;
 using Autofac;
 using Autofac.Core;
 using Autofac.Core.Lifetime;
+using Avalonia.Threading;
 using Eltador.AssetsModernApi;
+using Eltador.Bim;
+using Eltador.Cad;
+using Eltador.Collaboration;
+using Eltador.Renderer;
+using Eltador.RendererApi;
+using Eltador.RendererAssetLibrary;
+using Eltador.SiteContext;
+using Eltador.VideoRecording;
+using Eltador.ViewManagement;
+using Eltador.WorldTransfer;
 using Eltador.Stubs.Host;
 
 namespace Eltador.Common.Tests;
@@ -37,5 +48,94 @@ public class StartTests : TempDirTest
         Assert.Empty(failures);
         Assert.Same(container.Resolve<IAssetQueryExecutor>(), container.Resolve<ICategoryQueryExecutor>());
         Assert.Same(container.Resolve<IAssetQueryExecutor>(), container.Resolve<IOfflineAssetMemoryCache>());
+    }
+
+    static readonly (GuiMode Mode, Type State)[] Modes =
+    [
+        (GuiMode.Bim, typeof(BimModeState)), (GuiMode.Collaboration, typeof(CollaborationModeState)),
+        (GuiMode.VideoEditor, typeof(VideoEditorModeState)), (GuiMode.ViewManagement, typeof(ViewManagementModeState)),
+        (GuiMode.AssetLibrary, typeof(AssetLibraryModeState)), (GuiMode.SiteContext, typeof(SiteContextModeState)),
+    ];
+
+    InMemoryCadDocument? _document;
+
+    (IContainer, IApplicationState) Started()
+    {
+        var container = Build();
+        var app = container.Resolve<IApplicationState>();
+        _host.Renderer.Start();
+        _host.Cad.ViewportContext = new(_document = _host.Cad.OpenDocument("d"), null);
+        Dispatcher.UIThread.RunJobs();
+        return (container, app);
+    }
+
+    [Fact]
+    public async Task Enters_each_mode_with_the_previous_one_disabled_first()
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        IApplicationModeState? previous = null;
+        app.GuiModeChanging += (_, e) => Assert.False(previous?.IsEnabled ?? false, $"{e.OldMode} still on");
+        foreach (var (mode, type) in Modes)
+        {
+            var state = (IApplicationModeState)container.Resolve(type);
+            Assert.True(await app.TryEnterGuiModeAsync(mode), mode.ToString());
+            Assert.Equal((mode, true), (app.GuiMode, state.IsEnabled));
+            previous = state;
+        }
+        Assert.True(await app.TryEnterGuiModeAsync(GuiMode.Default));
+        Assert.Equal((GuiMode.Default, false), (app.GuiMode, previous!.IsEnabled));
+    }
+
+    [Fact]
+    public async Task A_veto_keeps_the_old_mode_enabled()
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        await app.TryEnterGuiModeAsync(GuiMode.Bim);
+        app.GuiModeChanging += (_, e) => e.AddShouldCancelTask(Task.FromResult(true));
+        Assert.False(await app.TryEnterGuiModeAsync(GuiMode.ViewManagement));
+        Assert.Equal((GuiMode.Bim, true, false), (app.GuiMode, container.Resolve<BimModeState>().IsEnabled, container.Resolve<ViewManagementModeState>().IsEnabled));
+    }
+
+    [Fact]
+    public async Task Availability_changes_are_reported_and_a_closed_document_resets_to_default()
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        var changed = new List<GuiMode>();
+        app.GuiModeAvailabilityChanged += (_, e) => changed.Add(e.Mode);
+        container.Resolve<SiteContextState>().IsImporting = true;
+        Assert.Contains(GuiMode.SiteContext, changed);
+        Assert.False(app.CanEnterGuiMode(GuiMode.SiteContext));
+
+        await app.TryEnterGuiModeAsync(GuiMode.ViewManagement);
+        _host.Cad.CloseDocument(_document!);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(GuiMode.Default, app.GuiMode);
+    }
+
+    [Theory]
+    [InlineData(GuiMode.AssetLibrary, GuiMode.Default)]
+    [InlineData(GuiMode.ViewManagement, GuiMode.ViewManagement)]
+    public async Task Live_updates_blocked_by_the_cad_reset_only_the_asset_library_mode(GuiMode mode, GuiMode after)
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        Assert.True(await app.TryEnterGuiModeAsync(mode));
+        ((LiveUpdatesState)container.Resolve<ILiveUpdatesState>()).AreLiveUpdatesBlockedByCad = true;
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(after, app.GuiMode);
+    }
+
+    [Fact]
+    public async Task The_selection_mode_is_entered_with_the_last_selection()
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        _host.Renderer.RaiseEntitySelectionStatusChange(3, 4, default, SelectionStatusChange.Select, default);
+        var (success, entities) = await app.TryEnterSelectionGuiModeAsync(GuiMode.Bim);
+        Assert.Equal((true, GuiMode.Bim), (success, app.GuiMode));
+        Assert.NotNull(entities);
     }
 }
