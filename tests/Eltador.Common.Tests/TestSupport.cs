@@ -1,5 +1,8 @@
 using Eltador.FileSystem;
 
+// Dispatcher.UIThread is one queue for the whole process: test classes that run its jobs must not run at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Eltador.Common.Tests;
 
 /// <summary>A fresh temporary folder per test, deleted afterwards.</summary>
