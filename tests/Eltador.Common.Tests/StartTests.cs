@@ -138,4 +138,19 @@ public class StartTests : TempDirTest
         Assert.Equal((true, GuiMode.Bim), (success, app.GuiMode));
         Assert.NotNull(entities);
     }
+
+    [Fact]
+    public void The_example_runs_to_its_end()
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            var exitCode = System.Reflection.Assembly.Load("Eltador.Example").EntryPoint!.Invoke(null, [Array.Empty<string>()]);
+            Assert.Equal(0, exitCode);
+        }
+        finally { Console.SetOut(console); }
+        Assert.Contains("Enter ViewManagement: done", output.ToString());
+    }
 }
