@@ -10,23 +10,24 @@ using Xunit;
 
 namespace Eltador.Common.Tests;
 
-public class VideoTests
+public class VideoTests : IDisposable
 {
-    readonly InMemoryCadHost _host = new();
-    readonly StandInRenderer _renderer = new();
+    readonly StandInHost _stand = new();
     readonly IContainer _c;
     readonly InMemoryCadDocument _doc;
 
     /// <summary>The module's classes joined over the stand-ins; the running renderer shows a document.</summary>
     public VideoTests()
     {
-        _c = ViewTests.Join(_host, _renderer, new RecordingLogger());
-        _doc = _host.OpenDocument("d");
+        _c = ViewTests.Join(_stand, new RecordingLogger());
+        _doc = _stand.Cad.OpenDocument("d");
         _c.Resolve<IRendererActiveDocumentObserver>();
-        _renderer.Start();
-        _host.ViewportContext = new(_doc, null);
+        _stand.Renderer.Start();
+        _stand.Cad.ViewportContext = new(_doc, null);
         Dispatcher.UIThread.RunJobs();
     }
+
+    public void Dispose() => _stand.Dispose();
 
     [Fact]
     public void KeyframeWrapper_MapsUnsetToNullAndWritesThroughToRendererKeyframe()
@@ -88,7 +89,7 @@ public class VideoTests
     {
         var mode = _c.Resolve<VideoEditorModeState>();
         Assert.True(await mode.TrySetEnabledAsync(true));
-        _renderer.Stop();
+        _stand.Renderer.Stop();
         Assert.False(mode.IsEnabled);
         var changed = false;
         mode.PropertyChanged += (_, e) => changed |= e.PropertyName == nameof(mode.IsAvailable);

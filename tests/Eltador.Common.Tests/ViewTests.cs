@@ -5,25 +5,24 @@ using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
-using Eltador.FileSystem;
-using Eltador.Hmd;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.Stubs.Host;
-using Eltador.VideoRecording;
 using Eltador.ViewManagement;
-using Eltador.WorldTransfer;
 using Xunit;
 using CadSun = Eltador.Cad.Views.ExplicitSunPosition;
 using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Common.Tests;
 
-public class ViewTests
+public class ViewTests : IDisposable
 {
-    readonly StandInRenderer _renderer = new();
-    readonly InMemoryCadHost _host = new();
+    readonly StandInHost _stand = new();
     readonly RecordingLogger _log = new();
+    StandInRenderer _renderer => _stand.Renderer;
+    InMemoryCadHost _host => _stand.Cad;
+
+    public void Dispose() => _stand.Dispose();
 
     SunPosition SendAndReadBack(SunPosition sun)
     {
@@ -36,47 +35,25 @@ public class ViewTests
     InMemoryCadDocument _doc = null!;
     InMemoryCadView _view = null!;
     VisualSettingsManager _presets = null!;
-    EmbeddedEltadorViewsProviderFactory _viewsFactory = null!;
+    IEmbeddedEltadorViewsProviderFactory _viewsFactory = null!;
     IContainer _c = null!;
 
-    /// <summary>
-    /// The module's classes joined as the program joins them, over the stand-in host and renderer; the renderer runs and
-    /// shows a document with view "v" and preset "p".
-    /// </summary>
-    internal static IContainer Join(InMemoryCadHost host, StandInRenderer renderer, ILogger log)
+    /// <summary>The module's container as the stand-in host builds it, with test folders and logger.</summary>
+    internal static IContainer Join(StandInHost stand, ILogger log) => stand.Build(b =>
     {
-        var b = new ContainerBuilder();
-        b.RegisterInstance(host).AsImplementedInterfaces();
-        b.RegisterInstance(renderer).AsImplementedInterfaces();
-        b.RegisterInstance(log);
         b.RegisterInstance(new TestDirectories("/none")).As<IApplicationDirectories>();
-        b.RegisterInstance(new StandInVideoEditor(renderer)).AsSelf().As<IVideoEditor>();
-        foreach (var type in new[]
-        {
-            typeof(FileSystemProvider), typeof(ViewportContextProvider), typeof(RendererActiveDocumentObserver), typeof(SettingsDataProvider),
-            typeof(SettingsImporterExporter), typeof(EmbeddedSettingSerializer), typeof(EmbeddedSettingsProviderFactory), typeof(VisualSettingsManager),
-            typeof(RendererSettingsSetter), typeof(EmbeddedEltadorViewsSerializer), typeof(EltadorViewsSerializer), typeof(TypeNameResolver),
-            typeof(DummyExternalTypeRepositoryProvider), typeof(EmbeddedEltadorViewsProviderFactory), typeof(EltadorViewDataManager),
-            typeof(ExportedViewProvider), typeof(ViewExportHelper), typeof(ViewExportManager), typeof(SunSettingsUpdater), typeof(LiveUpdatesState),
-            typeof(RendererCameraSetter), typeof(RendererCameraObserver), typeof(NavigationState), typeof(EltadorCameraProjectionState),
-            typeof(CameraSyncState), typeof(HmdState), typeof(ScreenshotCaptureState), typeof(ApiCaptureState), typeof(StandInShutdownManager),
-            typeof(VideoCaptureState), typeof(ViewManagementModeState), typeof(VideoEditorModeState)
-        })
-            b.RegisterType(type).AsSelf().AsImplementedInterfaces().SingleInstance();
-        var c = b.Build();
-        var contexts = c.Resolve<ViewportContextProvider>();
-        host.ViewportContextChanged += (_, _) => contexts.Context = host.ViewportContext!;
-        return c;
-    }
+        b.RegisterInstance(log).As<ILogger>();
+    });
 
-    async Task<EltadorViewDataManager> Manager()
+    /// <summary>The running renderer shows a document with view "v" and preset "p".</summary>
+    async Task<IEltadorViewDataManager> Manager()
     {
-        _c = Join(_host, _renderer, _log);
+        _c = Join(_stand, _log);
         _doc = _host.OpenDocument("d");
         _view = _host.AddView(_doc, "v");
         _presets = _c.Resolve<VisualSettingsManager>();
-        _viewsFactory = _c.Resolve<EmbeddedEltadorViewsProviderFactory>();
-        var manager = _c.Resolve<EltadorViewDataManager>();
+        _viewsFactory = _c.Resolve<IEmbeddedEltadorViewsProviderFactory>();
+        var manager = _c.Resolve<IEltadorViewDataManager>();
         _renderer.Start();
         _host.ViewportContext = new(_doc, null);
         Dispatcher.UIThread.RunJobs();
