@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Eltador.Common.Tests;
 
-public class VideoTests : IDisposable
+public class VideoTests : TempDirTest, IDisposable
 {
     readonly StandInHost _stand = new();
     readonly IContainer _c;
@@ -19,7 +19,7 @@ public class VideoTests : IDisposable
     /// <summary>The module's classes joined over the stand-ins; the running renderer shows a document.</summary>
     public VideoTests()
     {
-        _c = ViewTests.Join(_stand, new RecordingLogger());
+        _c = ViewTests.Join(_stand, new RecordingLogger(), Dir);
         _doc = _stand.Cad.OpenDocument("d");
         _c.Resolve<IRendererActiveDocumentObserver>();
         _stand.Renderer.Start();
@@ -27,7 +27,11 @@ public class VideoTests : IDisposable
         Dispatcher.UIThread.RunJobs();
     }
 
-    public void Dispose() => _stand.Dispose();
+    public new void Dispose()
+    {
+        _stand.Dispose();
+        base.Dispose();
+    }
 
     [Fact]
     public void KeyframeWrapper_MapsUnsetToNullAndWritesThroughToRendererKeyframe()
@@ -96,5 +100,50 @@ public class VideoTests : IDisposable
         _c.Resolve<Eltador.EltadorSettings.ISettingsDataProvider>().CurrentSettingsData.SetValue<Eltador.EltadorSettings.Setting.ProjectionMode, BasicTypes.ProjectionModes>(BasicTypes.ProjectionModes.ORTHOGRAPHIC);
         Assert.True(changed);
         Assert.False(mode.IsAvailable);
+    }
+
+    [Fact]
+    public async Task VideoPathFile_SavedAndLoadedBackInVideoEditorMode()
+    {
+        var editor = _c.Resolve<StandInVideoEditor>();
+        var files = _c.Resolve<VideoPathFileManager>();
+        editor.InsertNewKeyframeAt(new VideoPathKeyframe(), 0);
+        editor.InsertNewKeyframeAt(new VideoPathKeyframe { FieldOfView = 0.5f }, 1);
+        files.SavePath(_doc, P("path.xml"));
+        Assert.Equal((VideoPathState.Clean, P("path.xml")), (_c.Resolve<VideoCaptureState>().VideoPaths[_doc].State, files.LastUsedFilePath));
+        editor.ClearVideoPath();
+        Assert.True(await _c.Resolve<IApplicationState>().TryEnterGuiModeAsync(GuiMode.VideoEditor));
+        files.LoadPath(_doc, P("path.xml"));
+        Assert.Equal(0.5f, editor.GetVideoPathkeyframeAt(1).FieldOfView);
+    }
+
+    [Fact]
+    public async Task VideoPathFile_MessagesForNoPathWrongModeAndInvalidFile()
+    {
+        var files = _c.Resolve<VideoPathFileManager>();
+        Assert.Equal("There is no video path to save.", Assert.Throws<InvalidOperationException>(() => files.SavePath(_doc, P("a.xml"))).Message);
+        File.WriteAllText(P("bad.xml"), "not a path");
+        Assert.Equal("Load video path is not possible right now.", Assert.Throws<InvalidOperationException>(() => files.LoadPath(_doc, P("bad.xml"))).Message);
+        await _c.Resolve<IApplicationState>().TryEnterGuiModeAsync(GuiMode.VideoEditor);
+        Assert.Equal("bad.xml does not hold a valid video path.", Assert.Throws<InvalidOperationException>(() => files.LoadPath(_doc, P("bad.xml"))).Message);
+        Assert.False(_c.Resolve<VideoCaptureState>().VideoPaths.ContainsKey(_doc));
+    }
+
+    [Fact]
+    public async Task Gridlines_ShownOnlyInVideoEditorModeWhileRendererRuns()
+    {
+        var editor = _c.Resolve<StandInVideoEditor>();
+        var gridlines = _c.Resolve<VideoEditorGridlineManager>();
+        var app = _c.Resolve<IApplicationState>();
+        gridlines.ShowGridlines = true;
+        Assert.False(editor.GridlinesVisible);
+        await app.TryEnterGuiModeAsync(GuiMode.VideoEditor);
+        Assert.True(editor.GridlinesVisible);
+        await app.TryEnterGuiModeAsync(GuiMode.Default);
+        Assert.False(editor.GridlinesVisible);
+        await app.TryEnterGuiModeAsync(GuiMode.VideoEditor);
+        _stand.Renderer.Stop();
+        gridlines.ShowGridlines = false;
+        Assert.True(editor.GridlinesVisible);
     }
 }

@@ -39,9 +39,9 @@ public class ViewTests : IDisposable
     IContainer _c = null!;
 
     /// <summary>The module's container as the stand-in host builds it, with test folders and logger.</summary>
-    internal static IContainer Join(StandInHost stand, ILogger log) => stand.Build(b =>
+    internal static IContainer Join(StandInHost stand, ILogger log, string root = "/none") => stand.Build(b =>
     {
-        b.RegisterInstance(new TestDirectories("/none")).As<IApplicationDirectories>();
+        b.RegisterInstance(new TestDirectories(root)).As<IApplicationDirectories>();
         b.RegisterInstance(log).As<ILogger>();
     });
 
