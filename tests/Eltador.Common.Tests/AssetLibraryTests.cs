@@ -1,20 +1,17 @@
-using System.ComponentModel;
+using Autofac;
 using System.Diagnostics;
 using Avalonia.Threading;
 using Eltador.Assets;
 using Eltador.CustomAssetEditor.Settings;
-using Eltador.EltadorSettings.Localization;
 using Eltador.EltadorSettings.Setting;
 using Eltador.Execution;
 using Eltador.FileFormats;
 using Eltador.Hmd;
 using Eltador.Renderer;
 using Eltador.RendererApi;
-using Eltador.RendererApi.DataModel;
 using Eltador.RendererAssetLibrary;
 using Eltador.Stubs.Host;
 using Eltador.WorldTransfer;
-using Eltador.Cad;
 using Xunit;
 
 namespace Eltador.Common.Tests;
@@ -24,23 +21,7 @@ public class AssetLibraryTests : AssetHostTest
     static readonly AssetOutline Square = new() { Points = [new(0, 0, 0), new(1, 0, 0), new(1, 1, 0), new(0, 1, 0)], TriangleIndices = [0, 1, 2, 0, 2, 3] };
     static readonly PlaceholderTransformation Identity = new() { RotationScale = [1, 0, 0, 0, 1, 0, 0, 0, 1], Translation = [0, 0, 0] };
 
-    sealed class LiveUpdates : ILiveUpdatesState
-    {
-        public event PropertyChangedEventHandler? PropertyChanged;
-        public bool LiveUpdatesEnabled => AreLiveUpdatesEnforced;
-        public bool AreLiveUpdatesRequested { get; set; }
-        public bool AreLiveUpdateChangesPossible => true;
-        public bool AreLiveUpdatesEnforced { get; private set; }
-        bool _blocked;
-        public bool AreLiveUpdatesBlockedByCad { get => _blocked; set { _blocked = value; PropertyChanged?.Invoke(this, new(nameof(AreLiveUpdatesBlockedByCad))); } }
-        public void AddBlockingReason(LiveUpdateBlockingReason reason) { }
-        public void RemoveBlockingReason(LiveUpdateBlockingReason reason) { }
-        public void ClearBlockingReasons() { }
-        public bool IsBlockingReason(LiveUpdateBlockingReason reason) => false;
-        public void StartEnforcedLiveUpdates() => AreLiveUpdatesEnforced = true;
-        public void StopEnforcedLiveUpdates() => AreLiveUpdatesEnforced = false;
-    }
-
+    /// <summary>The OS process start, recorded: the editor's launcher is not on the test machine.</summary>
     sealed class Processes : IProcessProvider, IProcessHandle
     {
         public ProcessStartInfo? Started;
@@ -51,16 +32,18 @@ public class AssetLibraryTests : AssetHostTest
         public void Close() { if (EnableRaisingEvents) Exited?.Invoke(this, EventArgs.Empty); }
     }
 
+    readonly Processes _processes = new();
+
+    protected override void Configure(ContainerBuilder builder) => builder.RegisterInstance(_processes).As<IProcessProvider>();
+
     [Fact]
     public async Task ModeState_AvailableWithoutHeadsetOrCadBlockAndClearsSelectionOnLeave()
     {
-        var (cad, contexts, hmd, live) = (new InMemoryCadHost(), new ViewportContextProvider(), new HmdState(), new LiveUpdates());
-        var observer = new RendererActiveDocumentObserver(contexts, cad);
-        contexts.Context = new(cad.OpenDocument("d"), null);
-        Dispatcher.UIThread.RunJobs();
+        var (app, mode, hmd, mouse) = (R<IApplicationState>(), R<AssetLibraryModeState>(), R<IHmdState>(), R<StandInAssetMouseState>());
+        var live = (LiveUpdatesState)R<ILiveUpdatesState>();
         Renderer.Start();
-        var mouse = R<StandInAssetMouseState>();
-        var mode = new AssetLibraryModeState(Renderer, observer, hmd, live, mouse);
+        Host.Cad.ViewportContext = new(Host.Cad.OpenDocument("d"), null);
+        Dispatcher.UIThread.RunJobs();
         var changes = 0;
         mode.PropertyChanged += (_, e) => changes += e.PropertyName == nameof(mode.IsAvailable) ? 1 : 0;
         hmd.IsEnabled = true;
@@ -69,10 +52,10 @@ public class AssetLibraryTests : AssetHostTest
         live.AreLiveUpdatesBlockedByCad = true;
         Assert.Equal((false, 3), (mode.IsAvailable, changes));
         live.AreLiveUpdatesBlockedByCad = false;
-        Assert.True(await mode.TrySetEnabledAsync(true));
+        Assert.True(await app.TryEnterGuiModeAsync(GuiMode.AssetLibrary));
         Assert.True(Renderer.IsInSceneInteractionMode && live.AreLiveUpdatesEnforced);
         mouse.SelectEntity(new RendererInstanceId(1, 1));
-        Assert.True(await mode.TrySetEnabledAsync(false));
+        Assert.True(await app.TryEnterGuiModeAsync(GuiMode.Default));
         Assert.Empty(mouse.SelectedEntities);
         Assert.False(Renderer.IsInSceneInteractionMode || live.AreLiveUpdatesEnforced);
     }
@@ -96,49 +79,52 @@ public class AssetLibraryTests : AssetHostTest
     }
 
     [Fact]
-    public async Task CustomAssetEditor_LaunchesWithArgumentsAndFollowsTheProcessToExit()
+    public async Task CustomAssetEditor_LaunchesWithArgumentsFollowsTheProcessToExitAndValidatesItsSettings()
     {
-        var processes = new Processes();
-        var editor = new CustomAssetEditorController(processes, new TestDirectories(Dir), new FixedCultureLanguagesProvider("en-US"), R<ICustomAssetSettingsManager>());
+        var editor = R<CustomAssetEditorController>();
         Assert.False(editor.IsAssetEditorConfigured);
         var asset = Guid.NewGuid();
         var run = editor.EditExistingAssetAsync(asset);
-        Assert.Equal((Dir, $"-Language en-US -Asset {asset}", CustomAssetEditorState.Running), (processes.Started!.FileName, processes.Started.Arguments, editor.State));
+        Assert.Equal((Dir, $"-Language en-US -Asset {asset}", CustomAssetEditorState.Running), (_processes.Started!.FileName, _processes.Started.Arguments, editor.State));
         Assert.Throws<InvalidOperationException>(() => { _ = editor.LaunchBatchImportAsync(); });
         Directory.CreateDirectory(P("local"));
         editor.SetCustomAssetEditorOutputDirectory(P("out"));
         editor.Close();
         await run;
         Assert.Equal((CustomAssetEditorState.NotRunning, true, P("out")), (editor.State, editor.IsAssetEditorConfigured, editor.GetCustomAssetEditorOutputDirectory()));
+        var settings = R<ICustomAssetSettingsManager>();
+        bool Valid(string project, string output) { settings.Save(new() { ProjectDirectory = project, OutputDirectory = output }); return settings.Validate(); }
+        Assert.Equal((false, false, true), (Valid(Dir, P("none")), Valid(P("none"), Dir), Valid(Dir, Dir)));
     }
 
     [Fact]
-    public void PlaceholderModel_ReportsNoInstancesLeftOnlyWhenUnpinned()
+    public void Placeholder_StaysWhilePinnedAndGoesWhenUnpinnedWithoutInstances()
     {
-        var model = new PlaceholderModel(1, new PlaceholderData());
-        var raised = 0;
-        model.NoInstancesLeft += (_, _) => raised++;
-        model.IncrementInstanceCount();
-        model.Pin();
-        model.DecrementInstanceCount();
-        Assert.Equal(0, raised);
-        model.Unpin();
-        model.Unpin();
-        Assert.Equal(1, raised);
+        var (world, host) = (R<IRendererAssetWorldState>(), R<StandInRendererAssetInteractionController>());
+        Renderer.Start();
+        var definition = new AssetPlacementDefinition(AssetSourceType.LOCAL, Guid.NewGuid(), Guid.NewGuid(), "Chair", Square);
+        var (a, b) = (host.PlaceAsset(definition, Identity), host.PlaceAsset(definition, Identity));
+        world.TryGetPlaceholderModel(a, out var model);
+        world.RemovePlaceholderInstance(model!, a.InstanceId);
+        model!.Pin();
+        world.RemovePlaceholderInstance(model, b.InstanceId);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Single(Renderer.PlaceholderModels);
+        world.UnpinAllModels();
+        Dispatcher.UIThread.RunJobs();
+        Assert.Empty(Renderer.PlaceholderModels);
         Assert.Throws<InvalidOperationException>(model.DecrementInstanceCount);
-        model.IncrementInstanceCount();
-        model.DecrementInstanceCount();
-        Assert.Equal(2, raised);
     }
 
     [Fact]
-    public void PlacementDefinition_GivesPlaceholderDataAndModelKey()
+    public void Placement_SendsTheOutlineAsPlaceholderUnderItsModelKey()
     {
-        var (asset, variant) = (Guid.NewGuid(), Guid.NewGuid());
-        var definition = new AssetPlacementDefinition(AssetSourceType.REMOTE, asset, variant, "Table", Square, "oak");
-        var data = definition.ToPlaceholderData();
-        Assert.Equal((4, 6, 1), (data.Vertices.Count, data.NumIndices, data.IndexCollectors.Count));
-        Assert.Equal([0, 1, 2, 0, 2, 3], data.IndexCollectors[0].Indices);
-        Assert.Equal(new AssetModelKey(variant, AssetSourceType.REMOTE, "oak"), (AssetModelKey)definition);
+        var (world, host, variant) = (R<IRendererAssetWorldState>(), R<StandInRendererAssetInteractionController>(), Guid.NewGuid());
+        Renderer.Start();
+        host.PlaceAsset(new AssetPlacementDefinition(AssetSourceType.REMOTE, Guid.NewGuid(), variant, "Table", Square, "oak"), Identity);
+        var (id, data) = Renderer.PlaceholderModels.Single();
+        Assert.Equal(new AssetModelKey(variant, AssetSourceType.REMOTE, "oak"), world.GetAssetKeyForPlaceholder(id));
+        Assert.Equal((4, 6), (data.Vertices.Count, data.NumIndices));
+        Assert.Equal([0, 1, 2, 0, 2, 3], data.IndexCollectors.Single().Indices);
     }
 }

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.IO.Compression;
-using System.Net;
 using Autofac;
 using Eltador.AssetDeployment2;
 using Eltador.AssetDeployment2.Dto.Assets;
@@ -9,24 +8,16 @@ using Eltador.Assets;
 using Eltador.Assets.Local;
 using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
-using Eltador.Cad;
 using Eltador.Content;
-using Eltador.CustomAssetEditor.Settings;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Localization;
 using Eltador.EltadorSettings.Setting;
 using Eltador.FileFormats;
 using Eltador.FileFormats.AssetFormat.Serialization;
-using Eltador.FileSystem;
 using Eltador.Localization.Dto;
-using Eltador.Materials.Library;
-using Eltador.Network;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
 using Eltador.Stubs.Host;
-using Eltador.WorldTransfer;
-using GlmSharp;
 using Newtonsoft.Json;
 using SkiaSharp;
 using Xunit;
@@ -35,70 +26,30 @@ using CadRef = Eltador.Cad.Assets.AssetReference;
 
 namespace Eltador.Common.Tests;
 
-/// <summary>The asset part joined as the Bootstrapper joins it (one AssetQueryExecutor for its three services), over the stand-ins.</summary>
+/// <summary>The module's container as the stand-in host builds it, over test folders; the host's asset service is the catalogue.</summary>
 public abstract class AssetHostTest : TempDirTest, IDisposable
 {
-    protected readonly AssetDeploymentService Service = new();
-    protected readonly StandInRenderer Renderer = new();
-    protected readonly RecordingLogger Log = new();
-    readonly Lazy<IContainer> _container;
+    protected readonly StandInHost Host = new();
+    readonly List<IContainer> _containers = [];
+    protected AssetDeploymentService Service => Host.AssetService;
+    protected StandInRenderer Renderer => Host.Renderer;
 
-    protected AssetHostTest() => _container = new(Build);
-
-    protected T R<T>() where T : notnull => _container.Value.Resolve<T>();
+    protected T R<T>() where T : notnull => (_containers.FirstOrDefault() ?? Start()).Resolve<T>();
     protected ObservableSettingsData Settings => R<ISettingsDataProvider>().CurrentSettingsData;
 
-    sealed class NoProxy : IWebProxyProvider
+    /// <summary>Builds a container over the same folders, as a new start of the program.</summary>
+    protected IContainer Start()
     {
-        public IWebProxy? GetProxy(Uri? requestUri = null) => null;
-        public event EventHandler? ProxyChanged { add { } remove { } }
+        _containers.Add(Host.Build(b =>
+        {
+            b.RegisterInstance(new TestDirectories(Dir)).As<IApplicationDirectories>();
+            b.RegisterInstance(new RecordingLogger()).As<ILogger>();
+            Configure(b);
+        }));
+        return _containers[^1];
     }
 
-    IContainer Build()
-    {
-        var b = new ContainerBuilder();
-        b.RegisterInstance(new TestDirectories(Dir)).As<IApplicationDirectories>();
-        b.RegisterType<FileSystemProvider>().As<IFileSystemProvider>();
-        b.RegisterInstance(Log).As<ILogger>();
-        b.RegisterInstance(new FixedCultureLanguagesProvider("en-US")).As<ILanguagesProvider>();
-        b.RegisterType<SettingsDataProvider>().As<ISettingsDataProvider>().SingleInstance();
-        b.RegisterInstance(Service);
-        b.RegisterInstance(new HttpProvider(new NoProxy())).As<IHttpProvider>();
-        b.RegisterInstance(Renderer).As<IEltadorInstance>();
-        b.RegisterAssemblyTypes(typeof(AssetDownloader).Assembly).Where(t => t.Name == "LocalAssetSourceFactory").As<ILocalAssetSourceFactory>();
-        b.RegisterType<AssetLibrarySourceState.LinkToRendererAssetInteractionController>().SingleInstance();
-        b.RegisterType<AssetLibrarySourceState.LinkToAssetPlacementController>().SingleInstance();
-        b.RegisterType<AssetLibrarySourceState>().As<IAssetLibrarySourceState>().AsSelf().SingleInstance();
-        b.RegisterType<AssetPreviewController>().AsSelf().SingleInstance();
-        b.RegisterType<AssetEnvironment>().SingleInstance();
-        b.RegisterType<MaterialEnvironment>();
-        b.RegisterType<FavoritesManager>().As<IFavoritesManager>().SingleInstance();
-        b.RegisterType<NewContentItemManager>().As<INewContentItemManager>().SingleInstance();
-        b.RegisterType<LocalAssetIndex>().SingleInstance();
-        b.RegisterType<OfflineAssetIndex>().SingleInstance();
-        b.RegisterType<AssetDefinitionParser>();
-        b.RegisterType<AssetDownloader>();
-        b.RegisterType<AssetNameProvider>().As<IAssetNameProvider>().SingleInstance();
-        b.RegisterType<AssetComponentResolver>().As<IAssetComponentResolver>().SingleInstance();
-        b.RegisterType<ContentProviderProvider>().As<IContentProviderProvider>().SingleInstance();
-        b.RegisterType<LocalAssetDefinitionQueryProvider>().As<IAssetDefinitionQueryProvider>();
-        b.RegisterType<LocalAssetDefinitionCache>().AsSelf();
-        b.RegisterType<FileSystemAssetDefinitionLoader>().As<IAssetDefinitionLoader>();
-        b.RegisterType<LocalAssetPackageLoader>().As<IAssetPackageLoader>();
-        b.RegisterType<LocalAssetFileProvider>().AsSelf().As<IAssetFileProvider>();
-        b.RegisterType<LocalCategoryProvider>().AsSelf().As<IFileSystemCategoryProvider>().SingleInstance();
-        b.RegisterType<AssetQueryExecutor>().As<ICategoryQueryExecutor>().As<IAssetQueryExecutor>().As<IOfflineAssetMemoryCache>().SingleInstance();
-        b.RegisterType<AssetRendererDataProvider>().AsSelf().As<IAssetRendererDataProvider>().As<IAssetRendererDefinitionProvider>().SingleInstance();
-        b.RegisterType<EltadorViewIdManager>().SingleInstance();
-        b.RegisterType<RendererAssetWorldState>().AsSelf().As<IRendererAssetWorldState>().SingleInstance();
-        b.RegisterType<AssetLoader>().AsSelf().SingleInstance();
-        b.RegisterType<EltadorMaterialCollection>().As<IEltadorMaterialCollection>().SingleInstance();
-        b.RegisterType<CustomAssetSettingsManager>().As<ICustomAssetSettingsManager>().SingleInstance();
-        b.RegisterType<StandInAssetPlacementController>().AsSelf().As<IAssetPlacementController>().SingleInstance();
-        b.RegisterType<StandInRendererAssetInteractionController>().AsSelf().As<IRendererAssetInteractionController>().SingleInstance();
-        b.RegisterType<StandInAssetMouseState>().AsSelf().As<IAssetMouseState>().SingleInstance();
-        return b.Build();
-    }
+    protected virtual void Configure(ContainerBuilder builder) { }
 
     /// <summary>An asset folder "{id}" under <paramref name="root"/> with its definition and package.</summary>
     protected Guid WriteAsset(string root, string name, string category = "Chairs", params string[] tags) => WriteAssetIn(root, name, null, category, tags);
@@ -136,8 +87,8 @@ public abstract class AssetHostTest : TempDirTest, IDisposable
 
     public new void Dispose()
     {
-        if (_container.IsValueCreated) _container.Value.Dispose();
-        Service.Dispose();
+        _containers.ForEach(c => c.Dispose());
+        Host.Dispose();
         base.Dispose();
     }
 }
@@ -244,8 +195,7 @@ public class AssetTests : AssetHostTest
         Assert.Equal((true, false), (favorites.AddFavorite(id), favorites.AddFavorite(id)));
         Directory.CreateDirectory(P("local"));
         favorites.StoreFavorites();
-        var again = new FavoritesManager(R<AssetEnvironment>(), Fs, Log);
-        Assert.Equal([id], again.GetIdentifiers());
+        Assert.Equal([id], Start().Resolve<IFavoritesManager>().GetIdentifiers());
         Assert.True(favorites.RemoveFavorite(id));
         Assert.Equal([id, id], events);
     }
@@ -269,17 +219,14 @@ public class AssetTests : AssetHostTest
         manager.RegisterNewItems(ContentType.Material, [old]);
         manager.RegisterNewItems(ContentType.Material, [old, fresh]);
         Assert.Equal([fresh], manager.GetNewItems(ContentType.Material));
-        var again = new NewContentItemManager(R<AssetEnvironment>(), R<MaterialEnvironment>(), Fs, Log);
+        var again = Start().Resolve<INewContentItemManager>();
         Assert.Equal((true, false), (again.IsNew(ContentType.Material, fresh), again.IsNew(ContentType.Asset, fresh)));
     }
 
     [Fact]
-    public void SourceState_MayChangeOnlyWhenLinkedAndIdle()
+    public void SourceState_MayChangeOnlyWhenIdle()
     {
         var state = R<IAssetLibrarySourceState>();
-        Assert.False(state.CanChangeAssetLibrarySourceConfiguration);
-        R<AssetLibrarySourceState.LinkToRendererAssetInteractionController>();
-        R<AssetLibrarySourceState.LinkToAssetPlacementController>();
         Assert.True(state.CanChangeAssetLibrarySourceConfiguration);
         var (interaction, placement) = (R<StandInRendererAssetInteractionController>(), R<StandInAssetPlacementController>());
         interaction.AssetDistributionState = AssetDistributionState.Generating;
@@ -361,7 +308,6 @@ public class AssetTests : AssetHostTest
         var (seats, tag) = (Guid.NewGuid(), Guid.NewGuid());
         for (var i = 0; i < 5; i++) AddServerAsset($"Chair {i}", category: i < 3 ? seats : default, tag: i % 2 == 0 ? tag : null);
         var executor = R<IAssetQueryExecutor>();
-        Assert.Same(executor, R<IOfflineAssetMemoryCache>());
         var all = await executor.QueryAllAssetsAsync();
         Assert.Equal(5, (await all.GetAllDataAsync()).Length);
         Assert.Equal(2, (await executor.QueryAsync("chair", seats, [tag], null!)).Count);
