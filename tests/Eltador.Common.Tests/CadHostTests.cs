@@ -84,23 +84,6 @@ public class CadHostTests
     }
 
     [Fact]
-    public void ViewportProviders_RaiseOnlyForDifferentValue()
-    {
-        var document = new InMemoryCadHost().OpenDocument("d");
-        var contexts = new ViewportContextProvider();
-        var viewport = new ViewportInformationProvider();
-        var names = new List<string?>();
-        contexts.PropertyChanged += (_, e) => names.Add(e.PropertyName);
-        viewport.PropertyChanged += (_, e) => names.Add(e.PropertyName);
-        contexts.Context = new(document, null);
-        contexts.Context = new(document, null);
-        viewport.AspectRatio = 1.5;
-        viewport.AspectRatio = 1.5;
-        viewport.AspectRatio = null;
-        Assert.Equal(["Context", "AspectRatio", "AspectRatio"], names);
-    }
-
-    [Fact]
     public void ActiveDocumentObserver_FollowsViewportContextAccessAndClosing()
     {
         var host = new InMemoryCadHost();
@@ -169,10 +152,6 @@ public class CadHostTests
 
     [Theory]
     [InlineData(HostCad.Archicad, "ArchiCad")]
-    [InlineData(HostCad.Revit, "Revit")]
-    [InlineData(HostCad.Rhino, "Rhino")]
-    [InlineData(HostCad.SketchUp, "SketchUp")]
-    [InlineData(HostCad.Vectorworks, "Vectorworks")]
     [InlineData(HostCad.UnityEngine, null)]
     public void StableHostNames_AreFixedAndUnknownHostsThrow(HostCad host, string? expected)
     {

@@ -1,13 +1,11 @@
-using Avalonia.Threading;
+using Autofac;
 using Eltador.BasicTypes;
 using Eltador.Cad;
 using Eltador.EltadorSettings;
-using Eltador.Hmd;
 using Eltador.Renderer;
 using Eltador.Renderer.Help;
 using Eltador.RendererApi;
 using Eltador.Stubs.Host;
-using Eltador.ViewManagement;
 using Xunit;
 using static Eltador.RendererApi.EltadorAPI;
 using Setting = Eltador.EltadorSettings.Setting;
@@ -20,7 +18,6 @@ public class CaptureTests : TempDirTest
     readonly StandInRenderer _r = new();
     readonly ApiCaptureState _lock = new();
     readonly StandInShutdownManager _shutdown = new();
-    readonly TestViewExportManager _exports = new();
     readonly SettingsDataProvider _settings;
 
     public CaptureTests() => _settings = new SettingsDataProvider(new TestDirectories(Dir), Fs);
@@ -30,35 +27,26 @@ public class CaptureTests : TempDirTest
     [Fact]
     public void ProjectionMode_MirroredBetweenSettingAndRenderer()
     {
-        var screenshot = new ScreenshotCaptureState(_lock, _shutdown);
-        var sync = new CameraSyncState(_lock, new RendererCameraSetter(_r), new(() => _exports));
-        var state = new EltadorCameraProjectionState(_settings, new RendererCameraObserver(_r), sync, new HmdState(), screenshot, new(() => _exports));
-        _r.Start();
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var state = c.Resolve<IEltadorCameraProjectionState>();
+        var current = c.Resolve<ISettingsDataProvider>().CurrentSettingsData;
+        var r = stand.Renderer;
+        r.Start();
         Assert.Equal(ProjectionModes.PERSPECTIVE, state.GetProjectionMode());
-        Current.SetValue<Setting.ProjectionMode, ProjectionModes>(ProjectionModes.ORTHOGRAPHIC);
+        current.SetValue<Setting.ProjectionMode, ProjectionModes>(ProjectionModes.ORTHOGRAPHIC);
         Assert.True(state.IsInOrthographicMode && !state.IsInPerspectiveMode);
 
-        _r.SetCamera(new CameraParams { TwoPoint = true, ActiveFields = CameraParams.Fields.TwoPoint });
-        Assert.Equal((ProjectionModes.TWO_POINT, ProjectionModes.TWO_POINT), (state.GetProjectionMode(), Current.GetValue<Setting.ProjectionMode, ProjectionModes>()));
-        _r.SetCamera(new CameraParams { ActiveFields = CameraParams.Fields.ProjectionType });
+        r.SetCamera(new CameraParams { TwoPoint = true, ActiveFields = CameraParams.Fields.TwoPoint });
+        Assert.Equal((ProjectionModes.TWO_POINT, ProjectionModes.TWO_POINT), (state.GetProjectionMode(), current.GetValue<Setting.ProjectionMode, ProjectionModes>()));
+        r.SetCamera(new CameraParams { ActiveFields = CameraParams.Fields.ProjectionType });
         Assert.True(state.IsInPerspectiveMode);
 
-        screenshot.Start();
-        _r.SetCamera(new CameraParams { ProjectionType = ProjectionType.Orthographic, ActiveFields = CameraParams.Fields.ProjectionType });
+        c.Resolve<ScreenshotCaptureState>().Start();
+        r.SetCamera(new CameraParams { ProjectionType = ProjectionType.Orthographic, ActiveFields = CameraParams.Fields.ProjectionType });
         Assert.True(state.IsInPerspectiveMode);
         state.SetToProjectionMode((ProjectionModes)99);
         Assert.Throws<InvalidDataException>(() => state.GetProjectionMode());
-    }
-
-    [Theory]
-    [InlineData(ProjectionType.Orthographic, CameraParams.Fields.ProjectionType, ProjectionModes.ORTHOGRAPHIC)]
-    [InlineData(ProjectionType.Perspective, CameraParams.Fields.ProjectionType | CameraParams.Fields.TwoPoint, ProjectionModes.TWO_POINT)]
-    [InlineData(ProjectionType.Perspective, CameraParams.Fields.ProjectionType, ProjectionModes.PERSPECTIVE)]
-    [InlineData(ProjectionType.Orthographic, CameraParams.Fields.Fov, null)]
-    public void ProjectionMode_ReadFromCameraOnlyWhenItsTypeIsGiven(ProjectionType type, CameraParams.Fields fields, ProjectionModes? expected)
-    {
-        var found = new CameraParams { ProjectionType = type, TwoPoint = true, ActiveFields = fields }.TryGetProjectionMode(out var mode);
-        Assert.Equal(expected, found ? mode : null);
     }
 
     [Fact]

@@ -74,6 +74,22 @@ public class CollectionTests
         Assert.Equal([10], cleaned);
     }
 
+    public sealed record Part(string Name, string Kind);
+
+    [Fact]
+    public void Grouped_OneEntryPerPropertyValueFollowingTheSource()
+    {
+        var src = new ObservableCollection<Part> { new("a", "x"), new("b", "y"), new("c", "x") };
+        var cleaned = new List<object>();
+        var groups = src.ToGroupedCollection(new InlineDispatcher(), nameof(Part.Kind), (key, items) => (key, items), g => cleaned.Add(g.key));
+        string[] Shown() => [.. groups.Select(g => $"{g.key}:{g.items.Count}")];
+        Assert.Equal(["x:2", "y:1"], Shown());
+        src.RemoveAt(1);
+        src.Add(new("d", "z"));
+        Assert.Equal(["x:2", "z:1"], Shown());
+        Assert.Equal(["y"], cleaned);
+    }
+
     [Fact]
     public void Filtered_FollowsSourceAndFilterChanges()
     {

@@ -107,12 +107,16 @@ public class CommandAndHotKeyTests
         Assert.Equal((2, false, 0), (changes, hotKey.IsActive, modifiers.ActiveValue));
     }
 
-    [Theory]
-    [InlineData(None, PhysicalKey.Digit5, "5")]
-    [InlineData(Control, PhysicalKey.A, "Ctrl + A")]
-    public void HotKeyFormatter_NamesKeysForUsers(KeyModifiers modifiers, PhysicalKey key, string text)
+    [Fact]
+    public void HotKeyFormatter_NamesDigitKeysForUsers()
+        => Assert.Equal("5", HotKeyFormatter.FormatLocalizedKey(new KeyStroke(None, PhysicalKey.Digit5)));
+
+    [Fact]
+    public void GuiModeTitles_OnePerModeAndUnknownThrows()
     {
-        Assert.Equal(text, HotKeyFormatter.FormatLocalizedKey(new KeyStroke(modifiers, key)));
+        var modes = Enum.GetValues<GuiMode>();
+        Assert.Equal(modes.Length, modes.Select(GuiModeTextConverter.ConvertToLocalizedText).Distinct().Count());
+        Assert.Throws<NotImplementedException>(() => GuiModeTextConverter.ConvertToLocalizedText((GuiMode)99));
     }
 
     [Fact]

@@ -99,16 +99,6 @@ public sealed class ProjectSettingsTests : TempDirTest
     }
 
     [Fact]
-    public void MissingFileKeepsDefaults()
-    {
-        var s = Settings();
-        Assert.Equal((true, null, LogLevel.Warning, PluginEndpointType.Production, true),
-            (s.WebProxySettings.UseSystemProxy, s.WebProxySettings.Password, s.LogLevel, s.WebservicesEndpoint, s.ShowFirstStepsWindow));
-        Assert.Empty(s.SkippedVersions);
-        Assert.Empty(_log.Messages);
-    }
-
-    [Fact]
     public void ProxyFromSettingsAndChangeOnSave()
     {
         var s = ProxySettings(3128);

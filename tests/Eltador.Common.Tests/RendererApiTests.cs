@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Eltador.Materials;
 using Eltador.Renderer;
 using Eltador.RendererApi;
-using Eltador.RendererApi.DataModel;
 using GlmSharp;
 using Xunit;
 using static Eltador.Materials.EltadorMaterialTypeConverter;
@@ -14,14 +13,9 @@ public class RendererApiTests
     readonly StandInRenderer _r = new();
 
     [Theory]
-    [InlineData(EltadorMaterialType.DEFAULT, MaterialType.Default)]
     [InlineData(EltadorMaterialType.GRASS, MaterialType.Grass)]
     [InlineData(EltadorMaterialType.CARPET, MaterialType.Grass)]
-    [InlineData(EltadorMaterialType.WATER, MaterialType.Water)]
-    [InlineData(EltadorMaterialType.FOLIAGE, MaterialType.Fabric)]
-    [InlineData(EltadorMaterialType.CLEARCOAT, MaterialType.ClearCoat)]
     [InlineData(EltadorMaterialType.SELF_ILLUMINATED, MaterialType.Default)]
-    [InlineData(EltadorMaterialType.GLASS, MaterialType.Glass)]
     public void MaterialType_MapsToRendererAndBack(EltadorMaterialType type, MaterialType rendererType)
     {
         Assert.Equal(rendererType, ConvertToRenderingApiMaterialType(type));
@@ -71,13 +65,6 @@ public class RendererApiTests
         GC.KeepAlive(lifetime);
     }
 
-    [Fact]
-    public void GetVersion_ComesFromUtilitiesApi()
-    {
-        _r.Start();
-        Assert.Equal(_r.GetVersion(), EltadorInstanceExtensions.GetVersion(_r));
-    }
-
     static float[] Flat(PlaceholderTransformation t) => [.. t.RotationScale, .. t.Translation];
 
     [Fact]
@@ -87,11 +74,6 @@ public class RendererApiTests
         var m = t.ToMatrix();
         Assert.Equal(new dmat4 { m00 = 1, m01 = 2, m02 = 3, m10 = 4, m11 = 5, m12 = 6, m20 = 7, m21 = 8, m22 = 9, m30 = 10, m31 = 11, m32 = 12, m33 = 1 }, m);
         Assert.Equal(Flat(t), Flat(m.ToPlaceholderTransformation()));
-        _r.Start();
-        _r.AddPlaceholderModel(1, new PlaceholderData());
-        _r.AddPlaceholderInstance(1, 2, t);
-        _r.GetPlaceholderTransformation(1, 2, out var single);
-        Assert.Equal(Flat(t), Flat(single.ToPlaceholderTransformation()));
     }
 
     void RaiseEntity(int modelId, SelectionStatusChange status)

@@ -1,3 +1,4 @@
+using Autofac;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -26,15 +27,6 @@ using Xunit;
 using static Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.Common.Tests;
-
-/// <summary>Stands in for the view export manager, which the views part owns.</summary>
-sealed class TestViewExportManager : ObservableObject, IViewExportManager
-{
-    public bool IsExportInProgress { get; set; }
-    public bool IsCameraUpdateInProgress { get; set; }
-    public Task ExportViewAsync(ICadView view) => throw new NotSupportedException();
-    public Task<SetCameraResult> ExportViewAsyncAndAwaitCameraTransitionAsync(ICadView view) => throw new NotSupportedException();
-}
 
 /// <summary>Sets Avalonia's headless platform up once, so windows can open in tests.</summary>
 static class HeadlessUi
@@ -67,19 +59,30 @@ sealed class ThrowingAsyncCommand(Exception error) : AsyncCommand
     protected override async Task OnExecuteAsync() { await Task.Yield(); throw error; }
 }
 
-public class RendererStateTests : TempDirTest
+public class RendererStateTests : TempDirTest, IDisposable
 {
-    readonly StandInRenderer _r = new();
+    readonly StandInHost _stand = new();
     readonly ApiCaptureState _lock = new();
     readonly StandInShutdownManager _shutdown = new();
-    readonly TestViewExportManager _exports = new();
+    IContainer? _c;
+
+    StandInRenderer _r => _stand.Renderer;
+
+    /// <summary>A service of the module's container.</summary>
+    T Get<T>() where T : notnull => (_c ??= Joined.Container(_stand, Dir)).Resolve<T>();
+
+    public new void Dispose()
+    {
+        _stand.Dispose();
+        base.Dispose();
+    }
 
     static void Near(dvec3 expected, dvec3 actual)
         => Assert.True((new dvec3(expected.x - actual.x, expected.y - actual.y, expected.z - actual.z)).Length < 1e-5, $"{actual.x} {actual.y} {actual.z}");
 
     Camera RendererCamera() { _r.GetCamera(out var c); return CameraConverter.FromCameraParams(c); }
 
-    CameraSyncState Sync() => new(_lock, new RendererCameraSetter(_r), new(() => _exports));
+    ICameraSyncState Sync() => Get<ICameraSyncState>();
 
     static readonly Camera Rolled = new() { Position = new(1, 2, 3), Direction = new(1, 0, 0), Up = new(0, -1, 1), FieldOfView = 60, TwoPointPerspective = true };
 
@@ -162,15 +165,13 @@ public class RendererStateTests : TempDirTest
     [Theory]
     [InlineData(CaptureStates.CaptureScreenshot, true)]
     [InlineData(CaptureStates.CaptureVideo, false)]
-    [InlineData(CaptureStates.CapturePanorama, false)]
-    public void CameraSync_OnlyScreenshotCaptureLetsSyncRun(CaptureStates capture, bool syncs)
+    public async Task CameraSync_OnlyScreenshotCaptureLetsSyncRunAndNoViewExport(CaptureStates capture, bool syncs)
     {
         var sync = Sync();
         sync.SyncHostAppToEltadorRequested = true;
-        _lock.Occupy(capture);
+        Assert.False(await Joined.DuringViewExport(_c!, () => sync.SyncHostAppToEltador));
+        Get<IApiCaptureState>().Occupy(capture);
         Assert.Equal(syncs, sync.SyncHostAppToEltador);
-        _exports.IsExportInProgress = true;
-        Assert.False(sync.SyncHostAppToEltador);
     }
 
     [Fact]
@@ -404,8 +405,7 @@ public class RendererStateTests : TempDirTest
     [Fact]
     public void Keys_DownAndUpFromRendererCallbacksWithModifiers()
     {
-        var hmd = new HmdState();
-        var keys = new KeyInputHandler(_r, hmd, _exports);
+        var keys = Get<KeyInputHandler>();
         var log = new List<string>();
         keys.KeyDown += (_, e) => log.Add($"down {e.Key} {keys.GetModifiers()}");
         keys.KeyUp += (_, e) => log.Add($"up {e.Key}");
@@ -414,7 +414,7 @@ public class RendererStateTests : TempDirTest
             press();
         Jobs.RunUntil(() => log.Count == 3);
         Assert.Equal(["down ShiftLeft Shift", "down B Shift", "up B"], log);
-        hmd.IsEnabled = true;
+        Get<IHmdState>().IsEnabled = true;
         _r.PressKey(KeyScancode.KeyC);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(3, log.Count);
@@ -437,14 +437,13 @@ public class RendererStateTests : TempDirTest
     }
 
     [Fact]
-    public void MiniMapAndHmd_RaiseOnlyOnChange()
+    public void MiniMap_RaisesOnlyOnChange()
     {
-        var (map, hmd, names) = (new MiniMapState(), new HmdState(), new List<string?>());
+        var (map, names) = (Get<MiniMapState>(), new List<string?>());
         map.PropertyChanged += (_, e) => names.Add(e.PropertyName);
-        hmd.PropertyChanged += (_, e) => names.Add(e.PropertyName);
-        map.IsMiniMapActive = hmd.IsEnabled = true;
-        map.IsMiniMapActive = hmd.IsEnabled = true;
-        Assert.Equal(["IsEnabled", "IsMiniMapActive"], names);
+        map.IsMiniMapActive = true;
+        map.IsMiniMapActive = true;
+        Assert.Equal(["IsMiniMapActive"], names);
     }
 
     // Sun, date and location

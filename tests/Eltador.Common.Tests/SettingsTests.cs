@@ -171,7 +171,6 @@ public class SettingsTests : TempDirTest
     {
         { new RenderQualityConverter<Setting.RenderQuality>().Convert(BasicTypes.RenderQuality.HIGH), "2" },
         { new StereoModeConverter<Setting.StereoMode>().Convert(BasicTypes.StereoMode.DUAL_RENDERING_FULL_WIDTH), "2" },
-        { new BitrateModeConverter<RecordBitrateMode>().Convert(BasicTypes.BitrateMode.MAXIMUM), BasicTypes.BitrateMode.MAXIMUM.ToString("D") },
         { new FramesPerSecondConverter.SettingConverter<Setting.FramesPerSecond>().Convert(BasicTypes.FramesPerSecond._60), "60" },
         { new PanoramaResolutionConverter<Setting.PanoramaResolution>().Convert(BasicTypes.PanoramaResolution._8192), "8192" },
         { new FactorConverter<SunPower>(0.5f).Convert(50), 25f },

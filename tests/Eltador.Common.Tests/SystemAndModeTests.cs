@@ -1,25 +1,20 @@
-using System.ComponentModel;
-using Avalonia.Threading;
+using Autofac;
 using Eltador.Bim;
-using Eltador.Cad;
 using Eltador.Collaboration;
-using Eltador.Cad.Views;
 using Eltador.ComputerStats;
 using Eltador.Hmd;
 using Eltador.Interop.OSX;
 using Eltador.MacInterop;
-using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.SiteContext;
 using Eltador.Stubs.Host;
 using Eltador.SystemInformation;
-using Eltador.ViewManagement;
 using Eltador.WorldTransfer;
 using Xunit;
 
 namespace Eltador.Common.Tests;
 
-public class SystemAndModeTests
+public class SystemAndModeTests : IDisposable
 {
     readonly StandInSystemInformationProvider _system = new();
 
@@ -89,68 +84,49 @@ public class SystemAndModeTests
         Assert.Equal((true, 5), (state.LiveUpdatesEnabled, flips));
     }
 
-    sealed class Hmd : ObservableObject, IHmdState
-    {
-        bool _on;
-        public bool IsEnabled { get => _on; set => SetProperty(ref _on, value); }
-    }
+    readonly StandInHost _stand = new();
+    StandInRenderer _renderer => _stand.Renderer;
 
-    sealed class ViewExport : ObservableObject, IViewExportManager
-    {
-        bool _busy;
-        public bool IsExportInProgress { get => _busy; set => SetProperty(ref _busy, value); }
-        public bool IsCameraUpdateInProgress => false;
-        public Task ExportViewAsync(ICadView view) => Task.CompletedTask;
-        public Task<SetCameraResult> ExportViewAsyncAndAwaitCameraTransitionAsync(ICadView view) => throw new NotSupportedException();
-    }
-
-    readonly InMemoryCadHost _host = new();
-    readonly StandInRenderer _renderer = new();
-    readonly LiveUpdatesState _liveUpdates = new();
-
-    RendererActiveDocumentObserver Observer(bool openDocument = true)
-    {
-        var contexts = new ViewportContextProvider();
-        var observer = new RendererActiveDocumentObserver(contexts, _host);
-        _renderer.Start();
-        if (openDocument) contexts.Context = new(_host.OpenDocument("d"), null);
-        Dispatcher.UIThread.RunJobs();
-        return observer;
-    }
+    public void Dispose() => _stand.Dispose();
 
     [Fact]
     public async Task BimMode_SelectsInRendererAndBlocksLiveUpdatesWhileOn()
     {
-        var bim = new BimModeState(_renderer, Observer(), _liveUpdates);
+        var c = Joined.Container(_stand);
+        var (bim, live) = (c.Resolve<BimModeState>(), c.Resolve<ILiveUpdatesState>());
+        Joined.Show(_stand);
         Assert.True(await bim.TrySetEnabledAsync(true));
-        Assert.Equal((true, true), (_renderer.SelectionModeEnabled, _liveUpdates.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
+        Assert.Equal((true, true), (_renderer.SelectionModeEnabled, live.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
         Assert.True(await bim.TrySetEnabledAsync(false));
-        Assert.Equal((false, false), (_renderer.SelectionModeEnabled, _liveUpdates.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
+        Assert.Equal((false, false), (_renderer.SelectionModeEnabled, live.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
         await bim.TrySetEnabledAsync(true);
         _renderer.Stop();
-        Assert.Equal((false, false), (bim.IsEnabled, _liveUpdates.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
+        Assert.Equal((false, false), (bim.IsEnabled, live.IsBlockingReason(LiveUpdateBlockingReason.BimMode)));
     }
 
     [Fact]
     public async Task BimMode_FailsWithoutDocumentOrRenderer()
     {
-        Assert.False(await new BimModeState(_renderer, Observer(openDocument: false), _liveUpdates).TrySetEnabledAsync(true));
-        var bim = new BimModeState(_renderer, Observer(), _liveUpdates);
+        var c = Joined.Container(_stand);
+        var bim = c.Resolve<BimModeState>();
+        _renderer.Start();
+        Assert.False(await bim.TrySetEnabledAsync(true));
+        Joined.Show(_stand);
         _renderer.Stop();
         Assert.False(await bim.TrySetEnabledAsync(true));
-        Assert.False(_liveUpdates.IsBlockingReason(LiveUpdateBlockingReason.BimMode));
+        Assert.False(c.Resolve<ILiveUpdatesState>().IsBlockingReason(LiveUpdateBlockingReason.BimMode));
     }
 
     [Fact]
     public async Task CollaborationMode_UnavailableDuringViewExportOrWithHeadset()
     {
-        var (hmd, export) = (new Hmd(), new ViewExport());
-        var collaboration = new CollaborationModeState(_renderer, hmd, Observer(), export);
+        var c = Joined.Container(_stand);
+        var (collaboration, hmd) = (c.Resolve<CollaborationModeState>(), c.Resolve<IHmdState>());
+        Joined.Show(_stand);
         var raised = 0;
         collaboration.PropertyChanged += (_, e) => raised += e.PropertyName == nameof(collaboration.IsAvailable) ? 1 : 0;
-        export.IsExportInProgress = true;
-        Assert.False(await collaboration.TrySetEnabledAsync(true));
-        (export.IsExportInProgress, hmd.IsEnabled) = (false, true);
+        Assert.False(await Joined.DuringViewExport(c, () => collaboration.IsAvailable));
+        hmd.IsEnabled = true;
         Assert.Equal((false, 3), (collaboration.IsAvailable, raised));
         hmd.IsEnabled = false;
         Assert.True(await collaboration.TrySetEnabledAsync(true));
@@ -162,8 +138,9 @@ public class SystemAndModeTests
     [Fact]
     public async Task SiteContextMode_IsEditModeAndUnavailableWhileImporting()
     {
-        var flags = new SiteContextState();
-        var mode = new SiteContextModeState(_renderer, Observer(), flags);
+        var c = Joined.Container(_stand);
+        var (mode, flags) = (c.Resolve<SiteContextModeState>(), c.Resolve<SiteContextState>());
+        Joined.Show(_stand);
         var raised = new List<string?>();
         mode.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
         flags.IsImporting = true;

@@ -1,5 +1,4 @@
 using Autofac;
-using Avalonia.Threading;
 using Eltador.Cad;
 using Eltador.Renderer;
 using Eltador.RendererApi;
@@ -19,12 +18,9 @@ public class VideoTests : TempDirTest, IDisposable
     /// <summary>The module's classes joined over the stand-ins; the running renderer shows a document.</summary>
     public VideoTests()
     {
-        _c = ViewTests.Join(_stand, new RecordingLogger(), Dir);
-        _doc = _stand.Cad.OpenDocument("d");
+        _c = Joined.Container(_stand, Dir);
         _c.Resolve<IRendererActiveDocumentObserver>();
-        _stand.Renderer.Start();
-        _stand.Cad.ViewportContext = new(_doc, null);
-        Dispatcher.UIThread.RunJobs();
+        _doc = Joined.Show(_stand);
     }
 
     public new void Dispose()

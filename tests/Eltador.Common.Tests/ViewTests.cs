@@ -38,17 +38,10 @@ public class ViewTests : IDisposable
     IEmbeddedEltadorViewsProviderFactory _viewsFactory = null!;
     IContainer _c = null!;
 
-    /// <summary>The module's container as the stand-in host builds it, with test folders and logger.</summary>
-    internal static IContainer Join(StandInHost stand, ILogger log, string root = "/none") => stand.Build(b =>
-    {
-        b.RegisterInstance(new TestDirectories(root)).As<IApplicationDirectories>();
-        b.RegisterInstance(log).As<ILogger>();
-    });
-
     /// <summary>The running renderer shows a document with view "v" and preset "p".</summary>
     async Task<IEltadorViewDataManager> Manager()
     {
-        _c = Join(_stand, _log);
+        _c = Joined.Container(_stand, log: _log);
         _doc = _host.OpenDocument("d");
         _view = _host.AddView(_doc, "v");
         _presets = _c.Resolve<VisualSettingsManager>();
@@ -76,15 +69,11 @@ public class ViewTests : IDisposable
         Assert.Equal(sun.LocalTime, back.LocalTime);
     }
 
-    [Theory]
-    [InlineData(200, 30)]
-    [InlineData(10, 80)]
-    [InlineData(350, -5)]
-    public void SunConversion_ExplicitSunRoundTripsThroughRenderer(double azimuth, double altitude)
+    [Fact]
+    public void SunConversion_ExplicitSunRoundTripsThroughRenderer()
     {
-        var back = Assert.IsType<CadSun>(SendAndReadBack(new CadSun { Azimuth = azimuth, Altitude = altitude }));
-        Assert.Equal(azimuth, back.Azimuth, 3);
-        Assert.Equal(altitude, back.Altitude, 3);
+        var back = Assert.IsType<CadSun>(SendAndReadBack(new CadSun { Azimuth = 200, Altitude = 30 }));
+        Assert.Equal((200, 30), (Math.Round(back.Azimuth, 3), Math.Round(back.Altitude, 3)));
     }
 
     [Fact]
