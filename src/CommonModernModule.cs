@@ -1,6 +1,5 @@
 using System;
 using Autofac;
-using Eltador.Authentication;
 using Eltador.AvaloniaTheme;
 using Eltador.FileSystem;
 using Eltador.Hmd;
