@@ -22,11 +22,7 @@ public class StartTests : TempDirTest
 {
     readonly StandInHost _host = new();
 
-    IContainer Build() => _host.Build(b =>
-    {
-        b.RegisterInstance(new TestDirectories(Dir)).As<IApplicationDirectories>();
-        b.RegisterInstance(new RecordingLogger()).As<ILogger>();
-    });
+    IContainer Build() => Joined.Container(_host, Dir);
 
     [Fact]
     public void Every_registered_service_resolves_and_singletons_are_single()
@@ -63,9 +59,7 @@ public class StartTests : TempDirTest
     {
         var container = Build();
         var app = container.Resolve<IApplicationState>();
-        _host.Renderer.Start();
-        _host.Cad.ViewportContext = new(_document = _host.Cad.OpenDocument("d"), null);
-        Dispatcher.UIThread.RunJobs();
+        _document = Joined.Show(_host);
         return (container, app);
     }
 
