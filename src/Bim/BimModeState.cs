@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using Eltador.Collaboration;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.WorldTransfer;
@@ -40,27 +41,16 @@ namespace Eltador.Bim
 
         protected override Task<bool> OnTryEnableAsync()
         {
-            if (!TrySetSelectionMode(true)) return Task.FromResult(false);
+            if (!CollaborationModeState.TrySetSelectionModeEnabled(_instance, true)) return Task.FromResult(false);
             _liveUpdatesState.AddBlockingReason(LiveUpdateBlockingReason.BimMode);
             return Task.FromResult(true);
         }
 
         protected override Task<bool> OnTryDisableAsync()
         {
-            if (!TrySetSelectionMode(false)) return Task.FromResult(false);
+            if (!CollaborationModeState.TrySetSelectionModeEnabled(_instance, false)) return Task.FromResult(false);
             _liveUpdatesState.RemoveBlockingReason(LiveUpdateBlockingReason.BimMode);
             return Task.FromResult(true);
-        }
-
-        /// <summary>
-        /// Fails when no selection API is available or the renderer call times out.
-        /// </summary>
-        private bool TrySetSelectionMode(bool enabled)
-        {
-            using var scope = _instance.BeginApiScope();
-            if (!scope.TryGetSelectionApi(out var selectionApi)) return false;
-            selectionApi.GetSelectionModeEnabled(out var initialState);
-            return initialState == enabled || selectionApi.SetSelectionModeEnabled(enabled) != EltadorResult.TimedOut;
         }
     }
 }

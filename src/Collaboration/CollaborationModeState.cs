@@ -59,21 +59,21 @@ namespace Eltador.Collaboration
 
         protected override Task<bool> OnTryEnableAsync()
         {
-            return Task.FromResult(TrySetIsEnabledState(true));
+            return Task.FromResult(TrySetSelectionModeEnabled(_instance, true));
         }
 
         protected override Task<bool> OnTryDisableAsync()
         {
-            return Task.FromResult(TrySetIsEnabledState(false));
+            return Task.FromResult(TrySetSelectionModeEnabled(_instance, false));
         }
 
         /// <summary>
         /// Returns true when the renderer already is in the wanted state; fails if no selection API
-        /// is available or the call times out.
+        /// is available or the call times out. BIM mode switches selection mode through this too.
         /// </summary>
-        private bool TrySetIsEnabledState(bool enabled)
+        internal static bool TrySetSelectionModeEnabled(IEltadorInstance instance, bool enabled)
         {
-            using (var scope = _instance.BeginApiScope())
+            using (var scope = instance.BeginApiScope())
             {
                 if (!scope.TryGetSelectionApi(out var selectionApi)) return false;
                 selectionApi.GetSelectionModeEnabled(out var initialState);
