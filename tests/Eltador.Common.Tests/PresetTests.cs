@@ -1,40 +1,44 @@
+using Autofac;
 using Avalonia.Threading;
 using Eltador.Cad;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Setting;
-using Eltador.Renderer;
+using Eltador.Stubs.Host;
 using Xunit;
 
 namespace Eltador.Common.Tests;
 
-public class PresetTests : TempDirTest
+public class PresetTests : TempDirTest, IDisposable
 {
-    private readonly InMemoryCadHost _host = new();
-    private readonly SettingsDataProvider _settings;
-    private readonly EmbeddedSettingsProviderFactory _factory;
+    private readonly StandInHost _stand = new();
+    private readonly ISettingsDataProvider _settings;
+    private readonly IEmbeddedSettingsProviderFactory _factory;
     private readonly VisualSettingsManager _manager;
     private readonly InMemoryCadDocument _a;
 
     public PresetTests()
     {
-        var contexts = new ViewportContextProvider();
-        _host.ViewportContextChanged += (_, _) => contexts.Context = _host.ViewportContext!;
-        _settings = new SettingsDataProvider(new TestDirectories(Dir), Fs);
-        _factory = new EmbeddedSettingsProviderFactory(_host, new EmbeddedSettingSerializer(), new RecordingLogger());
-        _manager = new VisualSettingsManager(_settings, new SettingsImporterExporter(Fs), new RendererActiveDocumentObserver(contexts, _host), _factory, new RecordingLogger());
+        var c = Joined.Container(_stand, Dir);
+        (_settings, _factory, _manager) = (c.Resolve<ISettingsDataProvider>(), c.Resolve<IEmbeddedSettingsProviderFactory>(), c.Resolve<VisualSettingsManager>());
         _a = Open("a");
+    }
+
+    public new void Dispose()
+    {
+        _stand.Dispose();
+        base.Dispose();
     }
 
     private InMemoryCadDocument Open(string name)
     {
-        var document = _host.OpenDocument(name);
+        var document = _stand.Cad.OpenDocument(name);
         Show(document);
         return document;
     }
 
     private void Show(InMemoryCadDocument document)
     {
-        _host.ViewportContext = new(document, null);
+        _stand.Cad.ViewportContext = new(document, null);
         Dispatcher.UIThread.RunJobs();
     }
 
