@@ -1,7 +1,6 @@
 namespace Eltador.EltadorSettings.Setting;
 
-// One class per setting; the class is the key in SettingsData and its name is the renderer key
-// unless RendererSettingsSetter names another.
+// One class per setting; the class is the key in SettingsData and its name is the renderer key.
 
 // The settings of the legacy settings file: same name, type and default.
 public class ShowOnScreenHelp : SingleValueObject<bool> { public override bool DefaultValue => true; }
