@@ -46,7 +46,6 @@ public sealed class HotKey : IHotKey
             return;
         }
 
-        modifierKeys.PropertyChanged += SettingsOnPropertyChanged;
         pureKey.PropertyChanged += SettingsOnPropertyChanged;
 
         // Get current Hotkey from Settings
@@ -65,7 +64,7 @@ public sealed class HotKey : IHotKey
     /// </summary>
     private void SettingsOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
     {
-        if (_isChanging || sender != _pureKey || args.PropertyName != nameof(_pureKey.ActiveValue))
+        if (_isChanging || args.PropertyName != nameof(_pureKey.ActiveValue))
         {
             return;
         }
