@@ -23,8 +23,6 @@ public sealed class FileLogger : ILogger
 
     public void LogWarning(string message) => Log(LogLevel.Warning, message);
 
-    public void LogInformation(string message) => Log(LogLevel.Information, message);
-
     public void LogDebug(string message) => Log(LogLevel.Debug, message);
 
     private void Log(LogLevel level, string message)

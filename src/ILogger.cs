@@ -13,7 +13,5 @@ public interface ILogger
 
     void LogWarning(string message);
 
-    void LogInformation(string message);
-
     void LogDebug(string message);
 }

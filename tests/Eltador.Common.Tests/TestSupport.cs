@@ -51,7 +51,6 @@ public sealed class RecordingLogger : ILogger
     public void LogException(Exception exception, string message, LogLevel level = LogLevel.Error) => Messages.Add(message);
     public void LogError(string message) => Messages.Add(message);
     public void LogWarning(string message) => Messages.Add(message);
-    public void LogInformation(string message) => Messages.Add(message);
     public void LogDebug(string message) => Messages.Add(message);
 }
 
