@@ -88,10 +88,10 @@ public class CaptureTests : TempDirTest
     [Fact]
     public void WindowCaption_FromSettingOrDocumentName()
     {
-        var host = new InMemoryCadHost();
-        var contexts = new ViewportContextProvider();
-        host.ViewportContextChanged += (_, _) => contexts.Context = host.ViewportContext!;
-        var captions = new EltadorWindowCaptionManager(host, new RendererActiveDocumentObserver(contexts, host), _settings);
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var (host, captions) = (stand.Cad, c.Resolve<IEltadorWindowCaptionManager>());
+        var current = c.Resolve<ISettingsDataProvider>().CurrentSettingsData;
         var changes = 0;
         captions.PropertyChanged += (_, _) => changes++;
         var plan = host.OpenDocument("Plan");
@@ -99,8 +99,8 @@ public class CaptureTests : TempDirTest
         Jobs.RunUntil(() => captions.Caption == "\u00A0- Plan");
         host.RenameDocument(plan, "Site");
         Assert.Equal(("\u00A0- Site", "Eltador\u00A0- Site"), (captions.Caption, captions.BrandedCaption));
-        Current.SetValue<Setting.CustomWindowCaption, string>("Mine");
-        Current.SetValue<Setting.CustomWindowCaptionEnabled, bool>(true);
+        current.SetValue<Setting.CustomWindowCaption, string>("Mine");
+        current.SetValue<Setting.CustomWindowCaptionEnabled, bool>(true);
         Assert.Equal(("Mine", "Mine"), (captions.Caption, captions.BrandedCaption));
         Assert.True(changes >= 8);
     }

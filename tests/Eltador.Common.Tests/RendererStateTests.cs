@@ -309,14 +309,11 @@ public class RendererStateTests : TempDirTest, IDisposable
         Jobs.RunUntil(() => state.SourceDocument == document);
     }
 
+    /// <summary>The module's video capture state and the editor, over the running renderer.</summary>
     (InMemoryCadHost, StandInVideoEditor, VideoCaptureState) Video()
     {
-        var host = new InMemoryCadHost();
-        var contexts = new ViewportContextProvider();
-        host.ViewportContextChanged += (_, _) => contexts.Context = host.ViewportContext!;
-        var editor = new StandInVideoEditor(_r);
         _r.Start();
-        return (host, editor, new VideoCaptureState(_r, _lock, host, new RendererActiveDocumentObserver(contexts, host), editor));
+        return (_stand.Cad, Get<StandInVideoEditor>(), Get<VideoCaptureState>());
     }
 
     [Fact]
