@@ -9,11 +9,10 @@ namespace Eltador.Assets.Local;
 /// definition of one asset, and the folder holding it is the asset's data folder. The index is built on
 /// first use, rebuilt when the folder setting changes, and kept current by a file system watcher.
 /// </summary>
-public abstract class FolderAssetIndex : IAssetIndex
+public abstract class FolderAssetIndex<TDirectorySetting> : IAssetIndex where TDirectorySetting : ISingleValueObject<string>
 {
     private const string DefinitionPattern = "*.asset";
     private readonly ISettingsDataProvider _settingsDataProvider;
-    private readonly Func<ObservableSettingsData, string> _readDirectory;
     private readonly AssetDefinitionParser _parser;
     private readonly IFileSystemProvider _fileSystemProvider;
     private readonly ILogger _logger;
@@ -23,21 +22,20 @@ public abstract class FolderAssetIndex : IAssetIndex
     private FileSystemWatcher? _watcher;
     private int _errorCount;
 
-    protected FolderAssetIndex(ISettingsDataProvider settingsDataProvider, Type directorySetting, Func<ObservableSettingsData, string> readDirectory,
-        CadAssetSourceType source, AssetDefinitionParser parser, IFileSystemProvider fileSystemProvider, ILogger logger)
+    protected FolderAssetIndex(ISettingsDataProvider settingsDataProvider, CadAssetSourceType source, AssetDefinitionParser parser,
+        IFileSystemProvider fileSystemProvider, ILogger logger)
     {
         _settingsDataProvider = settingsDataProvider;
-        _readDirectory = readDirectory;
         _source = source;
         _parser = parser;
         _fileSystemProvider = fileSystemProvider;
         _logger = logger;
-        SourceDirectory = readDirectory(settingsDataProvider.CurrentSettingsData);
+        SourceDirectory = ReadDirectory();
         settingsDataProvider.CurrentSettingsData.SettingChanged += (_, e) =>
         {
-            if (e.SettingType != directorySetting) return;
+            if (e.SettingType != typeof(TDirectorySetting)) return;
             StopTrackingChanges();
-            SourceDirectory = _readDirectory(_settingsDataProvider.CurrentSettingsData);
+            SourceDirectory = ReadDirectory();
             StartTrackingChanges();
             ForceRefresh();
         };
@@ -115,6 +113,8 @@ public abstract class FolderAssetIndex : IAssetIndex
             }
         }
     }
+
+    private string ReadDirectory() => _settingsDataProvider.CurrentSettingsData.GetValue<TDirectorySetting, string>();
 
     private (string Path, AssetDefinitionHead Head) Find(Guid identifier)
         => Entries.TryGetValue(identifier, out var entry) ? entry

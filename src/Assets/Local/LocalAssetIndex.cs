@@ -8,5 +8,4 @@ namespace Eltador.Assets.Local;
 /// The index of the user's own assets in the folder of the <see cref="LocalAssetsDirectory"/> setting.
 /// </summary>
 public sealed class LocalAssetIndex(ISettingsDataProvider settingsDataProvider, AssetDefinitionParser parser, IFileSystemProvider fileSystemProvider, ILogger logger)
-    : FolderAssetIndex(settingsDataProvider, typeof(LocalAssetsDirectory), s => s.GetValue<LocalAssetsDirectory, string>(),
-        Cad.Assets.AssetSourceType.LOCAL, parser, fileSystemProvider, logger);
+    : FolderAssetIndex<LocalAssetsDirectory>(settingsDataProvider, Cad.Assets.AssetSourceType.LOCAL, parser, fileSystemProvider, logger);

@@ -9,5 +9,4 @@ namespace Eltador.Assets.Local;
 /// of the <see cref="OfflineAssetsDirectory"/> setting.
 /// </summary>
 public sealed class OfflineAssetIndex(ISettingsDataProvider settingsDataProvider, AssetDefinitionParser parser, IFileSystemProvider fileSystemProvider, ILogger logger)
-    : FolderAssetIndex(settingsDataProvider, typeof(OfflineAssetsDirectory), s => s.GetValue<OfflineAssetsDirectory, string>(),
-        Cad.Assets.AssetSourceType.REMOTE, parser, fileSystemProvider, logger);
+    : FolderAssetIndex<OfflineAssetsDirectory>(settingsDataProvider, Cad.Assets.AssetSourceType.REMOTE, parser, fileSystemProvider, logger);
