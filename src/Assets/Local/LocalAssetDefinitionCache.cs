@@ -3,18 +3,14 @@ using System.Collections.Concurrent;
 namespace Eltador.Assets.Local;
 
 /// <summary>
-/// Parsed asset definitions by id, with the file each was read from.
+/// Parsed asset definitions by id. The file each was read from is given with it but not kept: nothing
+/// asks for it.
 /// </summary>
 public class LocalAssetDefinitionCache
 {
-    private readonly ConcurrentDictionary<Guid, (AssetDefinition Definition, string Path)> _entries = new();
+    private readonly ConcurrentDictionary<Guid, AssetDefinition> _definitions = new();
 
-    public bool TryGetDefinition(Guid assetId, out AssetDefinition definition)
-    {
-        var found = _entries.TryGetValue(assetId, out var entry);
-        definition = entry.Definition;
-        return found;
-    }
+    public bool TryGetDefinition(Guid assetId, out AssetDefinition definition) => _definitions.TryGetValue(assetId, out definition!);
 
-    public void AddDefinitionEntry(AssetDefinition definition, string path) => _entries[definition.Id] = (definition, path);
+    public void AddDefinitionEntry(AssetDefinition definition, string path) => _definitions[definition.Id] = definition;
 }
