@@ -69,13 +69,19 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
 
     private void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedAction action, object item, int index)
     {
-        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, item, index));
+        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, item, FlatIndex(index)));
     }
 
     private void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedAction action, object oldItem, object newItem, int index)
     {
-        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, index));
+        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, FlatIndex(index)));
     }
+
+    /// <summary>
+    /// The index in the flattened view of the direct child at <paramref name="index"/>: the items of
+    /// the containers before it come first.
+    /// </summary>
+    private int FlatIndex(int index) => _internalList.Take(index).Sum(x => x is CollectionContainer container ? container.Collection?.Cast<object>().Count() ?? 0 : 1);
     #endregion
 
     #region Private Methods
@@ -219,10 +225,8 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
 
         _internalList.Add(value!);
 
-        // This is the first occurrence of the value. If the same plain item was already present,
-        // the returned index and the event index point at the earlier copy. It is also an index
-        // into _internalList, not into the flattened view.
-        int index = _internalList.IndexOf(value!);
+        // The index into _internalList, where the value landed; the event raises its flat index.
+        int index = _internalList.Count - 1;
 
         InvalidateFlatList();
 
@@ -234,8 +238,6 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
         }
         else
         {
-            // The index raised here is the position among direct children. It matches the flat
-            // index only while no container comes before it.
             OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedAction.Add, value!, index);
         }
 

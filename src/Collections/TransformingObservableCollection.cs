@@ -85,11 +85,13 @@ switch (e.Action)
         }
         else
         {
-            // Items are captured before removal because removing runs cleanup on them; they are
-            // then reinserted.
+            // Items are captured and taken out without cleanup, since they are then reinserted.
             var items = this.Skip(e.OldStartingIndex).Take(e.OldItems.Count).ToList();
 
-            RemoveOldItems(e);
+            foreach (var _ in items)
+            {
+                base.RemoveItem(e.OldStartingIndex);
+            }
 
             for (int i = 0; i < items.Count; ++i)
             {

@@ -144,13 +144,19 @@ public class CompositeCollection : IList, IList<object>, IReadOnlyList<object>, 
 
     private void OnCollectionChanged(NotifyCollectionChangedAction action, object item, int index)
     {
-        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, item, index));
+        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, item, FlatIndex(index)));
     }
 
     private void OnCollectionChanged(NotifyCollectionChangedAction action, object oldItem, object newItem, int index)
     {
-        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, index));
+        CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, FlatIndex(index)));
     }
+
+    /// <summary>
+    /// The index in the flattened view of the direct child at <paramref name="index"/>: the items of
+    /// the containers before it come first.
+    /// </summary>
+    private int FlatIndex(int index) => _internalList.Take(index).Sum(x => x is CollectionContainer cc ? cc.Collection?.Cast<object>().Count() ?? 0 : 1);
 
     /// <summary>
     /// Any change inside a container is reported as a Reset, because container-relative indices do
@@ -233,7 +239,7 @@ public class CompositeCollection : IList, IList<object>, IReadOnlyList<object>, 
         _internalList.Add(value!);
 
         // find out where it landed
-        var index = _internalList.IndexOf(value!);
+        var index = _internalList.Count - 1;
         InvalidateFlatList();
         // Adding a container may insert any number of flat items, so only a Reset describes it.
         if (value is CollectionContainer)

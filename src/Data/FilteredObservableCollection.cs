@@ -100,8 +100,10 @@ public sealed class FilteredObservableCollection<T> : BaseObservableCollection<T
     {
         for (var i = 0; i < itemCount; i++)
         {
-            var sourceOldIndex = sourceOldStartIndex + i;
-            var sourceNewIndex = sourceNewStartIndex + i;
+            // A block moved towards the end is moved from its last item, so its order is kept.
+            var offset = sourceNewStartIndex > sourceOldStartIndex ? itemCount - 1 - i : i;
+            var sourceOldIndex = sourceOldStartIndex + offset;
+            var sourceNewIndex = sourceNewStartIndex + offset;
 
             // Whether the item is shown is read before the flag list is reordered.
             var isMatch = _sourceMatchesFilter[sourceOldIndex];

@@ -56,10 +56,10 @@ namespace Eltador.Progress
         public int Maximum => 100;
 
         /// <summary>
-        /// Plain average of child values, e.g. 40 and 80 give 60; it is a true percentage only when
-        /// every child reports on a 0..100 scale, and integer division truncates.
+        /// Average of the children's percentages (value × 100 / maximum), e.g. 40 % and 3 of 4 give 57;
+        /// an indeterminate child (maximum 0) counts as 0, and integer division truncates.
         /// </summary>
-        public int Value => _progressInfos.Sum(x => x.Value) / _progressInfos.Count;
+        public int Value => _progressInfos.Sum(x => x.Value * 100 / Math.Max(x.Maximum, 1)) / _progressInfos.Count;
 
         public bool Completed => _progressInfos.All(x => x.Completed);
 

@@ -74,6 +74,18 @@ public class CollectionTests
         Assert.Equal([10], cleaned);
     }
 
+    [Fact]
+    public void Transforming_BlockMoveKeepsItemsWithoutCleanup()
+    {
+        var src = new BlockMoveSource<string>("a", "b", "c", "d", "e", "f");
+        var cleaned = new List<string>();
+        var t = TransformingObservableCollection<string, string>.FromSource(new InlineDispatcher(), src, s => s.ToUpperInvariant(), cleaned.Add);
+        src.MoveBlock(3, 2, 0);
+        src.MoveBlock(2, 2, 4);
+        Assert.Equal(["D", "E", "C", "F", "A", "B"], t);
+        Assert.Empty(cleaned);
+    }
+
     public sealed record Part(string Name, string Kind);
 
     [Fact]
@@ -103,6 +115,18 @@ public class CollectionTests
         f.Filter(x => x < 5);
         Assert.Equal([3, 1, 4, 0], f);
         Assert.Equal([Add, Move, Reset, Reset], log);
+    }
+
+    [Fact]
+    public void Filtered_BlockMoveKeepsOrderInBothDirections()
+    {
+        var src = new BlockMoveSource<int>(1, 5, 3, 8, 2, 7);
+        var f = new FilteredObservableCollection<int>(src, x => x > 2);
+        src.MoveBlock(3, 2, 0);
+        Assert.Equal([8, 5, 3, 7], f);
+        src.MoveBlock(0, 2, 4);
+        src.Add(9);
+        Assert.Equal([5, 3, 7, 8, 9], f);
     }
 
     [Fact]
@@ -150,6 +174,30 @@ public class CollectionTests
         Assert.Equal([Reset, Reset, Reset, Add], log);
     }
 
+    [Theory]
+    [InlineData(typeof(CompositeCollection))]
+    [InlineData(typeof(Eltador.Collections.CompositeCollection))]
+    public void Composite_RaisesIndicesInTheFlattenedList(Type type)
+    {
+        var inner = new ObservableCollection<object> { "b", "c" };
+        var cc = (System.Collections.IList)Activator.CreateInstance(type)!;
+        cc.Add("a"); cc.Add(new CollectionContainer { Collection = inner }); cc.Add("d");
+        var mirror = cc.Cast<object>().ToList();
+        ((INotifyCollectionChanged)cc).CollectionChanged += (_, e) =>
+        {
+            if (e.Action == Reset) mirror = cc.Cast<object>().ToList();
+            if (e.OldItems != null) mirror.RemoveAt(e.OldStartingIndex);
+            if (e.NewItems != null) mirror.Insert(e.NewStartingIndex, e.NewItems[0]!);
+        };
+        inner.Add("x");
+        cc.Add("e");
+        cc.Add("a");
+        cc[2] = "D";
+        cc.RemoveAt(0);
+        Assert.Equal<object>(["b", "c", "x", "D", "e", "a"], mirror);
+        Assert.Equal(cc.Cast<object>(), mirror);
+    }
+
     [Fact]
     public void Composite_RejectsContainerItAlreadyHas()
     {
@@ -173,6 +221,18 @@ public class CollectionTests
         List<string?> x = [.. a], y = b?.ToList()!;
         Assert.Equal(equal, c.Equals(x, y));
         if (equal) Assert.Equal(c.GetHashCode(x), c.GetHashCode(y));
+    }
+}
+
+/// <summary>A source that raises one Move event for a block of items, as custom sources may.</summary>
+sealed class BlockMoveSource<T>(params T[] items) : ObservableCollection<T>(items)
+{
+    public void MoveBlock(int from, int count, int to)
+    {
+        var block = Items.Skip(from).Take(count).ToList();
+        for (var i = 0; i < count; i++) Items.RemoveAt(from);
+        for (var i = 0; i < count; i++) Items.Insert(to + i, block[i]);
+        OnCollectionChanged(new(NotifyCollectionChangedAction.Move, block, to, from));
     }
 }
 

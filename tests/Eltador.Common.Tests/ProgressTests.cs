@@ -73,6 +73,17 @@ public class ProgressTests
     }
 
     [Fact]
+    public void Combined_CountsEachChildAsItsOwnPercentage()
+    {
+        ProgressInfo a = new(), b = new(), c = new();
+        a.SetProgress(40, "A");
+        b.SetProgress(3, 4, "B");
+        c.SetIndeterminate("C");
+        Assert.Equal(57, new CombinedProgressInfo([a, b]).Value);
+        Assert.Equal(38, new CombinedProgressInfo([a, b, c]).Value);
+    }
+
+    [Fact]
     public void Stacked_ShowsTopEntryAndDropsFinishedOnes()
     {
         ProgressInfo bottom = new(), middle = new(), top = new();
