@@ -18,6 +18,13 @@ public class ChaosOAuthProviders
 	private const string SandboxClientSecret               = "YOUR_SANDBOX_CLIENT_SECRET";
 	private const string SandboxAccountsSuccessUriBase     = "https://dev.accounts.vendor.example/login/success/";
 
+	/// <summary>
+	/// Each environment's host, client secret and success page; the loading program may register other ones.
+	/// </summary>
+	public record Servers(
+		string ProductionHost = ProductionChaosHost, string ProductionSecret = ProductionClientSecret, string ProductionSuccessUri = ProductionAccountsSuccessUriBase,
+		string SandboxHost = SandboxChaosHost, string SandboxSecret = SandboxClientSecret, string SandboxSuccessUri = SandboxAccountsSuccessUriBase);
+
 	public ChaosOAuthProvider Production { get; }
 
 	public ChaosOAuthProvider Sandbox { get; }
@@ -25,23 +32,25 @@ public class ChaosOAuthProviders
 	public ChaosOAuthProviders(
 		IHttpProvider httpProvider,
 		OAuthTokenCache oAuthTokenCache,
-		ILogger logger)
+		ILogger logger,
+		Servers? servers = null)
 	{
+		servers ??= new Servers();
 		// Each provider gets its own host, secret and success page, so tokens from one environment
 		// are never requested from the other.
 		Production = new ChaosOAuthProvider(
-			ProductionChaosHost,
-			ProductionClientSecret,
-			ProductionAccountsSuccessUriBase,
+			servers.ProductionHost,
+			servers.ProductionSecret,
+			servers.ProductionSuccessUri,
 			httpProvider,
 			oAuthTokenCache,
 			logger
 		);
 
 		Sandbox = new ChaosOAuthProvider(
-			SandboxChaosHost,
-			SandboxClientSecret,
-			SandboxAccountsSuccessUriBase,
+			servers.SandboxHost,
+			servers.SandboxSecret,
+			servers.SandboxSuccessUri,
 			httpProvider,
 			oAuthTokenCache,
 			logger

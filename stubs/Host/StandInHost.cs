@@ -12,6 +12,7 @@ using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
 using Eltador.SystemInformation;
 using Eltador.UserAccount.Client;
+using Eltador.UserAccounts;
 using Eltador.VideoRecording;
 
 namespace Eltador.Stubs.Host;
@@ -25,7 +26,9 @@ public sealed class StandInHost : IDisposable
 	/// <summary>Gets the licence client; it holds no licence until a test grants one.</summary>
 	public StandInLicenseClient License { get; } = new();
 
-	public LoopbackOAuthServer SignIn { get; } = new("YOUR_CLIENT_ID", "YOUR_PRODUCTION_CLIENT_SECRET");
+	private const string ClientSecret = "YOUR_PRODUCTION_CLIENT_SECRET";
+
+	public LoopbackOAuthServer SignIn { get; } = new("YOUR_CLIENT_ID", ClientSecret);
 
 	public AssetDeploymentService AssetService { get; } = new();
 
@@ -41,6 +44,9 @@ public sealed class StandInHost : IDisposable
 		builder.RegisterInstance(Renderer).AsImplementedInterfaces().AsSelf();
 		builder.RegisterInstance(License).AsImplementedInterfaces().AsSelf();
 		builder.RegisterInstance(SignIn);
+		// Both sign-in environments go to the loopback server.
+		var signedIn = SignIn.Host + "/login/success/";
+		builder.RegisterInstance(new ChaosOAuthProviders.Servers(SignIn.Host, ClientSecret, signedIn, SignIn.Host, ClientSecret, signedIn));
 		builder.RegisterType<StandInUserAccountClient>().As<IUserAccountClient>().SingleInstance();
 		builder.RegisterInstance(AssetService);
 		builder.RegisterInstance(new FixedCultureLanguagesProvider("en-US")).As<ILanguagesProvider>();

@@ -1,10 +1,12 @@
 using System.Net;
 using System.Security.Authentication;
+using Autofac;
 using Eltador.Account.Authentication;
 using Eltador.EltadorSettings;
 using Eltador.License;
 using Eltador.License.Dto;
 using Eltador.Network;
+using Eltador.Stubs.Host;
 using Eltador.Uploads;
 using Eltador.UploadsMigration;
 using Eltador.UserAccount.Client;
@@ -145,6 +147,21 @@ public class AccountTests : TempDirTest, IDisposable
         manager.ClearAuthenticationToken();
         Assert.Equal([AuthenticationStatus.Unauthenticated, AuthenticationStatus.Authenticated, AuthenticationStatus.Unauthenticated], statuses);
         Assert.False(_cache.TryRetrieveToken(ProductionTarget, out _));
+    }
+
+    [Fact]
+    public async Task AuthenticationManager_InStartedModule_RefreshesAndSignsOutAtStandInServer()
+    {
+        using var stand = new StandInHost();
+        using var c = Joined.Container(stand, Dir);
+        var (access, refresh) = stand.SignIn.Issue("acc-1");
+        c.Resolve<OAuthTokenCache>().StoreToken("ChaosSSO@" + stand.SignIn.Host, new OAuthTokenInfo(DateTimeOffset.Now.AddSeconds(30), access, refresh));
+        var (manager, state) = (c.Resolve<IChaosAuthenticationManager>(), c.Resolve<UserAccountStateProvider>());
+        Assert.True(state.UserIsLoggedIn);
+        var token = await manager.GetAuthenticationTokenAsync();
+        Assert.Equal((false, "acc-1"), (token == access, stand.SignIn.AccountOf(token!)));
+        manager.ClearAuthenticationToken();
+        Assert.False(state.UserIsLoggedIn);
     }
 
     [Fact]
