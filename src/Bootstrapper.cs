@@ -439,6 +439,7 @@ namespace Eltador
 
 			builder.RegisterType<LiveUpdatesState>()
 			       .As<ILiveUpdatesState>()
+			       .AsSelf()
 			       .SingleInstance();
 
 			builder.RegisterType<ThumbnailCreator>().SingleInstance();

@@ -14,6 +14,7 @@ using Eltador.SystemInformation;
 using Eltador.UserAccount.Client;
 using Eltador.UserAccounts;
 using Eltador.VideoRecording;
+using Eltador.WorldTransfer;
 
 namespace Eltador.Stubs.Host;
 
@@ -72,6 +73,8 @@ public sealed class StandInHost : IDisposable
 		// The CAD program reports its active viewport; the loading program hands it to the module.
 		var contexts = container.Resolve<ViewportContextProvider>();
 		Cad.ViewportContextChanged += (_, _) => contexts.Context = Cad.ViewportContext!;
+		// The in-memory CAD program sends world deltas, so live updates are possible.
+		container.Resolve<LiveUpdatesState>().AreLiveUpdateChangesPossible = true;
 		// Constructing the links is what links the source state to the controllers.
 		container.Resolve<AssetLibrarySourceState.LinkToRendererAssetInteractionController>();
 		container.Resolve<AssetLibrarySourceState.LinkToAssetPlacementController>();

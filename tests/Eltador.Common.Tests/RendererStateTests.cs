@@ -464,6 +464,16 @@ public class RendererStateTests : TempDirTest, IDisposable
         Assert.True(_r.GetDate(out date) == 0 && date.year == 1999 && _r.Location.NorthAngle == 90 && _r.ExplicitSun == null);
     }
 
+    [Fact]
+    public void Sun_SentLiveInTheStartedModuleOnceLiveUpdatesAreRequested()
+    {
+        var sun = Get<SunSettingsUpdater>();
+        Get<ILiveUpdatesState>().AreLiveUpdatesRequested = true;
+        _r.Start();
+        sun.SendTimeData(new TimeData { year = 2020 });
+        Assert.True(_r.GetDate(out var date) == EltadorResult.Success && date.year == 2020);
+    }
+
     // UI commands
 
     static List<Window> OpenedWindows()
