@@ -75,6 +75,11 @@ public sealed class StandInHost : IDisposable
 		Cad.ViewportContextChanged += (_, _) => contexts.Context = Cad.ViewportContext!;
 		// The in-memory CAD program sends world deltas, so live updates are possible.
 		container.Resolve<LiveUpdatesState>().AreLiveUpdateChangesPossible = true;
+		// While the renderer runs, the loading program reports its viewport's aspect ratio.
+		var viewport = container.Resolve<ViewportInformationProvider>();
+		void ReportAspectRatio(EltadorAPI.CameraParams _) { Renderer.GetCamera(out var camera); viewport.AspectRatio = camera.Resolution.y > 0 ? camera.Resolution.x / (double)camera.Resolution.y : null; }
+		Renderer.EltadorStarted += (_, _) => { ReportAspectRatio(default); Renderer.SubscribeToCameraChanged(ReportAspectRatio, out _); };
+		Renderer.EltadorStopped += (_, _) => viewport.AspectRatio = null;
 		// Constructing the links is what links the source state to the controllers.
 		container.Resolve<AssetLibrarySourceState.LinkToRendererAssetInteractionController>();
 		container.Resolve<AssetLibrarySourceState.LinkToAssetPlacementController>();

@@ -188,6 +188,19 @@ public class RendererStateTests : TempDirTest, IDisposable
     }
 
     [Fact]
+    public void ViewportAspectRatio_FromTheRunningRenderersViewportOnly()
+    {
+        var viewport = Get<IViewportInformationProvider>();
+        _r.Start();
+        _r.SetCamera(new CameraParams { Resolution = new(1920, 1080) });
+        Assert.Equal(1920 / 1080.0, viewport.AspectRatio);
+        _r.Stop();
+        Assert.Null(viewport.AspectRatio);
+        _r.Start();
+        Assert.Equal(1920 / 1080.0, viewport.AspectRatio);
+    }
+
+    [Fact]
     public void CameraConverter_TurnsVerticalFieldOfViewHorizontal()
     {
         var camera = CameraConverter.FromCameraParams(new CameraParams
