@@ -12,7 +12,9 @@ using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
 using Eltador.SystemInformation;
 using Eltador.UserAccount.Client;
+using Eltador.UserAccounts;
 using Eltador.VideoRecording;
+using Eltador.WorldTransfer;
 
 namespace Eltador.Stubs.Host;
 
@@ -25,7 +27,9 @@ public sealed class StandInHost : IDisposable
 	/// <summary>Gets the licence client; it holds no licence until a test grants one.</summary>
 	public StandInLicenseClient License { get; } = new();
 
-	public LoopbackOAuthServer SignIn { get; } = new("YOUR_CLIENT_ID", "YOUR_PRODUCTION_CLIENT_SECRET");
+	private const string ClientSecret = "YOUR_PRODUCTION_CLIENT_SECRET";
+
+	public LoopbackOAuthServer SignIn { get; } = new("YOUR_CLIENT_ID", ClientSecret);
 
 	public AssetDeploymentService AssetService { get; } = new();
 
@@ -41,6 +45,9 @@ public sealed class StandInHost : IDisposable
 		builder.RegisterInstance(Renderer).AsImplementedInterfaces().AsSelf();
 		builder.RegisterInstance(License).AsImplementedInterfaces().AsSelf();
 		builder.RegisterInstance(SignIn);
+		// Both sign-in environments go to the loopback server.
+		var signedIn = SignIn.Host + "/login/success/";
+		builder.RegisterInstance(new ChaosOAuthProviders.Servers(SignIn.Host, ClientSecret, signedIn, SignIn.Host, ClientSecret, signedIn));
 		builder.RegisterType<StandInUserAccountClient>().As<IUserAccountClient>().SingleInstance();
 		builder.RegisterInstance(AssetService);
 		builder.RegisterInstance(new FixedCultureLanguagesProvider("en-US")).As<ILanguagesProvider>();
@@ -66,6 +73,13 @@ public sealed class StandInHost : IDisposable
 		// The CAD program reports its active viewport; the loading program hands it to the module.
 		var contexts = container.Resolve<ViewportContextProvider>();
 		Cad.ViewportContextChanged += (_, _) => contexts.Context = Cad.ViewportContext!;
+		// The in-memory CAD program sends world deltas, so live updates are possible.
+		container.Resolve<LiveUpdatesState>().AreLiveUpdateChangesPossible = true;
+		// While the renderer runs, the loading program reports its viewport's aspect ratio.
+		var viewport = container.Resolve<ViewportInformationProvider>();
+		void ReportAspectRatio(EltadorAPI.CameraParams _) { Renderer.GetCamera(out var camera); viewport.AspectRatio = camera.Resolution.y > 0 ? camera.Resolution.x / (double)camera.Resolution.y : null; }
+		Renderer.EltadorStarted += (_, _) => { ReportAspectRatio(default); Renderer.SubscribeToCameraChanged(ReportAspectRatio, out _); };
+		Renderer.EltadorStopped += (_, _) => viewport.AspectRatio = null;
 		// Constructing the links is what links the source state to the controllers.
 		container.Resolve<AssetLibrarySourceState.LinkToRendererAssetInteractionController>();
 		container.Resolve<AssetLibrarySourceState.LinkToAssetPlacementController>();

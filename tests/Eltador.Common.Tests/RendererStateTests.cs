@@ -188,6 +188,19 @@ public class RendererStateTests : TempDirTest, IDisposable
     }
 
     [Fact]
+    public void ViewportAspectRatio_FromTheRunningRenderersViewportOnly()
+    {
+        var viewport = Get<IViewportInformationProvider>();
+        _r.Start();
+        _r.SetCamera(new CameraParams { Resolution = new(1920, 1080) });
+        Assert.Equal(1920 / 1080.0, viewport.AspectRatio);
+        _r.Stop();
+        Assert.Null(viewport.AspectRatio);
+        _r.Start();
+        Assert.Equal(1920 / 1080.0, viewport.AspectRatio);
+    }
+
+    [Fact]
     public void CameraConverter_TurnsVerticalFieldOfViewHorizontal()
     {
         var camera = CameraConverter.FromCameraParams(new CameraParams
@@ -462,6 +475,16 @@ public class RendererStateTests : TempDirTest, IDisposable
         Assert.True(_r.ExplicitSun!.Altitude == 30 && _r.GetDate(out date) == 0 && date.year == 2017);
         sun.SendSunAndLocation(new() { FullTimeData = new TimeData { year = 1999 }, Location = new() { Latitude = 1 } });
         Assert.True(_r.GetDate(out date) == 0 && date.year == 1999 && _r.Location.NorthAngle == 90 && _r.ExplicitSun == null);
+    }
+
+    [Fact]
+    public void Sun_SentLiveInTheStartedModuleOnceLiveUpdatesAreRequested()
+    {
+        var sun = Get<SunSettingsUpdater>();
+        Get<ILiveUpdatesState>().AreLiveUpdatesRequested = true;
+        _r.Start();
+        sun.SendTimeData(new TimeData { year = 2020 });
+        Assert.True(_r.GetDate(out var date) == EltadorResult.Success && date.year == 2020);
     }
 
     // UI commands
