@@ -99,6 +99,9 @@ namespace Eltador
 			// There is no lifetime call, so every consumer gets a fresh setter.
 			builder.RegisterType<RendererSettingsSetter>().As<IRendererSettingsUpdater>();
 
+			// Nothing resolves the handler: it is started with the container.
+			builder.RegisterType<RendererSettingsHandler>().As<ISettingsOwner>().SingleInstance().AutoActivate();
+
 			builder.RegisterType<EltadorCameraProjectionState>()
 			       .As<IEltadorCameraProjectionState>()
 			       .SingleInstance();

@@ -1,9 +1,11 @@
+using Autofac;
 using Setting = Eltador.EltadorSettings.Setting;
 using Eltador.CustomAssetEditor.Settings;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Converter;
 using Eltador.EltadorSettings.Setting;
 using Eltador.RendererApi;
+using Eltador.Stubs.Host;
 using Xunit;
 
 namespace Eltador.Common.Tests;
@@ -102,6 +104,32 @@ public class SettingsTests : TempDirTest
 
         Assert.Equal(SettingsGroups.Visual_Camera.Select(t => t.Name).Order(), renderer.Settings.Keys.Order());
         Assert.Equal(("0.5", "2.5", "1"), (renderer.Settings["ExposureBrightness"], renderer.Settings["DofFocalPoint"], renderer.Settings["AutoExposure"]));
+    }
+
+    [Fact]
+    public void RendererSettingsHandler_SendsChangesWhileRunningAndAllOnStart()
+    {
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var (provider, r) = (c.Resolve<ISettingsDataProvider>(), stand.Renderer);
+        r.Start();
+        provider.CurrentSettingsData.SetValue<SunPower, float>(5);
+        provider.CurrentSettingsData.SetValue<ExposureBrightness, float>(25);
+        Assert.Equal(("5", "0.25"), (r.Settings["SunPower"], r.Settings["ExposureBrightness"]));
+
+        var preset = new SettingsData();
+        preset.Set(new CloudDensity { Value = 10 });
+        provider.LoadSettings(SettingsChangeType.PresetLoad, preset, SettingsGroups.Visual);
+        Assert.Equal(("80", "0.5", "10"), (r.Settings["SunPower"], r.Settings["ExposureBrightness"], r.Settings["CloudDensity"]));
+        r.Stop();
+        r.Start();
+        Assert.Equal(("10", "1"), (r.Settings["CloudDensity"], r.Settings["ShowOnScreenHelp"]));
+
+        var owned = new StandardSetting<int>(c.Resolve<ISettingsOwner>());
+        var notified = 0;
+        owned.PropertyChanged += (_, _) => notified++;
+        owned.ActiveValue = 3;
+        Assert.Equal(2, notified);
     }
 
     [Fact]
