@@ -105,7 +105,7 @@ namespace Eltador.RendererApi
         public EltadorResult StartScreenshotCapturing(string path, Action<int> onFinished)
         {
             var result = Success;
-            try { WriteJpeg(path); }
+            try { WriteJpeg(path, ScreenshotSize()); }
             catch (Exception e) when (e is IOException or UnauthorizedAccessException) { result = Error; }
             onFinished((int)result);
             return Success;
@@ -378,15 +378,31 @@ namespace Eltador.RendererApi
         public bool TryGenerateVideoThumbnail(string videoPath, string thumbnailPath)
         {
             if (CheckVideoTextureSupport(videoPath) != VideoCheckResult.VideoIsValid) return false;
-            WriteJpeg(thumbnailPath);
+            WriteJpeg(thumbnailPath, (160, 90));
             return true;
         }
 
         public string GetVersion() => typeof(StandInRenderer).Assembly.GetName().Version!.ToString();
 
-        private static void WriteJpeg(string path)
+        /// <summary>
+        /// The size the screenshot settings sent ask for (a preset, the custom size, or the window's for
+        /// WINDOW and before any was sent); 160x90 while that size is unknown.
+        /// </summary>
+        private (int Width, int Height) ScreenshotSize()
         {
-            using var bitmap = new SKBitmap(160, 90);
+            var window = _camera.GetValueOrDefault().Resolution;
+            var (width, height) = _settings.GetValueOrDefault("ScreenshotResolution") switch
+            {
+                "1" => (1024, 768), "2" => (1280, 720), "3" => (1920, 1080), "4" => (3840, 2160),
+                "5" => (int.Parse(_settings.GetValueOrDefault("ScreenshotResolutionX", "0")), int.Parse(_settings.GetValueOrDefault("ScreenshotResolutionY", "0"))),
+                _ => ((int)window.x, (int)window.y),
+            };
+            return width > 0 && height > 0 ? (width, height) : (160, 90);
+        }
+
+        private static void WriteJpeg(string path, (int Width, int Height) size)
+        {
+            using var bitmap = new SKBitmap(size.Width, size.Height);
             bitmap.Erase(SKColors.Gray);
             using var jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
             File.WriteAllBytes(path, jpeg.ToArray());

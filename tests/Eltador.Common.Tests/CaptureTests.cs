@@ -5,7 +5,9 @@ using Eltador.EltadorSettings;
 using Eltador.Renderer;
 using Eltador.Renderer.Help;
 using Eltador.RendererApi;
+using Eltador.Screenshot;
 using Eltador.Stubs.Host;
+using SkiaSharp;
 using Xunit;
 using static Eltador.RendererApi.EltadorAPI;
 using Setting = Eltador.EltadorSettings.Setting;
@@ -83,6 +85,30 @@ public class CaptureTests : TempDirTest
         await Assert.ThrowsAsync<CaptureStateCouldNotOccupyException>(() => creator.CreateViewportScreenshotAsync());
         Assert.Equal((0, ScreenshotResolution.FULL_HD), (changed, Current.GetValue<Setting.ScreenshotResolution, ScreenshotResolution>()));
         await Assert.ThrowsAsync<EltadorNotStartedException>(() => new ThumbnailCreator(new StandInRenderer(), _settings, null!, Fs).CreateViewportScreenshotAsync());
+    }
+
+    [Fact]
+    public async Task Screenshots_SizedAsTheModuleAsked()
+    {
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var (current, creator) = (c.Resolve<ISettingsDataProvider>().CurrentSettingsData, c.Resolve<ThumbnailCreator>());
+        stand.Renderer.Start();
+        stand.Renderer.SetCamera(new CameraParams { Resolution = new(1920, 1080) });
+        Assert.Equal((298, 168), Size(await creator.CreateThumbnailWithWindowAspectRatioAsync()));
+        Assert.Equal((1920, 1080), Size(await creator.CreateViewportScreenshotAsync()));
+
+        current.SetValue<Setting.ScreenshotResolution, ScreenshotResolution>(ScreenshotResolution.CUSTOM);
+        current.SetValue<Setting.ScreenshotResolutionX, uint>(640);
+        current.SetValue<Setting.ScreenshotResolutionY, uint>(360);
+        var file = await c.Resolve<IScreenshotExecutor>().TakeScreenshotAsync(P("s.jpg"));
+        Assert.Equal((640, 360), Size(File.ReadAllBytes(file!)));
+    }
+
+    static (int, int) Size(byte[] jpeg)
+    {
+        using var bitmap = SKBitmap.Decode(jpeg);
+        return (bitmap.Width, bitmap.Height);
     }
 
     [Fact]
