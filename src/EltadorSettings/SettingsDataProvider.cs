@@ -5,8 +5,8 @@ using Newtonsoft.Json;
 namespace Eltador.EltadorSettings;
 
 /// <summary>
-/// Holds the current settings, all at their defaults to start, and keeps the user's profile in
-/// <see cref="IApplicationDirectories.UserSettingsJson"/>.
+/// Holds the current settings, starting from the user's profile, which it keeps in
+/// <see cref="IApplicationDirectories.UserSettingsJson"/>; a setting the profile lacks starts at its default.
 /// </summary>
 public class SettingsDataProvider : ISettingsDataProvider
 {
@@ -26,6 +26,7 @@ public class SettingsDataProvider : ISettingsDataProvider
 				SettingsDataChanged?.Invoke(this, new SettingsChangedEventArgs(SettingsChangeType.User, [e.SettingType]));
 			}
 		};
+		LoadSettings(SettingsChangeType.Automated, RetrieveUserProfileSettings());
 	}
 
 	public ObservableSettingsData CurrentSettingsData { get; } = new();

@@ -4,6 +4,7 @@ using Eltador.CustomAssetEditor.Settings;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Converter;
 using Eltador.EltadorSettings.Setting;
+using Eltador.Renderer.Help;
 using Eltador.RendererApi;
 using Eltador.Stubs.Host;
 using Xunit;
@@ -104,6 +105,22 @@ public class SettingsTests : TempDirTest
 
         Assert.Equal(SettingsGroups.Visual_Camera.Select(t => t.Name).Order(), renderer.Settings.Keys.Order());
         Assert.Equal(("0.5", "2.5", "1"), (renderer.Settings["ExposureBrightness"], renderer.Settings["DofFocalPoint"], renderer.Settings["AutoExposure"]));
+    }
+
+    [Fact]
+    public void UserProfile_LoadedWhenTheModuleStarts()
+    {
+        using (var stand = new StandInHost())
+        {
+            var c = Joined.Container(stand, Dir);
+            c.Resolve<ISettingsDataProvider>().CurrentSettingsData.SetValue<CustomWindowCaption, string>("Mine");
+            c.Resolve<HelpPanelState>().IsExpanded = false;
+        }
+
+        using var again = new StandInHost();
+        var restarted = Joined.Container(again, Dir);
+        Assert.False(restarted.Resolve<HelpPanelState>().IsExpanded);
+        Assert.Equal("Mine", restarted.Resolve<ISettingsDataProvider>().CurrentSettingsData.GetValue<CustomWindowCaption, string>());
     }
 
     [Fact]
