@@ -10,7 +10,7 @@ namespace Eltador.Renderer
 	/// Copies user-chosen files into the renderer's writable texture folder. Every copy it made is
 	/// deleted on Dispose.
 	/// </summary>
-	public sealed class EltadorFileSystemProvider : IEltadorFileSystemProvider
+	public sealed class EltadorFileSystemProvider : IEltadorFileSystemProvider, IDisposable
 	{
 		private readonly ILogger _logger;
 		private readonly IApplicationDirectories _applicationDirectories;

@@ -146,6 +146,21 @@ public class CaptureTests : TempDirTest
     }
 
     [Fact]
+    public void UserTextures_DeletedWhenTheModuleIsDisposed()
+    {
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var copier = c.Resolve<FileToRendererCopier>();
+        File.WriteAllText(P("overlay.png"), "png");
+        File.WriteAllText(P("sky.jpg"), "jpg");
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.UiOverlay, out var overlay));
+        Assert.True(copier.TryCopyFile(P("sky.jpg"), SettingsFileType.Skybox, out var sky));
+
+        c.Dispose();
+        Assert.False(File.Exists(overlay) || File.Exists(sky));
+    }
+
+    [Fact]
     public void UserTextures_CopiedWhereTheRendererReadsThemAndDeletedOnDispose()
     {
         var provider = new EltadorFileSystemProvider(new TestDirectories(Dir), Fs, new RecordingLogger());
