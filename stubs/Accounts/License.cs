@@ -82,7 +82,7 @@ namespace Eltador.License
 
 		public async Task<(string LicenseKey, LicenseInfo License)> GetLicenseKeyAsync()
 		{
-			var key = _selectedKey ?? throw new UnauthorizedAccessException("No licence is held.");
+			var key = _selectedKey ?? throw new EltadorLicenseInvalidException("No licence is held.");
 			await AnswerAsync();
 			return (key, _byKey[key]);
 		}
@@ -90,7 +90,7 @@ namespace Eltador.License
 		public async Task<LicenseInfo> GetLicenseAsync(string licenseKey)
 		{
 			await AnswerAsync();
-			return _byKey.TryGetValue(licenseKey, out var license) ? license : throw new UnauthorizedAccessException("The licence key is not held.");
+			return _byKey.TryGetValue(licenseKey, out var license) ? license : throw new EltadorLicenseInvalidException("The licence key is not held.");
 		}
 
 		private Task AnswerAsync() => ResponseDelay != TimeSpan.Zero ? Task.Delay(ResponseDelay) : Task.CompletedTask;

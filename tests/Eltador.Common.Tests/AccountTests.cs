@@ -201,7 +201,7 @@ public class AccountTests : TempDirTest, IDisposable
     [Fact]
     public async Task UserAccountState_WithoutLicence_IsRefused()
     {
-        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => StateProvider().GetMigrationLicenseInformationAsync());
+        await Assert.ThrowsAsync<EltadorLicenseInvalidException>(() => StateProvider().GetMigrationLicenseInformationAsync());
     }
 
     [Fact]

@@ -59,6 +59,11 @@ sealed class ThrowingAsyncCommand(Exception error) : AsyncCommand
     protected override async Task OnExecuteAsync() { await Task.Yield(); throw error; }
 }
 
+sealed class LicenceAskingCommand(ILicenseKeyStorageWrapper license) : AsyncCommand
+{
+    protected override Task OnExecuteAsync() => license.GetLicenseKeyAsync();
+}
+
 public class RendererStateTests : TempDirTest, IDisposable
 {
     readonly StandInHost _stand = new();
@@ -488,6 +493,18 @@ public class RendererStateTests : TempDirTest, IDisposable
             (Localization.Commands.Shared_Unlicensed_Title, string.Format(Localization.Commands.Shared_Unlicensed_Body, "Expired."))], opened.Select(Dialog));
         Assert.Empty(logger.Messages);
         opened.ForEach(w => w.Close());
+    }
+
+    [Fact]
+    public void UiCommand_AskingForAMissingLicence_ShowsTheUnlicensedDialog()
+    {
+        var opened = OpenedWindows();
+        var logger = new RecordingLogger();
+        new EltadorUiAsyncCommand<LicenceAskingCommand>(new Border(), new(Get<ILicenseKeyStorageWrapper>()), logger).Execute(null!);
+        Jobs.RunUntil(() => opened.Count == 1);
+        Assert.Equal(Localization.Commands.Shared_Unlicensed_Title, Dialog(opened[0]).Item1);
+        Assert.Empty(logger.Messages);
+        opened[0].Close();
     }
 
     [Fact]
