@@ -5,7 +5,9 @@ using Eltador.EltadorSettings;
 using Eltador.Renderer;
 using Eltador.Renderer.Help;
 using Eltador.RendererApi;
+using Eltador.Screenshot;
 using Eltador.Stubs.Host;
+using SkiaSharp;
 using Xunit;
 using static Eltador.RendererApi.EltadorAPI;
 using Setting = Eltador.EltadorSettings.Setting;
@@ -86,6 +88,30 @@ public class CaptureTests : TempDirTest
     }
 
     [Fact]
+    public async Task Screenshots_SizedAsTheModuleAsked()
+    {
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var (current, creator) = (c.Resolve<ISettingsDataProvider>().CurrentSettingsData, c.Resolve<ThumbnailCreator>());
+        stand.Renderer.Start();
+        stand.Renderer.SetCamera(new CameraParams { Resolution = new(1920, 1080) });
+        Assert.Equal((298, 168), Size(await creator.CreateThumbnailWithWindowAspectRatioAsync()));
+        Assert.Equal((1920, 1080), Size(await creator.CreateViewportScreenshotAsync()));
+
+        current.SetValue<Setting.ScreenshotResolution, ScreenshotResolution>(ScreenshotResolution.CUSTOM);
+        current.SetValue<Setting.ScreenshotResolutionX, uint>(640);
+        current.SetValue<Setting.ScreenshotResolutionY, uint>(360);
+        var file = await c.Resolve<IScreenshotExecutor>().TakeScreenshotAsync(P("s.jpg"));
+        Assert.Equal((640, 360), Size(File.ReadAllBytes(file!)));
+    }
+
+    static (int, int) Size(byte[] jpeg)
+    {
+        using var bitmap = SKBitmap.Decode(jpeg);
+        return (bitmap.Width, bitmap.Height);
+    }
+
+    [Fact]
     public void WindowCaption_FromSettingOrDocumentName()
     {
         using var stand = new StandInHost();
@@ -117,6 +143,21 @@ public class CaptureTests : TempDirTest
         Current.SetValue<Setting.ShowOnScreenHelp, bool>(true);
         Current.SetValue<Setting.FieldOfView, float>(60);
         Assert.Equal((true, 2), (help.IsExpanded, changes));
+    }
+
+    [Fact]
+    public void UserTextures_DeletedWhenTheModuleIsDisposed()
+    {
+        using var stand = new StandInHost();
+        var c = Joined.Container(stand, Dir);
+        var copier = c.Resolve<FileToRendererCopier>();
+        File.WriteAllText(P("overlay.png"), "png");
+        File.WriteAllText(P("sky.jpg"), "jpg");
+        Assert.True(copier.TryCopyFile(P("overlay.png"), SettingsFileType.UiOverlay, out var overlay));
+        Assert.True(copier.TryCopyFile(P("sky.jpg"), SettingsFileType.Skybox, out var sky));
+
+        c.Dispose();
+        Assert.False(File.Exists(overlay) || File.Exists(sky));
     }
 
     [Fact]
