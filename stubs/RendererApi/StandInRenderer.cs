@@ -393,7 +393,7 @@ namespace Eltador.RendererApi
             var window = _camera.GetValueOrDefault().Resolution;
             var (width, height) = _settings.GetValueOrDefault("ScreenshotResolution") switch
             {
-                "1" => (1024, 768), "2" => (1280, 720), "3" => (1920, 1080), "4" => (3840, 2160),
+                "1" => (1024, 1024), "2" => (1280, 720), "3" => (1920, 1080), "4" => (3840, 2160),
                 "5" => (int.Parse(_settings.GetValueOrDefault("ScreenshotResolutionX", "0")), int.Parse(_settings.GetValueOrDefault("ScreenshotResolutionY", "0"))),
                 _ => ((int)window.x, (int)window.y),
             };
