@@ -51,6 +51,11 @@ namespace Eltador
         /// </summary>
         private Dictionary<Guid, string> _metadata = new Dictionary<Guid, string>();
 
+        /// <summary>
+        /// Ids of the objects of another kind in the same document, which the serializer refuses.
+        /// </summary>
+        private HashSet<Guid> _otherKind = new HashSet<Guid>();
+
         public Task SetAsync(Guid id, EmbeddedData<TPayload> payload)
         {
             return this.SetAsync(id, payload, string.Empty);
@@ -158,8 +163,10 @@ namespace Eltador
 
         public void Update(IReadOnlyDictionary<Guid, string> storedData)
         {
-            // Entries whose name cannot be extracted are logged and left out of the new map.
+            // Objects of another kind are left out silently; other entries whose name cannot be
+            // extracted are logged and left out of the new map.
             Dictionary<Guid, string> allMetadata = new Dictionary<Guid, string>();
+            HashSet<Guid> otherKind = new HashSet<Guid>();
 
             foreach (var raw in storedData)
             {
@@ -167,11 +174,16 @@ namespace Eltador
                 {
                     allMetadata[raw.Key] = _serializer.ExtractEmbeddedName(raw.Value);
                 }
+                catch (InvalidDataException)
+                {
+                    otherKind.Add(raw.Key);
+                }
                 catch (Exception ex)
                 {
                     _logger.LogException(ex, $"Couldn't deserialize embedded Data {raw.Key}", LogLevel.Warning);
                 }
             }
+            _otherKind = otherKind;
 
             // Skips the PropertyChanged notification when ids and names are unchanged.
             if (allMetadata.Count == _metadata.Count && allMetadata.All(x =>
@@ -187,7 +199,12 @@ namespace Eltador
 
         public void Update(IReadOnlyDictionary<Guid, string> storedData, StoredDataObjectsModifications updates)
         {
+            var otherKindBefore = _otherKind;
             Update(storedData);
+
+            // Changes of the other kind's objects, before or after this change, are not this provider's.
+            bool Own(Guid id) => !otherKindBefore.Contains(id) && !_otherKind.Contains(id);
+            updates = new StoredDataObjectsModifications(updates.Added.Where(Own).ToArray(), updates.Modified.Where(Own).ToArray(), updates.Removed.Where(Own).ToArray());
 
             // DataChanged is raised only when the modification lists are non-empty, even if names
             // changed.

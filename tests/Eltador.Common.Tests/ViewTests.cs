@@ -138,6 +138,17 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
+    public async Task ViewData_FavouriteKeepsUnsavedPresetEditsAndEachKindIgnoresTheOther()
+    {
+        var manager = await Manager();
+        var settings = _c.Resolve<ISettingsDataProvider>().CurrentSettingsData;
+        settings.SetValue<Setting.ExposureBrightness, float>(33);
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        Assert.Equal((33f, true), (settings.GetValue<Setting.ExposureBrightness, float>(), _presets.HasUnsavedChanges));
+        Assert.Empty(_log.Messages);
+    }
+
+    [Fact]
     public async Task ViewData_FollowsRenameExceptDuringEditingOperation()
     {
         var manager = await Manager();
