@@ -35,11 +35,13 @@ namespace Eltador.ViewManagement
         }
 
         /// <summary>
-        /// Presets were added, renamed or deleted: the stored links are checked again.
+        /// Presets were added, renamed or deleted: the stored links are checked again. On a switch of
+        /// the renderer's document this runs before the providers are recreated, so it waits until
+        /// they are the shown document's: another document's views would make every entry invalid.
         /// </summary>
         private void VisualSettingsManager_OnAllPresetsChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (_embeddedEltadorViewsProvider != null && _embeddedSettingsProvider != null)
+            if (_embeddedEltadorViewsProvider != null && _embeddedSettingsProvider != null && _embeddedEltadorViewsProvider.Document == _rendererDocumentObserver.Source)
                 UpdateViewsDataAsync().ContinueWith(RaiseEltadorViewsDataChangedOnCompletion);
         }
     }

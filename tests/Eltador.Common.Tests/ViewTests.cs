@@ -193,16 +193,19 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
-    public async Task ViewData_RendererDocumentChangeSwitchesToThatDocumentsData()
+    public async Task ViewData_RendererDocumentChangeSwitchesToThatDocumentsDataAndKeepsTheFirsts()
     {
         var manager = await Manager();
-        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        await manager.SaveViewDataAsync(_doc, "v", Link(), true, null!);
         var changes = 0;
         manager.EltadorViewsDataChanged += (_, _) => changes++;
         _host.ViewportContext = new(_host.OpenDocument("e"), null);
         Dispatcher.UIThread.RunJobs();
         Assert.False(manager.IsFavoriteView(_view));
         Assert.True(changes > 0);
+        _host.ViewportContext = new(_doc, null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(manager.IsFavoriteView(_view) && manager.IsLinkedToSettings(_view));
     }
 
     [Fact]
