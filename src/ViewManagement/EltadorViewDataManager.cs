@@ -457,9 +457,9 @@ namespace Eltador.ViewManagement
             try
             {
                 var document = e.View.Document;
-                // Renames are ignored during an internal editing operation and for closed or
-                // inaccessible documents.
-                if (IsEditingOperationInProgress || document == null || document.IsClosed || !document.IsAccessible)
+                // Renames are ignored during an internal editing operation, for closed or
+                // inaccessible documents and for views of a document whose data is not loaded.
+                if (IsEditingOperationInProgress || document == null || document.IsClosed || !document.IsAccessible || document != _embeddedEltadorViewsProvider?.Document)
                     return;
 
                 if(!_embeddedEltadorViewsProvider.AllMetadata.Any())

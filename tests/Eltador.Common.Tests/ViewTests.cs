@@ -149,10 +149,12 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
-    public async Task ViewData_FollowsRenameExceptDuringEditingOperation()
+    public async Task ViewData_FollowsRenameExceptDuringEditingOperationOrOfAnotherDocumentsView()
     {
         var manager = await Manager();
         await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.RenameView(_host.AddView(_host.OpenDocument("other"), "v"), "y");
+        Assert.True(manager.IsFavoriteView(_view));
         _host.RenameView(_view, "w");
         Assert.True(manager.IsFavoriteView(_view));
         using (manager.BeginEditingOperation())
