@@ -157,7 +157,8 @@ namespace Eltador.ViewManagement
 
         /// <summary>
         /// Cleans stored view data against the current document: entries for missing views or with
-        /// nothing set are deleted, and a non-favourite favourite state is cleared.
+        /// nothing set are deleted, a non-favourite favourite state is cleared, and links to renamed
+        /// presets take the new name.
         /// </summary>
         protected virtual async Task UpdateViewsDataAsync()
         {
@@ -171,6 +172,13 @@ namespace Eltador.ViewManagement
             foreach (var embeddedViewData in _embeddedEltadorViewsProvider.AllMetadata)
             {
                 var eltadorViewData = _embeddedEltadorViewsProvider.GetPayload(embeddedViewData.Id);
+
+                // A link to a renamed preset is rewritten with the preset's new name.
+                if (eltadorViewData.VisualSettings != null && TryGetUpdatedSettingsName(eltadorViewData.VisualSettings, out var updatedName))
+                {
+                    eltadorViewData.VisualSettings.Name = updatedName;
+                    updatedViewsData[embeddedViewData.Id] = new EmbeddedData<EltadorViewData>(embeddedViewData.Name, eltadorViewData);
+                }
 
                 var validationState = IsValid(eltadorViewData);
                 

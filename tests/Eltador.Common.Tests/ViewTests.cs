@@ -211,6 +211,18 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
+    public async Task ViewData_PresetRenameRewritesTheLinkThatExportActivates()
+    {
+        var manager = await Manager();
+        var link = Link();
+        await _presets.CreatePresetAsync("q");
+        await manager.SaveViewDataAsync(_doc, "v", link, false, null!);
+        await _presets.RenamePresetAsync(link.Identifier, "Sunny");
+        await _c.Resolve<IViewExportManager>().ExportViewAsync(_view);
+        Assert.Equal("Sunny", _presets.ActivePreset.Name);
+    }
+
+    [Fact]
     public void Snapshot_TakesDocumentOfActiveViewWithRendererCameraAndSun()
     {
         var doc = _host.OpenDocument("d");
