@@ -6,8 +6,10 @@ using Eltador.VideoRecording;
 namespace Eltador.Stubs.Host;
 
 /// <summary>
-/// Edits the keyframes and properties the stand-in renderer keeps. Edits raise PathChanged; SetVideoPath (the module
-/// loading a document's path) does not. Path bytes: the properties, the keyframe count, then 14 floats per keyframe.
+/// Edits the keyframes and properties the stand-in renderer keeps. Edits and SetVideoPath with a path from a file or
+/// storage raise PathChanged (so the module reads the new keyframe count); SetVideoPath on a document switch (the
+/// module loading a document's own path) does not. Path bytes: the properties, the keyframe count, then 14 floats per
+/// keyframe.
 /// </summary>
 public sealed class StandInVideoEditor(StandInRenderer renderer) : IVideoEditor
 {
@@ -96,6 +98,7 @@ public sealed class StandInVideoEditor(StandInRenderer renderer) : IVideoEditor
         Keyframes.Clear();
         Keyframes.AddRange(keyframes);
         _entered = -1;
+        if (!isDocumentSwitch) PathChanged?.Invoke(this, new VideoPathChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
 
     public void SetVideoPathProperties(VideoPathProperties videoPathProperties)

@@ -111,6 +111,7 @@ public class VideoTests : TempDirTest, IDisposable
         Assert.True(await _c.Resolve<IApplicationState>().TryEnterGuiModeAsync(GuiMode.VideoEditor));
         files.LoadPath(_doc, P("path.xml"));
         Assert.Equal(0.5f, editor.GetVideoPathkeyframeAt(1).FieldOfView);
+        Assert.Equal((2, true), (_c.Resolve<VideoCaptureState>().ActiveVideoPath!.KeyframeCount, _c.Resolve<VideoCaptureState>().HasValidPath));
     }
 
     [Fact]
