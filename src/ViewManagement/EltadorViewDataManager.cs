@@ -157,7 +157,8 @@ namespace Eltador.ViewManagement
 
         /// <summary>
         /// Cleans stored view data against the current document: entries for missing views or with
-        /// nothing set are deleted, and a non-favourite favourite state is cleared.
+        /// nothing set are deleted, a non-favourite favourite state is cleared, and links to renamed
+        /// presets take the new name.
         /// </summary>
         protected virtual async Task UpdateViewsDataAsync()
         {
@@ -171,6 +172,13 @@ namespace Eltador.ViewManagement
             foreach (var embeddedViewData in _embeddedEltadorViewsProvider.AllMetadata)
             {
                 var eltadorViewData = _embeddedEltadorViewsProvider.GetPayload(embeddedViewData.Id);
+
+                // A link to a renamed preset is rewritten with the preset's new name.
+                if (eltadorViewData.VisualSettings != null && TryGetUpdatedSettingsName(eltadorViewData.VisualSettings, out var updatedName))
+                {
+                    eltadorViewData.VisualSettings.Name = updatedName;
+                    updatedViewsData[embeddedViewData.Id] = new EmbeddedData<EltadorViewData>(embeddedViewData.Name, eltadorViewData);
+                }
 
                 var validationState = IsValid(eltadorViewData);
                 
@@ -457,9 +465,9 @@ namespace Eltador.ViewManagement
             try
             {
                 var document = e.View.Document;
-                // Renames are ignored during an internal editing operation and for closed or
-                // inaccessible documents.
-                if (IsEditingOperationInProgress || document == null || document.IsClosed || !document.IsAccessible)
+                // Renames are ignored during an internal editing operation, for closed or
+                // inaccessible documents and for views of a document whose data is not loaded.
+                if (IsEditingOperationInProgress || document == null || document.IsClosed || !document.IsAccessible || document != _embeddedEltadorViewsProvider?.Document)
                     return;
 
                 if(!_embeddedEltadorViewsProvider.AllMetadata.Any())

@@ -138,10 +138,23 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
-    public async Task ViewData_FollowsRenameExceptDuringEditingOperation()
+    public async Task ViewData_FavouriteKeepsUnsavedPresetEditsAndEachKindIgnoresTheOther()
+    {
+        var manager = await Manager();
+        var settings = _c.Resolve<ISettingsDataProvider>().CurrentSettingsData;
+        settings.SetValue<Setting.ExposureBrightness, float>(33);
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        Assert.Equal((33f, true), (settings.GetValue<Setting.ExposureBrightness, float>(), _presets.HasUnsavedChanges));
+        Assert.Empty(_log.Messages);
+    }
+
+    [Fact]
+    public async Task ViewData_FollowsRenameExceptDuringEditingOperationOrOfAnotherDocumentsView()
     {
         var manager = await Manager();
         await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.RenameView(_host.AddView(_host.OpenDocument("other"), "v"), "y");
+        Assert.True(manager.IsFavoriteView(_view));
         _host.RenameView(_view, "w");
         Assert.True(manager.IsFavoriteView(_view));
         using (manager.BeginEditingOperation())
@@ -182,16 +195,31 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
-    public async Task ViewData_RendererDocumentChangeSwitchesToThatDocumentsData()
+    public async Task ViewData_RendererDocumentChangeSwitchesToThatDocumentsDataAndKeepsTheFirsts()
     {
         var manager = await Manager();
-        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        await manager.SaveViewDataAsync(_doc, "v", Link(), true, null!);
         var changes = 0;
         manager.EltadorViewsDataChanged += (_, _) => changes++;
         _host.ViewportContext = new(_host.OpenDocument("e"), null);
         Dispatcher.UIThread.RunJobs();
         Assert.False(manager.IsFavoriteView(_view));
         Assert.True(changes > 0);
+        _host.ViewportContext = new(_doc, null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(manager.IsFavoriteView(_view) && manager.IsLinkedToSettings(_view));
+    }
+
+    [Fact]
+    public async Task ViewData_PresetRenameRewritesTheLinkThatExportActivates()
+    {
+        var manager = await Manager();
+        var link = Link();
+        await _presets.CreatePresetAsync("q");
+        await manager.SaveViewDataAsync(_doc, "v", link, false, null!);
+        await _presets.RenamePresetAsync(link.Identifier, "Sunny");
+        await _c.Resolve<IViewExportManager>().ExportViewAsync(_view);
+        Assert.Equal("Sunny", _presets.ActivePreset.Name);
     }
 
     [Fact]
