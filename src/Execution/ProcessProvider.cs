@@ -25,6 +25,7 @@ public sealed class ProcessProvider : IProcessProvider
             remove => process.Exited -= value;
         }
 
-        public void Close() => process.Close();
+        /// <summary>Ends the program, which raises Exited; Process.Close would only free the handle.</summary>
+        public void Close() => process.Kill();
     }
 }

@@ -98,6 +98,19 @@ public class AssetLibraryTests : AssetHostTest
     }
 
     [Fact]
+    public void CustomAssetEditor_CloseEndsTheStartedEditor()
+    {
+        var launcher = P("editor");
+        File.WriteAllText(launcher, "#!/bin/sh\nexec sleep 30\n");
+        File.SetUnixFileMode(launcher, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        using var container = Joined.Container(Host, launcher);
+        var editor = container.Resolve<CustomAssetEditorController>();
+        var run = editor.EditExistingAssetAsync(Guid.NewGuid());
+        editor.Close();
+        Assert.True(SpinWait.SpinUntil(() => run.IsCompleted && editor.State == CustomAssetEditorState.NotRunning, 10_000));
+    }
+
+    [Fact]
     public void Placeholder_StaysWhilePinnedAndGoesWhenUnpinnedWithoutInstances()
     {
         var (world, host) = (R<IRendererAssetWorldState>(), R<StandInRendererAssetInteractionController>());
