@@ -366,8 +366,11 @@ namespace Eltador
 			builder.RegisterType<LocalAssetDefinitionCache>()
 			       .AsSelf();
 
-			builder.RegisterType<FileSystemAssetDefinitionLoader>()
+			builder.RegisterType<LocalAssetDefinitionLoader>()
 			       .As<IAssetDefinitionLoader>();
+
+			// The loader of the legacy offline library, over the OfflineAssetIndex.
+			builder.RegisterType<FileSystemAssetDefinitionLoader>();
 
 			builder.RegisterType<LocalAssetPackageLoader>()
 			       .As<IAssetPackageLoader>();

@@ -1,4 +1,5 @@
 using Eltador.AssetDeployment2.Dto.Variants;
+using Eltador.Assets.Local;
 using Eltador.AssetsModernApi;
 using Eltador.Cad.Assets;
 using System;
@@ -13,11 +14,13 @@ public sealed class AssetNameProvider : IAssetNameProvider
 {
   public AssetNameProvider(
     IAssetComponentResolver assetComponentResolver,
+    Func<FileSystemAssetDefinitionLoader> offlineAssetDefinitionLoaderFactory,
     IAssetQueryExecutor assetQueryExecutor,
     IAssetLibrarySourceState assetLibrarySourceState,
     ILogger logger)
   {
     _assetComponentResolver = assetComponentResolver;
+    _offlineAssetDefinitionLoaderFactory = offlineAssetDefinitionLoaderFactory;
     _assetQueryExecutor = assetQueryExecutor;
     _assetLibrarySourceState = assetLibrarySourceState;
     _logger = logger;
@@ -37,8 +40,8 @@ public sealed class AssetNameProvider : IAssetNameProvider
       foreach (var assetRefsBySource in assets.GroupBy(x => x.AssetSource))
       {
         // REMOTE (server) assets go through the query executor unless legacy offline assets are in
-        // use. LOCAL assets, and the offline copies of server assets, are read from disk through the
-        // definition loader.
+        // use. LOCAL assets are read from disk through the local definition loader, the offline copies
+        // of server assets through the offline one.
         if (assetRefsBySource.Key is Cad.Assets.AssetSourceType.REMOTE && !_assetLibrarySourceState.UseLegacyOfflineAssets)
         {
           var toQuery = assetRefsBySource.Select(i => i.Id);
@@ -62,7 +65,8 @@ public sealed class AssetNameProvider : IAssetNameProvider
         }
         else
         {
-          var assetDefinitionLoader = _assetComponentResolver.ResolveAssetDefinitionLoader(AssetSourceType.LOCAL);
+          var assetDefinitionLoader = assetRefsBySource.Key is Cad.Assets.AssetSourceType.LOCAL
+            ? _assetComponentResolver.ResolveAssetDefinitionLoader(AssetSourceType.LOCAL) : _offlineAssetDefinitionLoaderFactory();
           foreach (var assetRef in assetRefsBySource)
           {
             // Definitions are loaded one at a time, in sequence.
@@ -81,6 +85,7 @@ public sealed class AssetNameProvider : IAssetNameProvider
   }
 
   private readonly IAssetComponentResolver _assetComponentResolver;
+  private readonly Func<FileSystemAssetDefinitionLoader> _offlineAssetDefinitionLoaderFactory;
   private readonly IAssetQueryExecutor _assetQueryExecutor;
   private readonly IAssetLibrarySourceState _assetLibrarySourceState;
   private readonly ILogger _logger;

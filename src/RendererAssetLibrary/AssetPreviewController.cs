@@ -1,11 +1,13 @@
 using Eltador.AssetDeployment2;
 using Eltador.Assets;
 using Eltador.Assets.Customization;
+using Eltador.Assets.Local;
 using Eltador.AssetsModernApi;
 using Eltador.Cad.Assets;
 using Eltador.Cad.ExportedWorld;
 using Eltador.ExtensionMethods;
 using Eltador.FileFormats.AssetFormat.Serialization;
+using Eltador.FileSystem;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.WorldTransfer;
@@ -25,6 +27,7 @@ public class AssetPreviewController
     private readonly IAssetRendererDataProvider _assetRendererDataProvider;
     private readonly IAssetPackageLoader _legacyAssetLoader;
     private readonly IAssetFileProvider _legacyAssetFileProvider;
+    private readonly LocalAssetFileProvider _offlineAssetFileProvider;
     private readonly IRendererAssetWorldState _rendererAssetWorldState;
     private readonly EltadorViewIdManager _eltadorViewIdManager;
     private readonly AssetLoader _rendererAssetLoader;
@@ -43,6 +46,8 @@ public class AssetPreviewController
         IAssetLibrarySourceState assetLibrarySourceState,
         IAssetRendererDataProvider assetRendererDataProvider,
         IAssetComponentResolver assetComponentResolver,
+        OfflineAssetIndex offlineAssetIndex,
+        IFileSystemProvider fileSystemProvider,
         IRendererAssetWorldState rendererAssetWorldState,
         EltadorViewIdManager eltadorViewIdManager,
         AssetLoader rendererAssetLoader,
@@ -54,6 +59,7 @@ public class AssetPreviewController
         _assetRendererDataProvider = assetRendererDataProvider;
         _legacyAssetLoader = assetComponentResolver.ResolveAssetPackageLoader(AssetSourceType.LOCAL);
         _legacyAssetFileProvider = assetComponentResolver.ResolveAssetFileProvider(AssetSourceType.LOCAL);
+        _offlineAssetFileProvider = new LocalAssetFileProvider(offlineAssetIndex, fileSystemProvider);
         _rendererAssetWorldState = rendererAssetWorldState;
         _eltadorViewIdManager = eltadorViewIdManager;
         _rendererAssetLoader = rendererAssetLoader;
@@ -218,16 +224,18 @@ public class AssetPreviewController
             {
                 var assetIds = assetModels.Select(t => t.modelKey.VariantId).ToArray();
 
-                // Local sources, and all sources when legacy offline assets are enabled, are
-                // loaded through the local package loader. Only paths that the file provider
-                // resolves are recorded here.
+                // Local sources are loaded through the local package loader and, when legacy
+                // offline assets are enabled, the other sources through the same loaders over the
+                // offline index. Only paths that the file provider resolves are recorded here.
                 if (assetModels.Key == AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
                 {
-                    _legacyAssetLoader.LoadPackages(assetIds, cancellationToken);
+                    var (loader, files) = assetModels.Key == AssetSourceType.LOCAL ? (_legacyAssetLoader, _legacyAssetFileProvider)
+                        : (new LocalAssetPackageLoader(_offlineAssetFileProvider), _offlineAssetFileProvider);
+                    loader.LoadPackages(assetIds, cancellationToken);
                     foreach (var assetModel in assetModels)
                     {
                         var modelKey = assetModel.modelKey;
-                        if (_legacyAssetFileProvider.TryGetFilePath(modelKey.VariantId, out var filePath))
+                        if (files.TryGetFilePath(modelKey.VariantId, out var filePath))
                             assetPackagePaths[modelKey] = filePath;
                     }
                 }

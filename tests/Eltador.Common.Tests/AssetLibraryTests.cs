@@ -63,8 +63,8 @@ public class AssetLibraryTests : AssetHostTest
     [Fact]
     public void PreviewController_ShowsCustomisationsAndRestoresPinnedPlaceholders()
     {
-        var id = WriteAsset(P("offline"), "Chair");
-        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        var id = WriteAsset(P("mine"), "Chair");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
         var preview = R<AssetPreviewController>();
         Renderer.Start();
         var definition = new AssetPlacementDefinition(AssetSourceType.LOCAL, id, id, "Chair", Square);

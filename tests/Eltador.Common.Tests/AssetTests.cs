@@ -129,29 +129,29 @@ public class AssetTests : AssetHostTest
     }
 
     [Fact]
-    public async Task OfflineIndex_LoadsDefinitionsThroughTheResolverAndFollowsNewFiles()
+    public async Task LocalIndex_LoadsDefinitionsThroughTheResolverAndFollowsNewFiles()
     {
-        var id = WriteAsset(P("offline"), "Chair");
-        Directory.CreateDirectory(P("offline", "new"));
-        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        var id = WriteAsset(P("mine"), "Chair");
+        Directory.CreateDirectory(P("mine", "new"));
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
         var loader = R<IAssetComponentResolver>().ResolveAssetDefinitionLoader(AssetSourceType.LOCAL);
         Assert.Equal("Chair", (await loader.GetDefinitionAsync(id)).Name);
-        var index = R<OfflineAssetIndex>();
+        var index = R<LocalAssetIndex>();
         Assert.True(index.IsActive);
         var changed = new TaskCompletionSource<AssetChangedEventArgs>();
         index.AssetChanged += (_, e) => changed.TrySetResult(e);
-        var added = WriteAssetIn(P("offline"), "Table", "new", "Tables");
+        var added = WriteAssetIn(P("mine"), "Table", "new", "Tables");
         Assert.Equal(added, (await changed.Task.WaitAsync(TimeSpan.FromSeconds(10))).AssetId);
-        Assert.Equal(P("offline", "new"), await index.GetAssetDataPathAsync(added));
+        Assert.Equal(P("mine", "new"), await index.GetAssetDataPathAsync(added));
     }
 
     [Fact]
-    public async Task OfflineIndex_AnswersQueriesByNameCategoryAndTags()
+    public async Task LocalIndex_AnswersQueriesByNameCategoryAndTags()
     {
-        WriteAsset(P("offline"), "Red chair", "Chairs", "red");
-        WriteAsset(P("offline"), "Blue chair", "Chairs", "blue");
-        WriteAsset(P("offline"), "Red table", "Tables", "red");
-        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        WriteAsset(P("mine"), "Red chair", "Chairs", "red");
+        WriteAsset(P("mine"), "Blue chair", "Chairs", "blue");
+        WriteAsset(P("mine"), "Red table", "Tables", "red");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
         var query = R<IAssetComponentResolver>().ResolveAssetDefinitionQueryProvider(AssetSourceType.LOCAL);
         var result = await query.QueryAsync(new AssetQuery("chair", null, ["RED"]));
         Assert.Equal(1, result.TotalHits);
@@ -167,8 +167,8 @@ public class AssetTests : AssetHostTest
     public async Task NameProvider_NamesServerAssetsFromTheCatalogueAndLocalOnesFromDisk()
     {
         var server = AddServerAsset("Sofa", variants: 2);
-        var local = WriteAsset(P("offline"), "Lamp");
-        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        var local = WriteAsset(P("mine"), "Lamp");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
         var names = await R<IAssetNameProvider>().TryGetNamesAsync([
             new CadRef { Id = server.Variants.First().Guid, AssetSource = Cad.Assets.AssetSourceType.REMOTE },
             new CadRef { Id = local, AssetSource = Cad.Assets.AssetSourceType.LOCAL }], default);
@@ -184,6 +184,20 @@ public class AssetTests : AssetHostTest
         var names = await R<IAssetNameProvider>().TryGetNamesAsync([new CadRef { Id = id, AssetSource = Cad.Assets.AssetSourceType.REMOTE }], default);
         Assert.Equal("Bench", names.Single().Value);
         Assert.Equal(0, Service.RequestCount);
+    }
+
+    [Fact]
+    public async Task LocalSource_IsTheUsersFolderNotTheOfflineOne()
+    {
+        var mine = new[] { WriteAsset(P("mine"), "Bench"), WriteAsset(P("mine"), "Cabinet") };
+        WriteAsset(P("offline"), "Sofa");
+        WriteAsset(P("offline"), "Desk");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
+        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        var names = await R<IAssetNameProvider>().TryGetNamesAsync(mine.Select(id => new CadRef { Id = id, AssetSource = Cad.Assets.AssetSourceType.LOCAL }), default);
+        Assert.Equal(["Bench", "Cabinet"], names.Values.Order());
+        var query = await R<IAssetComponentResolver>().ResolveAssetDefinitionQueryProvider(AssetSourceType.LOCAL).QueryAllAsync();
+        Assert.Equal(mine.Order(), query.ResultItems.Select(i => i.Identifier).Order());
     }
 
     [Fact]

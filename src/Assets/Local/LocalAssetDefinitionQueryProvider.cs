@@ -1,14 +1,14 @@
 namespace Eltador.Assets.Local;
 
 /// <summary>
-/// Answers asset queries from the definition heads of the offline asset index: name search, category
+/// Answers asset queries from the definition heads of the local asset index: name search, category
 /// and tags (all must match, ignoring case), with the hits per category and tag.
 /// </summary>
 public class LocalAssetDefinitionQueryProvider : IAssetDefinitionQueryProvider
 {
     private readonly IAssetIndex _assetIndex;
 
-    public LocalAssetDefinitionQueryProvider(OfflineAssetIndex assetIndex)
+    public LocalAssetDefinitionQueryProvider(LocalAssetIndex assetIndex)
     {
         _assetIndex = assetIndex;
     }

@@ -1,8 +1,8 @@
 namespace Eltador.Assets.Local;
 
 /// <summary>
-/// Checks that the packages of offline assets are on disk: an asset whose package file is found counts as
-/// loaded, any other as failed.
+/// Checks that the packages of its file provider's assets are on disk: an asset whose package file is found
+/// counts as loaded, any other as failed.
 /// </summary>
 public class LocalAssetPackageLoader : IAssetPackageLoader
 {
