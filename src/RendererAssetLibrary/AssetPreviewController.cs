@@ -85,7 +85,8 @@ public class AssetPreviewController
 
                 if (instance.Type == SceneEntityType.Placeholder)
                 {
-                    _rendererAssetWorldState.TryGetPlaceholderTransform(instance, out transform);
+                    // The placeholder instance is gone from the renderer now; its transform was kept.
+                    transform = ((PlaceholderInstanceData)instanceData).Transform.ToMatrix();
                     if (_rendererAssetWorldState.TryGetPlaceholderModel(instance, out var placeholder))
                     {
                         //Placeholder model needs to be pinned, since it is not registered in the scene anymore after activating the customisation preview and could be released after customising, which would cause exceptions.

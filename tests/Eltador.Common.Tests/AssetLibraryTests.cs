@@ -79,6 +79,20 @@ public class AssetLibraryTests : AssetHostTest
     }
 
     [Fact]
+    public void PreviewController_PlacesEachCustomisationWhereThePlaceholderStands()
+    {
+        var id = WriteAsset(P("mine"), "Sofa");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
+        var preview = R<AssetPreviewController>();
+        Renderer.Start();
+        var at = new PlaceholderTransformation { RotationScale = Identity.RotationScale, Translation = [5, 6, 7] };
+        var placed = R<StandInRendererAssetInteractionController>().PlaceAsset(new AssetPlacementDefinition(AssetSourceType.LOCAL, id, id, "Sofa", Square), at);
+        var red = preview.ActivateAssetCustomisationPreviews([placed], ["red"]).Single();
+        preview.ActivateAssetCustomisationPreviews([red], ["green"]);
+        Assert.Equal([5f, 6f, 7f], Renderer.ModelInstances.Values.Single().Transformation.ToPlaceholderTransformation().Translation);
+    }
+
+    [Fact]
     public async Task CustomAssetEditor_LaunchesWithArgumentsFollowsTheProcessToExitAndValidatesItsSettings()
     {
         var editor = R<CustomAssetEditorController>();
