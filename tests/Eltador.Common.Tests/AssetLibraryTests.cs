@@ -63,8 +63,8 @@ public class AssetLibraryTests : AssetHostTest
     [Fact]
     public void PreviewController_ShowsCustomisationsAndRestoresPinnedPlaceholders()
     {
-        var id = WriteAsset(P("offline"), "Chair");
-        Settings.SetValue<OfflineAssetsDirectory, string>(P("offline"));
+        var id = WriteAsset(P("mine"), "Chair");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
         var preview = R<AssetPreviewController>();
         Renderer.Start();
         var definition = new AssetPlacementDefinition(AssetSourceType.LOCAL, id, id, "Chair", Square);
@@ -76,6 +76,20 @@ public class AssetLibraryTests : AssetHostTest
         Assert.Equal((1, 1, true), (Renderer.ModelInstances.Count, Renderer.PlaceholderInstances.Count, placeholder.IsPinned));
         preview.DeactivateAssetCustomisationPreview(previews[1]);
         Assert.Equal((0, 2, false), (Renderer.ModelInstances.Count, Renderer.PlaceholderInstances.Count, placeholder.IsPinned));
+    }
+
+    [Fact]
+    public void PreviewController_PlacesEachCustomisationWhereThePlaceholderStands()
+    {
+        var id = WriteAsset(P("mine"), "Sofa");
+        Settings.SetValue<LocalAssetsDirectory, string>(P("mine"));
+        var preview = R<AssetPreviewController>();
+        Renderer.Start();
+        var at = new PlaceholderTransformation { RotationScale = Identity.RotationScale, Translation = [5, 6, 7] };
+        var placed = R<StandInRendererAssetInteractionController>().PlaceAsset(new AssetPlacementDefinition(AssetSourceType.LOCAL, id, id, "Sofa", Square), at);
+        var red = preview.ActivateAssetCustomisationPreviews([placed], ["red"]).Single();
+        preview.ActivateAssetCustomisationPreviews([red], ["green"]);
+        Assert.Equal([5f, 6f, 7f], Renderer.ModelInstances.Values.Single().Transformation.ToPlaceholderTransformation().Translation);
     }
 
     [Fact]
@@ -95,6 +109,19 @@ public class AssetLibraryTests : AssetHostTest
         var settings = R<ICustomAssetSettingsManager>();
         bool Valid(string project, string output) { settings.Save(new() { ProjectDirectory = project, OutputDirectory = output }); return settings.Validate(); }
         Assert.Equal((false, false, true), (Valid(Dir, P("none")), Valid(P("none"), Dir), Valid(Dir, Dir)));
+    }
+
+    [Fact]
+    public void CustomAssetEditor_CloseEndsTheStartedEditor()
+    {
+        var launcher = P("editor");
+        File.WriteAllText(launcher, "#!/bin/sh\nexec sleep 30\n");
+        File.SetUnixFileMode(launcher, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        using var container = Joined.Container(Host, launcher);
+        var editor = container.Resolve<CustomAssetEditorController>();
+        var run = editor.EditExistingAssetAsync(Guid.NewGuid());
+        editor.Close();
+        Assert.True(SpinWait.SpinUntil(() => run.IsCompleted && editor.State == CustomAssetEditorState.NotRunning, 10_000));
     }
 
     [Fact]
