@@ -28,6 +28,7 @@ public class AssetPreviewController
     private readonly IAssetPackageLoader _legacyAssetLoader;
     private readonly IAssetFileProvider _legacyAssetFileProvider;
     private readonly LocalAssetFileProvider _offlineAssetFileProvider;
+    private readonly IAssetPackageLoader _offlineAssetLoader;
     private readonly IRendererAssetWorldState _rendererAssetWorldState;
     private readonly EltadorViewIdManager _eltadorViewIdManager;
     private readonly AssetLoader _rendererAssetLoader;
@@ -60,6 +61,7 @@ public class AssetPreviewController
         _legacyAssetLoader = assetComponentResolver.ResolveAssetPackageLoader(AssetSourceType.LOCAL);
         _legacyAssetFileProvider = assetComponentResolver.ResolveAssetFileProvider(AssetSourceType.LOCAL);
         _offlineAssetFileProvider = new LocalAssetFileProvider(offlineAssetIndex, fileSystemProvider);
+        _offlineAssetLoader = new LocalAssetPackageLoader(_offlineAssetFileProvider);
         _rendererAssetWorldState = rendererAssetWorldState;
         _eltadorViewIdManager = eltadorViewIdManager;
         _rendererAssetLoader = rendererAssetLoader;
@@ -231,7 +233,7 @@ public class AssetPreviewController
                 if (assetModels.Key == AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
                 {
                     var (loader, files) = assetModels.Key == AssetSourceType.LOCAL ? (_legacyAssetLoader, _legacyAssetFileProvider)
-                        : (new LocalAssetPackageLoader(_offlineAssetFileProvider), _offlineAssetFileProvider);
+                        : (_offlineAssetLoader, _offlineAssetFileProvider);
                     loader.LoadPackages(assetIds, cancellationToken);
                     foreach (var assetModel in assetModels)
                     {
