@@ -293,7 +293,7 @@ namespace Eltador.UserAccounts
                     { "refresh_token", previousTokenInfo.RefreshToken! },
                 }),
             };
-            tokenRequest.Headers.Add("Authorization", "Basic " + previousTokenInfo.AccessToken);
+            tokenRequest.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(_clientId + ":" + _clientSecret)));
 
             var tokenInfo = await GetTokenFromRequestAsync(tokenRequest, cancellationToken).ConfigureAwait(false);
             return CompareExchangeToken(previousTokenInfo, tokenInfo);
