@@ -85,10 +85,10 @@ namespace Eltador.UserAccounts
 		public async Task<(string userName, string email)> GetUserInfoAsync(OAuthTokenInfo token, CancellationToken cancellationToken = default)
 		{
 			// Make the request:
-			var request = new HttpRequestMessage(HttpMethod.Post, _userInfoUri);
+			using var request = new HttpRequestMessage(HttpMethod.Post, _userInfoUri);
 			request.Headers.Add("Authorization", "Bearer " + token.AccessToken);
 
-			var response = await _httpProvider.SendAsync(request, cancellationToken, default);
+			using var response = await _httpProvider.SendAsync(request, cancellationToken, default);
 			response.EnsureSuccessStatusCode();
 
 			var result = JObject.Parse(await response.Content.ReadAsStringAsync());
