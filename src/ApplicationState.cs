@@ -294,8 +294,9 @@ public class ApplicationState : IApplicationState
     /// <summary>
     /// The mode being left is disabled before the target is prepared, so this method never leaves
     /// two modes enabled. On a GuiModeChanging veto the target is toggled back and the left mode
-    /// re-entered; the result is false either way. Example: Bim to VideoEditor vetoed disables Bim,
-    /// enables then disables VideoEditor, re-enables Bim, and GuiMode stays Bim.
+    /// re-entered, as it is when the target fails to enable; the result is false either way.
+    /// Example: Bim to VideoEditor vetoed disables Bim, enables then disables VideoEditor,
+    /// re-enables Bim, and GuiMode stays Bim.
     /// </summary>
     private async Task<bool> GenericStateToggleAsync(
         GuiMode mode,
@@ -328,6 +329,11 @@ public class ApplicationState : IApplicationState
                 // Reverting succeeded -> Re-enter the current gui mode.
                 await InternalTryEnterGuiModeAsync(GuiMode);
             }
+        }
+        else if (mode != GuiMode)
+        {
+            // The new mode could not be enabled -> Re-enter the current gui mode, disabled above.
+            await InternalTryEnterGuiModeAsync(GuiMode);
         }
 
         return false;

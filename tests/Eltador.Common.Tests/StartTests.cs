@@ -93,6 +93,19 @@ public class StartTests : TempDirTest
     }
 
     [Fact]
+    public async Task A_target_that_fails_to_enable_keeps_the_old_mode_enabled()
+    {
+        var (container, app) = Started();
+        using var _ = container;
+        var views = container.Resolve<ViewManagementModeState>();
+        await app.TryEnterGuiModeAsync(GuiMode.ViewManagement);
+        // The CAD program blocks live updates just as view management was left, so the asset library refuses.
+        views.PropertyChanged += (_, e) => ((LiveUpdatesState)container.Resolve<ILiveUpdatesState>()).AreLiveUpdatesBlockedByCad |= e.PropertyName == nameof(views.IsEnabled);
+        Assert.False(await app.TryEnterGuiModeAsync(GuiMode.AssetLibrary));
+        Assert.Equal((GuiMode.ViewManagement, true), (app.GuiMode, views.IsEnabled));
+    }
+
+    [Fact]
     public async Task Availability_changes_are_reported_and_a_closed_document_resets_to_default()
     {
         var (container, app) = Started();
