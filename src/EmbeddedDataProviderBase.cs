@@ -27,7 +27,7 @@ namespace Eltador
         /// <summary>
         /// Snapshot taken by CreateResetPointAsync; only one reset point exists at a time.
         /// </summary>
-        private IList<KeyValuePair<Guid, string>> _resetPointData;
+        private IList<DataObject> _resetPointData;
         private IEmbeddedDataResetPointToken _resetToken;
 
         protected EmbeddedDataProviderBase(
@@ -239,7 +239,7 @@ namespace Eltador
         {
             // A new reset point replaces the previous snapshot and token, invalidating older
             // tokens.
-            _resetPointData = this.GetAllStoredData();
+            _resetPointData = Strategy.GetAllStoredData(Document);
             _resetToken = new EmbeddedDataResetPointToken();
             return Task.FromResult(_resetToken);
         }
@@ -267,13 +267,13 @@ namespace Eltador
             {
                 var setOperations = _resetPointData.Select(x => new SetEmbeddedDataOperation
                     {
-                        DataObject = new DataObject(new DataObjectIdentifier(x.Key, string.Empty), x.Value)
+                        DataObject = x
                     })
                     .ToArray();
 
                 // Reset comes first so objects created after the snapshot are removed before the
                 // snapshot is written back; the snapshot holds every stored object, including
-                // scoped ones, but they are restored in the empty scope.
+                // scoped ones, each restored in its own scope.
                 CadEmbeddedDataOperation[] operations = [new ResetEmbeddedDataOperation(), .. setOperations];
                 await Strategy.ExecuteOperationsAsync(Document, operations);
             }

@@ -98,6 +98,20 @@ public class ViewTests : IDisposable
         Assert.Equal(("v", 1d), (read.ViewReference.Name, read.SunPosition.SunZ));
     }
 
+    [Fact]
+    public async Task ViewsProvider_ResetPointRestoresScopedObjectsInTheirScope()
+    {
+        var doc = _host.OpenDocument("d");
+        var scoped = new DataObject(new(Guid.NewGuid(), "s"), "x");
+        await _host.ExecuteOperationsAsync(doc, new SetEmbeddedDataOperation { DataObject = scoped });
+        var provider = ViewsFactory().CreateForDocument(doc);
+        var token = await provider.CreateResetPointAsync();
+        var (id, data) = provider.GetOrCreateEmbeddedData("v");
+        await provider.SetAsync(id, data);
+        Assert.True(await provider.RestoreDataFromResetPointAsync(token!));
+        Assert.Equal(new[] { scoped }, _host.GetAllStoredData(doc));
+    }
+
     [Theory]
     [InlineData("EltadorView", 2)]
     [InlineData("Other", 1)]
