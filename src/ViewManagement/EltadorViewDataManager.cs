@@ -494,6 +494,10 @@ namespace Eltador.ViewManagement
                     break;
                 }
             }
+            catch (Exception exception)
+            {
+                _logger.LogException(exception);
+            }
             finally
             {
                 // Released in finally so an early return or a failed write does not block later

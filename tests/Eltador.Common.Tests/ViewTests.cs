@@ -181,6 +181,16 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
+    public async Task ViewData_RenameWhoseWriteFailsIsLogged()
+    {
+        var manager = await Manager();
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.DataObjectsModified += (_, _) => throw new IOException("disk full");
+        _host.RenameView(_view, "w");
+        Assert.Contains("disk full", _log.Messages);
+    }
+
+    [Fact]
     public async Task ViewData_DeletedWhenItsViewIsRemovedButNotForAnotherDocument()
     {
         var manager = await Manager();
