@@ -24,8 +24,9 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
     public IEnumerable<ProcessorInformation> GetProcessors() {
         var infoList = new List<ProcessorInformation>();
         try {
-            var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
-            foreach (ManagementBaseObject onMo in searcher.Get()) {
+            using var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
+            using var results = searcher.Get();
+            foreach (ManagementBaseObject onMo in results) {
                 var oi = new ProcessorInformation {
                     Name = SafeQuery(onMo, "Name"),
                     Manufacturer = SafeQuery(onMo, "Manufacturer"),
@@ -44,8 +45,9 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
     public IEnumerable<VideoControllerInformation> GetVideoControllers() {
         var infoList = new List<VideoControllerInformation>();
         try {
-            var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_VideoController");
-            foreach (ManagementBaseObject onMo in searcher.Get()) {
+            using var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_VideoController");
+            using var results = searcher.Get();
+            foreach (ManagementBaseObject onMo in results) {
                 var description = SafeQuery(onMo, "Description");
                 // The registry size is preferred because the WMI AdapterRAM property is a uint and
                 // cannot hold 4 GiB or more. It falls back to WMI only when the description is not
@@ -78,8 +80,9 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
     /// </summary>
     public OperatingSystemInformation GetOperatingSystemInformation() {
         try {
-            return new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem")
-                .Get()
+            using var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem");
+            using var results = searcher.Get();
+            return results
                 .Cast<ManagementBaseObject>()
                 .Select(queryObj => new OperatingSystemInformation {
                     Name = SafeQuery(queryObj, "Name"),
