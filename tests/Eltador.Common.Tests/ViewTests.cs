@@ -98,6 +98,20 @@ public class ViewTests : IDisposable
         Assert.Equal(("v", 1d), (read.ViewReference.Name, read.SunPosition.SunZ));
     }
 
+    [Fact]
+    public async Task ViewsProvider_ResetPointRestoresScopedObjectsInTheirScope()
+    {
+        var doc = _host.OpenDocument("d");
+        var scoped = new DataObject(new(Guid.NewGuid(), "s"), "x");
+        await _host.ExecuteOperationsAsync(doc, new SetEmbeddedDataOperation { DataObject = scoped });
+        var provider = ViewsFactory().CreateForDocument(doc);
+        var token = await provider.CreateResetPointAsync();
+        var (id, data) = provider.GetOrCreateEmbeddedData("v");
+        await provider.SetAsync(id, data);
+        Assert.True(await provider.RestoreDataFromResetPointAsync(token!));
+        Assert.Equal(new[] { scoped }, _host.GetAllStoredData(doc));
+    }
+
     [Theory]
     [InlineData("EltadorView", 2)]
     [InlineData("Other", 1)]
@@ -164,6 +178,16 @@ public class ViewTests : IDisposable
         }
         Assert.False(manager.IsFavoriteView(_view));
         Assert.False(manager.IsEditingOperationInProgress);
+    }
+
+    [Fact]
+    public async Task ViewData_RenameWhoseWriteFailsIsLogged()
+    {
+        var manager = await Manager();
+        await manager.SaveViewDataAsync(_doc, "v", null!, true, null!);
+        _host.DataObjectsModified += (_, _) => throw new IOException("disk full");
+        _host.RenameView(_view, "w");
+        Assert.Contains("disk full", _log.Messages);
     }
 
     [Fact]
