@@ -61,9 +61,9 @@ namespace Eltador.Assets
       if (Language != null)
       {
         // A stored revision at or above the requested one counts as current. For example, stored 3
-        // and requested 2 gives true. The language must match as a whole string, ignoring case,
-        // and no regional fallback is tried here.
-        return Revision >= revision && Language.Equals(languageString, StringComparison.InvariantCultureIgnoreCase);
+        // and requested 2 gives true. The language must match as a whole string in the hyphen form,
+        // ignoring case, and no regional fallback is tried here.
+        return Revision >= revision && Language.Replace('_', '-').Equals(languageString, StringComparison.InvariantCultureIgnoreCase);
       }
       else if (languageString.Equals("en-US", StringComparison.InvariantCultureIgnoreCase))
       {

@@ -117,6 +117,10 @@ public class AssetTests : AssetHostTest
     public void Definition_IsUpToDateForRevisionAndLanguage(int revision, string language, bool upToDate)
         => Assert.Equal(upToDate, new AssetDefinition { Revision = 3, Language = "en-US" }.IsUpToDate(revision, new CultureInfo(language)));
 
+    [Fact]
+    public void Definition_InTheDocumentedUnderscoreFormIsUpToDateForItsCulture()
+        => Assert.True(new AssetDefinition { Revision = 3, Language = "de_DE" }.IsUpToDate(3, new CultureInfo("de-DE")));
+
     [Theory]
     [InlineData("\"description\":\"x\",", true)]
     [InlineData("\"Unknown\":1,", false)]
