@@ -21,7 +21,8 @@ public class CustomAssetEditorController : ObservableObject
     private CustomAssetEditorState _state;
     private TaskCompletionSource _taskCompletionSource;
     /// <summary>
-    /// Not readonly. The exit handler replaces it so that the next read loads the settings again.
+    /// Not readonly. The exit handler and SetCustomAssetEditorOutputDirectory replace it so that the
+    /// next read loads the settings again.
     /// </summary>
     private Lazy<bool> _isAssetEditorConfigured;
 
@@ -110,8 +111,9 @@ public class CustomAssetEditorController : ObservableObject
             _processHandle.Exited += ProcessHandle_OnExited;
 
             // Created under the same lock the exit handler takes. An editor that exits immediately
-            // still finds this completion source set.
-            _taskCompletionSource = new TaskCompletionSource();
+            // still finds this completion source set. Continuations are queued, not run inside the
+            // exit handler, so one that launches again waits for the lock and is not undone by it.
+            _taskCompletionSource = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
             State = CustomAssetEditorState.Running;
             return _taskCompletionSource.Task;
         }
@@ -192,6 +194,7 @@ public class CustomAssetEditorController : ObservableObject
         var settings = _settingsManager.Load();
         settings.OutputDirectory = outputDirectory;
         _settingsManager.Save(settings);
+        _isAssetEditorConfigured = new Lazy<bool>(GetIsAssetEditorConfigured);
     }
 
     /// <summary>

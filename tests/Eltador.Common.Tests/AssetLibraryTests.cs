@@ -103,12 +103,26 @@ public class AssetLibraryTests : AssetHostTest
         Assert.Throws<InvalidOperationException>(() => { _ = editor.LaunchBatchImportAsync(); });
         Directory.CreateDirectory(P("local"));
         editor.SetCustomAssetEditorOutputDirectory(P("out"));
+        Assert.True(editor.IsAssetEditorConfigured);
         editor.Close();
         await run;
         Assert.Equal((CustomAssetEditorState.NotRunning, true, P("out")), (editor.State, editor.IsAssetEditorConfigured, editor.GetCustomAssetEditorOutputDirectory()));
         var settings = R<ICustomAssetSettingsManager>();
         bool Valid(string project, string output) { settings.Save(new() { ProjectDirectory = project, OutputDirectory = output }); return settings.Validate(); }
         Assert.Equal((false, false, true), (Valid(Dir, P("none")), Valid(P("none"), Dir), Valid(Dir, Dir)));
+    }
+
+    [Fact]
+    public void CustomAssetEditor_RelaunchedWhenTheLastRunEndsFollowsItsOwnExit()
+    {
+        var editor = R<CustomAssetEditorController>();
+        Task? again = null;
+        editor.LaunchCreateNewAsync().ContinueWith(_ => again = editor.LaunchBatchImportAsync(), TaskContinuationOptions.ExecuteSynchronously);
+        editor.Close();
+        Assert.True(SpinWait.SpinUntil(() => again != null, 5000));
+        Assert.Equal(CustomAssetEditorState.Running, editor.State);
+        editor.Close();
+        Assert.True(again!.IsCompleted);
     }
 
     [Fact]
