@@ -76,9 +76,9 @@ namespace Eltador.Renderer
 
 		private void ResetCameraSync()
 		{
-			_overwrittenFieldOfView = null;
-			_overwrittenTwoPointPerspective = null;
-			_overwrittenOrthographicWindow = null;
+			OverwrittenFieldOfView = null;
+			OverwrittenTwoPointPerspective = null;
+			OverwrittenOrthographicWindow = null;
 		}
 
 		public virtual FieldOfView? OverwrittenFieldOfView

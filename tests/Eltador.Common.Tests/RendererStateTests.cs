@@ -193,6 +193,19 @@ public class RendererStateTests : TempDirTest, IDisposable
     }
 
     [Fact]
+    public void CameraSync_AnnouncesOverridesClearedByTheNextCamera()
+    {
+        var sync = Sync();
+        _r.Start();
+        sync.SyncHostAppToEltadorRequested = true;
+        sync.SetCamera(new OrthogonalCamera { Width = 8, Height = 4 }, CameraTransitionFlags.None);
+        var changes = new List<string?>();
+        sync.PropertyChanged += (_, e) => changes.Add(e.PropertyName);
+        sync.SetCamera(Rolled, CameraTransitionFlags.None);
+        Assert.Contains(nameof(sync.OverwrittenOrthographicWindow), changes);
+    }
+
+    [Fact]
     public void ViewportAspectRatio_FromTheRunningRenderersViewportOnly()
     {
         var viewport = Get<IViewportInformationProvider>();
