@@ -227,6 +227,7 @@ public interface IRendererAssetWorldState
     /// <param name="placeholderModel">The model of the placeholder instance to update.</param>
     /// <param name="instanceId">The instance to update.</param>
     /// <param name="placeholderTransformation">The new transformations.</param>
+    /// <param name="type">The <see cref="PlaceholderModelType"/> the instance was added with.</param>
     void UpdatePlaceholderInstance(PlaceholderModel placeholderModel, uint instanceId,
-        PlaceholderTransformation placeholderTransformation);
+        PlaceholderTransformation placeholderTransformation, PlaceholderModelType type = PlaceholderModelType.Selectable);
 }

@@ -273,8 +273,8 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         var removedInstances = _readonlyStates.Select(x => new RendererInstanceId(x.Key.ModelId, x.Key.InstanceId, SceneEntityType.ModelEntity));
         InvokeOrQueueModelInstancesRemovedEvent(removedInstances);
 
-        _sentAssets.Clear();
-        _sentRpcReplacements.Clear();
+        // The models stay registered, as they stay loaded in the renderer, so they can be found
+        // as unused and released.
         _localAssetInstanceTransforms.Clear();
         _readonlyStates.Clear();
 
@@ -465,7 +465,8 @@ public class RendererAssetWorldState : IRendererAssetWorldState
     }
 
     public void UpdatePlaceholderInstance(PlaceholderModel placeholderModel, uint instanceId,
-                                          PlaceholderTransformation placeholderTransformation)
+                                          PlaceholderTransformation placeholderTransformation,
+                                          PlaceholderModelType type = PlaceholderModelType.Selectable)
     {
         // Holding the scope lock keeps scopes from opening or closing while notifications are
         // suppressed.
@@ -476,9 +477,9 @@ public class RendererAssetWorldState : IRendererAssetWorldState
                 // We do not want to raise a ModelInstancesRemoved event in this case.
                 _suppressInstanceRemovedNotifications = true;
 
-                // The instance is re-added as Selectable whatever type it had before.
-                RemovePlaceholderInstance(placeholderModel, instanceId);
-                AddPlaceholderInstance(placeholderModel, instanceId, placeholderTransformation);
+                // The instance is removed and re-added with the type it was added with.
+                RemovePlaceholderInstance(placeholderModel, instanceId, type);
+                AddPlaceholderInstance(placeholderModel, instanceId, placeholderTransformation, type);
             }
             finally
             {

@@ -315,6 +315,26 @@ public class RendererStateTests : TempDirTest, IDisposable
     }
 
     [Fact]
+    public void AssetWorld_ClearingInstancesKeepsTheirModelsAndPlaceholderUpdatesKeepTheirType()
+    {
+        var world = new RendererAssetWorldState(_r);
+        _r.Start();
+        var model = new SentAssetModel { ModelId = 5, VariantId = Guid.NewGuid() };
+        world.AddModel(model);
+        world.AddAssetInstance(new() { Model = model, InstanceId = 7 }, dmat4.Identity, false);
+        world.ClearAllAssetInstances();
+        Assert.Equal([5], world.GetUnusedModelIds());
+        world.AddAssetInstance(new() { Model = model, InstanceId = 8 }, dmat4.Identity, false);
+
+        _r.AddPlaceholderModel(9, new PlaceholderData());
+        var placeholder = new PlaceholderModel(9, new PlaceholderData());
+        world.AddPlaceholderModel(new AssetModelKey(Guid.NewGuid(), AssetSourceType.REMOTE, null), placeholder);
+        world.AddPlaceholderInstance(placeholder, 1, T, PlaceholderModelType.Unselectable);
+        world.UpdatePlaceholderInstance(placeholder, 1, T, PlaceholderModelType.Unselectable);
+        Assert.Equal([(SceneEntityType.Model, new(5, 8))], _r.EntityGroups[RendererAssetWorldState.EntityGroupId]);
+    }
+
+    [Fact]
     public void AssetWorld_RemovesAPlaceholderModelWhenItsLastInstanceGoes()
     {
         var world = new RendererAssetWorldState(_r);
