@@ -36,10 +36,10 @@ public class CustomAssetSettings : ObservableObject
     }
 
     /// <summary>
-    /// Shallow copy: both properties are strings, so the clone shares no mutable state, but any
-    /// SettingsSaved or property-changed subscriptions are not meant to carry over.
+    /// A copy of both directories: the clone shares no mutable state, and no SettingsSaved or
+    /// property-changed subscriptions carry over.
     /// </summary>
-    public CustomAssetSettings Clone() => (CustomAssetSettings)MemberwiseClone();
+    public CustomAssetSettings Clone() => new() { ProjectDirectory = ProjectDirectory, OutputDirectory = OutputDirectory };
 }
 
 public class CustomAssetSettingsManager : ICustomAssetSettingsManager
