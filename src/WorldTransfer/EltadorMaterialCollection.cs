@@ -46,12 +46,16 @@ public class EltadorMaterialCollection : IEltadorMaterialCollection
     private bool GetOrAddId(ExportId materialId, out int id)
     {
         var newValue = false;
-        // The flag is set inside the factory, which runs only when the key is absent.
-        id = _registeredMaterials.GetOrAdd(materialId, key =>
+        // The flag is set inside the factory, which runs only when the key is absent; the lock
+        // keeps two calls for one new id from both running it.
+        lock (_registeredMaterials)
         {
-            newValue = true;
-            return (int)_idManager.GetId();
-        });
+            id = _registeredMaterials.GetOrAdd(materialId, key =>
+            {
+                newValue = true;
+                return (int)_idManager.GetId();
+            });
+        }
         
         return newValue;
     }
