@@ -193,6 +193,19 @@ public class RendererStateTests : TempDirTest, IDisposable
     }
 
     [Fact]
+    public void CameraSync_AnnouncesOverridesClearedByTheNextCamera()
+    {
+        var sync = Sync();
+        _r.Start();
+        sync.SyncHostAppToEltadorRequested = true;
+        sync.SetCamera(new OrthogonalCamera { Width = 8, Height = 4 }, CameraTransitionFlags.None);
+        var changes = new List<string?>();
+        sync.PropertyChanged += (_, e) => changes.Add(e.PropertyName);
+        sync.SetCamera(Rolled, CameraTransitionFlags.None);
+        Assert.Contains(nameof(sync.OverwrittenOrthographicWindow), changes);
+    }
+
+    [Fact]
     public void ViewportAspectRatio_FromTheRunningRenderersViewportOnly()
     {
         var viewport = Get<IViewportInformationProvider>();
@@ -299,6 +312,26 @@ public class RendererStateTests : TempDirTest, IDisposable
         var e = Assert.Throws<EltadorRendererException>(() => world.AddPlaceholderInstances([(placeholder, 1, T), (placeholder, 2, new())]));
         Assert.Equal((EltadorResult.Error, 1), (e.ErrorCode, placeholder.InstanceCount));
         Assert.Equal([1u], world.GetInstanceIds(9, SceneEntityType.Placeholder));
+    }
+
+    [Fact]
+    public void AssetWorld_ClearingInstancesKeepsTheirModelsAndPlaceholderUpdatesKeepTheirType()
+    {
+        var world = new RendererAssetWorldState(_r);
+        _r.Start();
+        var model = new SentAssetModel { ModelId = 5, VariantId = Guid.NewGuid() };
+        world.AddModel(model);
+        world.AddAssetInstance(new() { Model = model, InstanceId = 7 }, dmat4.Identity, false);
+        world.ClearAllAssetInstances();
+        Assert.Equal([5], world.GetUnusedModelIds());
+        world.AddAssetInstance(new() { Model = model, InstanceId = 8 }, dmat4.Identity, false);
+
+        _r.AddPlaceholderModel(9, new PlaceholderData());
+        var placeholder = new PlaceholderModel(9, new PlaceholderData());
+        world.AddPlaceholderModel(new AssetModelKey(Guid.NewGuid(), AssetSourceType.REMOTE, null), placeholder);
+        world.AddPlaceholderInstance(placeholder, 1, T, PlaceholderModelType.Unselectable);
+        world.UpdatePlaceholderInstance(placeholder, 1, T, PlaceholderModelType.Unselectable);
+        Assert.Equal([(SceneEntityType.Model, new(5, 8))], _r.EntityGroups[RendererAssetWorldState.EntityGroupId]);
     }
 
     [Fact]
