@@ -96,12 +96,12 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
     }
 
     /// <summary>
-    /// Throws if the container is already a direct child, so a container is never subscribed twice.
+    /// Throws if the container is already listened to, so a container is never subscribed twice.
     /// This must run before the container is put into _internalList.
     /// </summary>
     private void StartListeningTo(CollectionContainer cc)
     {
-        if (_internalList.Contains(cc))
+        if (_containerLifetimes.ContainsKey(cc))
         {
             throw new ArgumentException("CompositeCollection can accept only CollectionContainers it does not already have.", "cc");
         }
@@ -284,13 +284,18 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
     /// </summary>
     public void Insert(int index, object? value)
     {
+        if (index < 0 || index > _internalList.Count)
+        {
+            throw new ArgumentOutOfRangeException("index", "index is less than zero or greater than the number of direct children.");
+        }
+
         if (value is CollectionContainer container)
         {
             StartListeningTo(container);
         }
 
         // Listening starts before the insert, so a duplicate container throws and leaves the list
-        // unchanged. An index out of range throws only after the subscription is made.
+        // unchanged. An index out of range throws before the subscription is made.
         _internalList.Insert(index, value!);
 
         InvalidateFlatList();

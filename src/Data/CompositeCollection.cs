@@ -173,7 +173,7 @@ public class CompositeCollection : IList, IList<object>, IReadOnlyList<object>, 
     {
         // A container may be added only once; a second add would register a second handler and
         // overwrite its lifetime entry.
-        if (_internalList.Contains(cc))
+        if (_containerLifetimes.ContainsKey(cc))
             throw new ArgumentException("CompositeCollection can accept only CollectionContainers it does not already have.", nameof(cc));
 
         _containerLifetimes[cc] = new WeakSubscriptionLifetime();
@@ -270,6 +270,9 @@ public class CompositeCollection : IList, IList<object>, IReadOnlyList<object>, 
 
     public void Insert(int index, object value)
     {
+        if (index < 0 || index > _internalList.Count)
+            throw new ArgumentOutOfRangeException(nameof(index), "index is less than zero or greater than the number of direct children.");
+
         if (value is CollectionContainer cc)
             // Performing this check before adding new item removes the infinite loop bug.
             StartListeningTo(cc);

@@ -194,17 +194,22 @@ public class CollectionTests
         cc.Add("a");
         cc[2] = "D";
         cc.RemoveAt(0);
-        Assert.Equal<object>(["b", "c", "x", "D", "e", "a"], mirror);
+        cc.Insert(2, "y");
+        Assert.Equal<object>(["b", "c", "x", "D", "y", "e", "a"], mirror);
         Assert.Equal(cc.Cast<object>(), mirror);
     }
 
-    [Fact]
-    public void Composite_RejectsContainerItAlreadyHas()
+    [Theory]
+    [InlineData(typeof(CompositeCollection))]
+    [InlineData(typeof(Eltador.Collections.CompositeCollection))]
+    public void Composite_RejectsContainerItAlreadyHasButTakesItBackIntoItsSlot(Type type)
     {
         var box = new CollectionContainer();
-        var cc = new CompositeCollection { box };
+        var cc = (System.Collections.IList)Activator.CreateInstance(type)!;
+        cc.Add(box);
         Assert.Throws<ArgumentException>(() => cc.Add(box));
         Assert.Throws<ArgumentException>(() => cc.Insert(0, box));
+        cc[0] = box;
         cc.Remove(box);
         cc.Add(box);
         Assert.Equal(0, cc.IndexOf(box));
