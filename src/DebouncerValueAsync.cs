@@ -78,19 +78,24 @@ namespace Eltador
                 await Task.Delay(_delayMilliseconds);
             }
 
-            // Reads the latest value at run time, so intermediate values set during the delay are
-            // skipped.
-            await _updateFunc(_currentValue);
-
-            using (_lock.EnterScope())
+            try
             {
-                // Example: three changes during one update leave _pending at 3; it drops to 2, is
-                // reset to 1 and one more update runs. If the update function throws, _pending is
-                // never decremented and no further updates start.
-                if (--_pending > 0)
+                // Reads the latest value at run time, so intermediate values set during the delay are
+                // skipped.
+                await _updateFunc(_currentValue);
+            }
+            finally
+            {
+                using (_lock.EnterScope())
                 {
-                    _pending = 1;
-                    _ = TriggerUpdateAsync();
+                    // Example: three changes during one update leave _pending at 3; it drops to 2, is
+                    // reset to 1 and one more update runs. This also runs when the update function
+                    // throws, so later changes still start updates. A direct call while idle leaves it at 0.
+                    if (_pending > 0 && --_pending > 0)
+                    {
+                        _pending = 1;
+                        _ = TriggerUpdateAsync();
+                    }
                 }
             }
         }

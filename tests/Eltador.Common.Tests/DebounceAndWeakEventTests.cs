@@ -101,6 +101,24 @@ public class DebounceAndWeakEventTests
     }
 
     [Fact]
+    public async Task DebouncerValueAsync_UpdatesGoOnAfterAFailedOne()
+    {
+        var seen = new List<int>();
+        var second = new TaskCompletionSource();
+        var debouncer = new DebouncerValueAsync<int>(v =>
+        {
+            seen.Add(v);
+            if (seen.Count == 1) throw new InvalidOperationException();
+            second.TrySetResult();
+            return Task.CompletedTask;
+        }, 0);
+        debouncer.Value = 1;
+        debouncer.Value = 2;
+        await second.Task.WaitAsync(Timeout);
+        Assert.Equal([1, 2], seen);
+    }
+
+    [Fact]
     public async Task DebouncerValueAsync_InitializeAdoptsValueOnlyWhenIdle()
     {
         var seen = new List<int>();
