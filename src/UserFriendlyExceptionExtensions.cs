@@ -17,9 +17,9 @@ public static class UserFriendlyExceptionExtensions
   {
     if (ex is UserFriendlyException userFriendly)
     {
-      // For this type the exception message is returned, not the Data entry; both hold the same
-      // text unless Data was overwritten later.
-      return userFriendly.Message;
+      // For this type the Data entry is returned, which the constructor fills with the exception
+      // message and SetUserFriendlyMessage may overwrite later.
+      return userFriendly.UserFriendlyMessage;
     }
 
     if (ex is TargetInvocationException)
