@@ -47,11 +47,10 @@ public class ValidationResult : IEquatable<ValidationResult>
             return false;
         }
 
-        // ErrorContent is compared by reference as object, so two equal strings built separately
-        // count as different.
+        // ErrorContent is compared by value, so two equal strings built separately count as equal.
         return
             IsValid == other.IsValid &&
-            ErrorContent == other.ErrorContent;
+            Equals(ErrorContent, other.ErrorContent);
     }
 
     public override int GetHashCode()
