@@ -44,8 +44,12 @@ namespace Eltador.Materials
             for (int k = 0; k < pixels.Length; k++)
             {
                 // Checked per pixel, so cancellation stops a large bitmap promptly by throwing
-                // OperationCanceledException.
-                cancellationToken.ThrowIfCancellationRequested();
+                // OperationCanceledException, after releasing the copy.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    newBitmap.Dispose();
+                    cancellationToken.ThrowIfCancellationRequested();
+                }
 
                 calculation.Invoke(pixels, k, floatMaxByteValue, tintBlueAmount, tintGreenAmount, tintRedAmount);
             }
