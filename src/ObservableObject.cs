@@ -15,13 +15,13 @@ namespace Eltador
 		/// </summary>
 		protected bool SetProperty<T>(ref T propertyVariable, T value, IEqualityComparer<T> comparer, [CallerMemberName] string propertyName = null)
 		{
-			bool flag = !comparer.Equals(propertyVariable, value);
-			if (flag)
+			bool changed = !comparer.Equals(propertyVariable, value);
+			if (changed)
 			{
 				propertyVariable = value;
 				RaisePropertyChanged(propertyName);
 			}
-			return flag;
+			return changed;
 		}
 
 		protected bool SetProperty<T>(ref T propertyVariable, T value, [CallerMemberName] string propertyName = null)
