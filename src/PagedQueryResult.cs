@@ -33,10 +33,10 @@ namespace Eltador
 			_pageSize = firstPageResponse.PageSize;
 			Count = firstPageResponse.TotalCount;
 			// Page count rounds up. Example: 45 results with page size 20 gives 3 pages.
-			int num = (int)Math.Ceiling((float)firstPageResponse.TotalCount / (float)firstPageResponse.PageSize);
-			_responses = new Task<TResult[]>[num];
+			int pageCount = (int)Math.Ceiling((float)firstPageResponse.TotalCount / firstPageResponse.PageSize);
+			_responses = new Task<TResult[]>[pageCount];
 			// With a total of zero there are no pages and the first response is not stored.
-			if (num > 0)
+			if (pageCount > 0)
 			{
 				_responses[0] = Task.FromResult(firstPageResponse.Values.ToArray());
 			}
@@ -45,17 +45,17 @@ namespace Eltador
 		public async Task<TResult> GetDataAsync(int index, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			// Example: index 45 with page size 20 reads page 2, slot 5.
-			int num = index / _pageSize;
+			int pageIndex = index / _pageSize;
 			Task<TResult[]> responseTask;
 			// The check and store happen under the lock, so concurrent callers for one page share
 			// a single download. The token of the caller that starts it governs that download for
 			// all.
 			lock (_responsesLock)
 			{
-				responseTask = _responses[num];
+				responseTask = _responses[pageIndex];
 				if (responseTask == null)
 				{
-					responseTask = (_responses[num] = DownloadPageAsync(num, cancellationToken));
+					responseTask = (_responses[pageIndex] = DownloadPageAsync(pageIndex, cancellationToken));
 				}
 			}
 			return (await responseTask.ConfigureAwait(continueOnCapturedContext: false))[index % _pageSize];
@@ -73,12 +73,12 @@ namespace Eltador
 		{
 			// The page number passed is zero-based, matching the slot that holds the first
 			// response.
-			TResponse val = await _requestMethod(_request, new PageOptions
+			TResponse response = await _requestMethod(_request, new PageOptions
 			{
 				Page = pageIndex,
 				PageSize = _pageSize
 			}, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-			return val.Values.ToArray();
+			return response.Values.ToArray();
 		}
 	}
 }
