@@ -66,7 +66,7 @@ namespace Eltador
         /// </summary>
         /// <param name="payload">The payload.</param>
         /// <returns></returns>
-        protected string Serialise(EmbeddedData<TPayload> payload)
+        protected string Serialize(EmbeddedData<TPayload> payload)
         {
             return _serializer.Serialize(payload);
         }
@@ -86,7 +86,7 @@ namespace Eltador
         {
             return new SetEmbeddedDataOperation
             {
-                DataObject = new DataObject(id, this.Serialise(payload))
+                DataObject = new DataObject(id, this.Serialize(payload))
             };
         }
 
@@ -146,15 +146,15 @@ namespace Eltador
             }
             else
             {
-                DataObject document = Strategy.GetStoredData(Document, new DataObjectIdentifier(id, string.Empty));
-                if (document == null)
+                DataObject dataObject = Strategy.GetStoredData(Document, new DataObjectIdentifier(id, string.Empty));
+                if (dataObject == null)
                 {
                     throw new InvalidOperationException("Embedded object doesn't exist.");
                 }
                 else
                 {
                     // Rewrites the whole object with the new name and the existing payload.
-                    var payload = _serializer.Deserialize(document.Data).Payload;
+                    var payload = _serializer.Deserialize(dataObject.Data).Payload;
                     var data = new EmbeddedData<TPayload>(newName, payload);
                     await SetAsync(id, data);
                 }

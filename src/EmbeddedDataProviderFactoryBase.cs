@@ -35,10 +35,10 @@ namespace Eltador
             // Changes for documents without a provider are ignored.
             if (_cachedProviders.TryGetValue(e.Document, out EmbeddedDataProviderBase<TPayload> provider))
             {
-                var updatesList = GetModifications(e);
+                var modifications = GetModifications(e);
                 var allData = GetAllData(e.Document);
 
-                provider.Update(allData, updatesList);
+                provider.Update(allData, modifications);
             }
         }
 
