@@ -41,11 +41,11 @@ namespace Eltador
 				// A missing camera API is reported as NO_DOCUMENT_OPEN.
 				throw new EltadorRendererException(EltadorResult.NO_DOCUMENT_OPEN, "Could not get camera API.");
 			}
-			EltadorResult camera = cameraApi.GetCamera(out var cameraParams);
+			EltadorResult result = cameraApi.GetCamera(out var cameraParams);
 			// Any nonzero result is a failure, and that code is carried in the exception.
-			if (camera != 0)
+			if (result != EltadorResult.Success)
 			{
-				throw new EltadorRendererException(camera, "Could not get camera params.");
+				throw new EltadorRendererException(result, "Could not get camera params.");
 			}
 			return CameraConverter.FromCameraParams(cameraParams);
 		}
@@ -59,11 +59,11 @@ namespace Eltador
 				// A missing sun API is reported as NO_DOCUMENT_OPEN.
 				throw new EltadorRendererException(EltadorResult.NO_DOCUMENT_OPEN, "Could not get time of day API.");
 			}
-			EltadorResult date = sunAndLocationApi.GetDate(out var timeData);
+			EltadorResult result = sunAndLocationApi.GetDate(out var timeData);
 			// Any nonzero result is a failure, and that code is carried in the exception.
-			if (date != 0)
+			if (result != EltadorResult.Success)
 			{
-				throw new EltadorRendererException(date, "Could not get current time.");
+				throw new EltadorRendererException(result, "Could not get current time.");
 			}
 			return SunPositionConverter.FromTimeData(timeData);
 		}
