@@ -63,7 +63,7 @@ public abstract class BaseApplicationModeState : ObservableObject, IApplicationM
             return false;
         }
 
-        if (!enabled && CheckCanModeBeDisabled())
+        if (!enabled && IsDisablingVetoed())
         {
             return false;
         }
@@ -86,7 +86,7 @@ public abstract class BaseApplicationModeState : ObservableObject, IApplicationM
     /// <summary>
     /// Returns true when a PreviewModeDisable handler set Cancel, meaning disabling must stop.
     /// </summary>
-    private bool CheckCanModeBeDisabled()
+    private bool IsDisablingVetoed()
     {
         var args = new CancelEventArgs();
         PreviewModeDisable?.Invoke(this, args);
