@@ -15,7 +15,7 @@ namespace Eltador
 			set
 			{
 				// Raises PropertyChanged only when the new context differs by default equality.
-				SetProperty(ref _context, value, "Context");
+				SetProperty(ref _context, value);
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace Eltador
 			{
 				// A change between null and a value raises PropertyChanged; setting an equal value
 				// does not.
-				SetProperty(ref _aspectRatio, value, "AspectRatio");
+				SetProperty(ref _aspectRatio, value);
 			}
 		}
 	}
