@@ -25,19 +25,19 @@ namespace Eltador
 			switch (hostCad)
 			{
 			case HostCad.Archicad:
-				result = "ArchiCad";
+				result = Archicad;
 				break;
 			case HostCad.Revit:
-				result = "Revit";
+				result = Revit;
 				break;
 			case HostCad.Rhino:
-				result = "Rhino";
+				result = Rhino;
 				break;
 			case HostCad.SketchUp:
-				result = "SketchUp";
+				result = Sketchup;
 				break;
 			case HostCad.Vectorworks:
-				result = "Vectorworks";
+				result = Vectorworks;
 				break;
 			// Any value without a case throws, so each new HostCad member needs its own case here.
 			default:
