@@ -21,7 +21,7 @@ namespace Eltador
 			// position, where the params argument would otherwise swallow it.
 			if (lifetime is string)
 			{
-				throw new ArgumentException($"You have accidentally supplied the property name '{lifetime}' as the '{"lifetime"}' argument! Please provide either 'this' or a valid IWeakSubscriptionLifetime as a '{"lifetime"}' argument!", "lifetime");
+				throw new ArgumentException($"You have accidentally supplied the property name '{lifetime}' as the '{nameof(lifetime)}' argument! Please provide either 'this' or a valid IWeakSubscriptionLifetime as a '{nameof(lifetime)}' argument!", nameof(lifetime));
 			}
 			if (properties.Any(string.IsNullOrEmpty))
 			{
