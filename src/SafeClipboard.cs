@@ -41,7 +41,7 @@ namespace Eltador
             return await this.PerformActionAsync(() => this.SetImageImplAsync(window.Clipboard, bitmap));
         }
 
-        private async Task<bool> PerformActionAsync(Func<Task> clipBoardAction)
+        private async Task<bool> PerformActionAsync(Func<Task> clipboardAction)
         {
             var attempts = 0;
 
@@ -51,7 +51,7 @@ namespace Eltador
             {
                 try
                 {
-                    await clipBoardAction();
+                    await clipboardAction();
                     return true;
                 }
                 catch
