@@ -90,7 +90,7 @@ public interface IApplicationDirectories
 	/// </summary>
 	/// <remarks>
 	/// Objects contained in the cache are considered to have equal lifetime to those stored in
-	/// <see cref="Temporary"/> but also need to survive application restatrts without changes.
+	/// <see cref="Temporary"/> but also need to survive application restarts without changes.
 	/// That means that, as an example, objects stored in the cache <b>will not</b> be removed when
 	/// starting a new instance of the application. However, they are free to vanish if the cache
 	/// gets too full (e.g. because it exceeds a certain size limit or because files are older than a

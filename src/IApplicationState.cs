@@ -84,7 +84,7 @@ public interface IApplicationState : INotifyPropertyChanged
     /// changed, since it is dependent upon the current <see cref="GuiMode"/>.
     /// This event is typically raised at the end of the call to <see cref="TryEnterGuiModeAsync"/>
     /// with a flag to suppress notifications in the case of a trial GUI mode entry and
-    /// the object whos availablility changed.
+    /// the object whose availability changed.
     /// The consumer is expected to re-examine repeatedly all GUI mode availability properties on the object thus passed.
     /// </summary>
     event EventHandler<GuiModeAvailabilityChangedEventArgs> GuiModeAvailabilityChanged;

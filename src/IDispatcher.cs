@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 namespace Eltador;
 
 /// <summary>
-/// Describes objects that handle command invokation.
+/// Describes objects that handle command invocation.
 /// </summary>
 public interface IDispatcher
 {
@@ -18,7 +18,7 @@ public interface IDispatcher
     /// This method blocks until the action has been invoked.
     /// </summary>
     /// <param name="action">The action.</param>
-    /// <param name="cancellationToken">A token informing the caller if the disaptcher has terminated.</param>
+    /// <param name="cancellationToken">A token informing the caller if the dispatcher has terminated.</param>
     void Invoke(Action action, CancellationToken cancellationToken = default);
 
     /// <summary>
@@ -26,7 +26,7 @@ public interface IDispatcher
     /// This method blocks until the task has been completed.
     /// </summary>
     /// <param name="function">The <see cref="Func"/> to invoke.</param>
-    /// <param name="cancellationToken">A token informing the caller if the disaptcher has terminated.</param>
+    /// <param name="cancellationToken">A token informing the caller if the dispatcher has terminated.</param>
     void Invoke(Func<Task> function, CancellationToken cancellationToken = default);
 
     /// <summary>
@@ -35,7 +35,7 @@ public interface IDispatcher
     /// </summary>
     /// <typeparam name="T">The return type.</typeparam>
     /// <param name="func">The <see cref="Func{T}"/> to invoke.</param>
-    /// <param name="cancellationToken">A token informing the caller if the disaptcher has terminated.</param>
+    /// <param name="cancellationToken">A token informing the caller if the dispatcher has terminated.</param>
     /// <returns>An instance of <typeparamref name="T"/>.</returns>
     T Invoke<T>(Func<T> func, CancellationToken cancellationToken = default);
 
@@ -43,7 +43,7 @@ public interface IDispatcher
     /// Asynchronously invokes an <see cref="Action"/> on the UI thread.
     /// </summary>
     /// <param name="action">The action.</param>
-    /// <param name="cancellationToken">A token informing the caller if the disaptcher has terminated.</param>
+    /// <param name="cancellationToken">A token informing the caller if the dispatcher has terminated.</param>
     /// <returns>A task that completes once <paramref name="action"/> is invoked.</returns>
     Task InvokeAsync(Action action, CancellationToken cancellationToken = default);
 
@@ -52,7 +52,7 @@ public interface IDispatcher
     /// This method directs the dispatcher to not block until the task has been completed.
     /// </summary>
     /// <param name="function">The <see cref="Func"/> to invoke.</param>
-    /// <param name="cancellationToken">A token informing the caller if the disaptcher has terminated.</param>
+    /// <param name="cancellationToken">A token informing the caller if the dispatcher has terminated.</param>
     /// <returns>A task that completes once <paramref name="function"/> is invoked.</returns>
     Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default);
 

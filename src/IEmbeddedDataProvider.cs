@@ -59,16 +59,16 @@ public interface IEmbeddedDataProvider<TPayload> : IStoredDataObjectsNotificatio
 	/// </summary>
 	/// <param name="id">Id of requested payload.</param>
 	/// <param name="payload">Seeked payload.</param>
-	/// <returns>Returns true if paylod was found and retrieved, false otherwise.</returns>
+	/// <returns>Returns true if payload was found and retrieved, false otherwise.</returns>
 	bool TryGetPayload(Guid id, out EmbeddedData<TPayload>? payload);
 
 	/// <summary>
-	/// Checks if embedded data containes payload with given name.
+	/// Checks if embedded data contains payload with given name.
 	/// </summary>
 	bool ContainsName(string name);
 
 	/// <summary>
-	/// Checks if embedded data containes payload with given id.
+	/// Checks if embedded data contains payload with given id.
 	/// </summary>
 	bool ContainsId(Guid id);
 

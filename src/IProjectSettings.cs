@@ -80,7 +80,7 @@ public interface IProjectSettings : INotifyPropertyChanged
     /// Returns the most recent filesystem path associated with the specified key.
     /// </summary>
     /// <param name="key">The key to which the path is associated.</param>
-    /// <returns>The last path saved  through a call to <see cref="SetLastUsedPath"/> , or, if not previous path was found, <see cref="string.Empty"/>.</returns>
+    /// <returns>The last path saved  through a call to <see cref="SetLastUsedPath"/>, or, if no previous path was found, <c>null</c>.</returns>
     string GetLastUsedPath(string key);
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace Eltador;
 /// <remarks>
 /// <para>
 /// When the CAD program process terminates without clean-up, the backend detects this and shuts down as well.
-/// Sometimes it is desirable to supress this behavior in order to delay the shutdown.
+/// Sometimes it is desirable to suppress this behavior in order to delay the shutdown.
 /// </para>
 /// <para>
 /// The most prominent use case for this functionality are situation in which the user closes the main window of
@@ -41,7 +41,7 @@ public interface IShutdownManager
 
 	/// <summary>
 	/// Occurs when, due to interaction from the CAD program, more cleanup is delayed. Most things still
-	/// running at this time wont complete as expected because the backend is about to shut down.
+	/// running at this time won't complete as expected because the backend is about to shut down.
 	/// </summary>
 	event EventHandler<EventArgs> ShutdownRequested;
 }
