@@ -20,7 +20,7 @@ namespace Eltador.UserAccounts
 		private readonly ChaosOAuthProviders _authProviders;
 		private readonly IProjectSettings _projectSettings;
 		private readonly IUserAccountClient _userAccountClient;
-		private AuthenticationStatus _lastAuthenticatonStatus;
+		private AuthenticationStatus _lastAuthenticationStatus;
 
 		/// <summary>
 		/// The active provider follows the project's endpoint setting: the Production endpoint uses
@@ -44,7 +44,7 @@ namespace Eltador.UserAccounts
 			_projectSettings.PropertyChanged += OnAuthenticationChanged;
 
 			// Seeds the last status so the first event only fires on a real transition.
-			_lastAuthenticatonStatus = AuthenticationStatus;
+			_lastAuthenticationStatus = AuthenticationStatus;
 			UpdateAccountId();
 		}
 
@@ -54,10 +54,10 @@ namespace Eltador.UserAccounts
 			// Only transitions between Authenticated and Unauthenticated refresh the account id
 			// and notify; a token refresh that keeps the status gives no event and leaves
 			// AccountId as it was.
-			if (authenticationStatus != _lastAuthenticatonStatus)
+			if (authenticationStatus != _lastAuthenticationStatus)
 			{
 				UpdateAccountId();
-				_lastAuthenticatonStatus = authenticationStatus;
+				_lastAuthenticationStatus = authenticationStatus;
 				AuthenticationStatusChanged?.Invoke(authenticationStatus);
 			}
 		}

@@ -85,8 +85,8 @@ namespace Eltador.UserAccounts
 
                 try
                 {
-                    var (code, codeVerifer) = await RequestAuthenticationCodeAsync(new HashSet<string>(scope ?? new string[0]), cancellationToken).ConfigureAwait(false);
-                    var tokenInfo = await RequestAccessTokenAsync(code, codeVerifer, cancellationToken).ConfigureAwait(false);
+                    var (code, codeVerifier) = await RequestAuthenticationCodeAsync(new HashSet<string>(scope ?? new string[0]), cancellationToken).ConfigureAwait(false);
+                    var tokenInfo = await RequestAccessTokenAsync(code, codeVerifier, cancellationToken).ConfigureAwait(false);
 
                     if (CompareExchangeToken(null, tokenInfo) != tokenInfo)
                         throw new OperationCanceledException("Another OAuth operation occurred during this operation.");
@@ -113,7 +113,7 @@ namespace Eltador.UserAccounts
         private async Task<(string, string)> RequestAuthenticationCodeAsync(ICollection<string> scope, CancellationToken cancellationToken)
         {
             var state = GenerateState(32);
-            var codeVerifer = GenerateState(32);
+            var codeVerifier = GenerateState(32);
             using var urlEncodedContent = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "response_type", "code" },
@@ -121,7 +121,7 @@ namespace Eltador.UserAccounts
                 { "client_id", _clientId },
                 { "scope", string.Join(" ", scope) },
                 { "state", state },
-                { "code_challenge", ToBase64UriSafe(_s256.ComputeHash(Encoding.ASCII.GetBytes(codeVerifer))) },
+                { "code_challenge", ToBase64UriSafe(_s256.ComputeHash(Encoding.ASCII.GetBytes(codeVerifier))) },
                 { "code_challenge_method", "S256" },
             });
 
@@ -136,7 +136,7 @@ namespace Eltador.UserAccounts
             if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(receivedState)) throw new AuthenticationException($"Malformed OAuth response: {queryParameters}");
             if (receivedState != state) throw new AuthenticationException("Received someone else's OAuth response.");
 
-            return (code, codeVerifer);
+            return (code, codeVerifier);
         }
 
         /// <summary>
