@@ -26,14 +26,14 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
         try {
             using var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
             using var results = searcher.Get();
-            foreach (ManagementBaseObject onMo in results) {
-                var oi = new ProcessorInformation {
-                    Name = SafeQuery(onMo, "Name"),
-                    Manufacturer = SafeQuery(onMo, "Manufacturer"),
-                    MaxClockSpeed = SafeQuery<uint>(onMo, "MaxClockSpeed"),
-                    NumberOfCores = SafeQuery<uint>(onMo, "NumberOfCores"),
+            foreach (ManagementBaseObject queryObj in results) {
+                var processorInformation = new ProcessorInformation {
+                    Name = SafeQuery(queryObj, "Name"),
+                    Manufacturer = SafeQuery(queryObj, "Manufacturer"),
+                    MaxClockSpeed = SafeQuery<uint>(queryObj, "MaxClockSpeed"),
+                    NumberOfCores = SafeQuery<uint>(queryObj, "NumberOfCores"),
                 };
-                infoList.Add(oi);
+                infoList.Add(processorInformation);
             }
         } catch (Exception ex) {
             _logger.LogException(ex, "An error occurred while querying for WMI data", LogLevel.Error);
@@ -47,26 +47,26 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
         try {
             using var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_VideoController");
             using var results = searcher.Get();
-            foreach (ManagementBaseObject onMo in results) {
-                var description = SafeQuery(onMo, "Description");
+            foreach (ManagementBaseObject queryObj in results) {
+                var description = SafeQuery(queryObj, "Description");
                 // The registry size is preferred because the WMI AdapterRAM property is a uint and
                 // cannot hold 4 GiB or more. It falls back to WMI only when the description is not
                 // in the registry map.
                 ulong? adapterRam =
                     _windowsRegistryInformationProvider.TryGetAdapterRam(description, out ulong adapterRamRegistry)
                         ? adapterRamRegistry
-                        : SafeQuery<uint>(onMo, "AdapterRAM") is { } adapterRamUint
+                        : SafeQuery<uint>(queryObj, "AdapterRAM") is { } adapterRamUint
                             ? adapterRamUint : null;
 
-                var vi = new VideoControllerInformation {
-                    AdapterCompatibility = SafeQuery(onMo, "AdapterCompatibility"),
+                var videoControllerInformation = new VideoControllerInformation {
+                    AdapterCompatibility = SafeQuery(queryObj, "AdapterCompatibility"),
                     Description = description,
-                    VideoProcessor = SafeQuery(onMo, "VideoProcessor"),
-                    DriverDate = SafeQuery(onMo, "DriverDate"),
-                    DriverVersion = SafeQuery(onMo, "DriverVersion"),
+                    VideoProcessor = SafeQuery(queryObj, "VideoProcessor"),
+                    DriverDate = SafeQuery(queryObj, "DriverDate"),
+                    DriverVersion = SafeQuery(queryObj, "DriverVersion"),
                     AdapterRam = adapterRam
                 };
-                infoList.Add(vi);
+                infoList.Add(videoControllerInformation);
             }
         } catch (Exception ex) {
             _logger.LogException(ex, "An error occurred while querying for WMI data", LogLevel.Error);
