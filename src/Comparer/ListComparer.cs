@@ -5,12 +5,12 @@ namespace Eltador.Comparer;
 /// </summary>
 public class ListComparer<T>: IEqualityComparer<List<T>>
 {
-    public int GetHashCode(List<T> array)
+    public int GetHashCode(List<T> list)
     {
         // Order-sensitive hash; unchecked overflow just wraps. Null elements contribute 0. Throws
         // on a null list.
         var hash = 17;
-        foreach (var element in array)
+        foreach (var element in list)
         {
             hash = hash * 23 + (element != null? element.GetHashCode(): 0);
         }
@@ -18,27 +18,27 @@ public class ListComparer<T>: IEqualityComparer<List<T>>
         return hash;
     }
 
-    public bool Equals(List<T> firstArray, List<T> secondArray)
+    public bool Equals(List<T> firstList, List<T> secondList)
     {
-        if (ReferenceEquals(firstArray, secondArray))
+        if (ReferenceEquals(firstList, secondList))
         {
             return true;
         }
 
-        if (firstArray == null || secondArray == null)
+        if (firstList == null || secondList == null)
         {
             return false;
         }
 
-        if (firstArray.Count != secondArray.Count)
+        if (firstList.Count != secondList.Count)
         {
             return false;
         }
 
-        for (var i = 0; i < firstArray.Count; i++)
+        for (var i = 0; i < firstList.Count; i++)
         {
             // Uses object.Equals, so elements are compared with their own Equals override.
-            if (!Equals(firstArray[i], secondArray[i]))
+            if (!Equals(firstList[i], secondList[i]))
             {
                 return false;
             }

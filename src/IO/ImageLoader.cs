@@ -51,8 +51,8 @@ public class ImageLoader : IImageLoader {
             }
             // A null conversion result means the utilities API was unavailable or refused the
             // data, and it surfaces as NotSupportedException.
-            using var memoryStream2 = new MemoryStream(ConvertToPng(bytes) ?? throw new NotSupportedException());
-            return SKBitmap.Decode(memoryStream2);
+            using var pngStream = new MemoryStream(ConvertToPng(bytes) ?? throw new NotSupportedException());
+            return SKBitmap.Decode(pngStream);
         }
         return SKBitmap.Decode(filepath);
     }

@@ -70,8 +70,8 @@ namespace Eltador.Progress
             // Maps partial progress into the range above baseProgress, capped at 99 so this path
             // never shows 100. E.g. base 20, partial 50 of 100: 50 * 80 / 100 + 20 = 60. Integer
             // math truncates, and totalProgress 0 throws DivideByZeroException.
-            int baseOfProgress = Math.Min(99, (partialProgress * partialMax) / totalProgress + baseProgress);
-            SetProgress(baseOfProgress, title, text);
+            int absoluteProgressPercentage = Math.Min(99, (partialProgress * partialMax) / totalProgress + baseProgress);
+            SetProgress(absoluteProgressPercentage, title, text);
         }
 
         public void SetProgress(int absoluteProgressPercentage, string title, string? text = null)

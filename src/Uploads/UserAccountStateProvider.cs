@@ -44,7 +44,7 @@ public class UserAccountStateProvider : ObservableObject
 		_eltadorLicense.SelectedLicenseChanged += OnSelectedLicenseChanged;
 	}
 
-	private void AuthenticationManager_OnAuthenticationStatusChanged(AuthenticationStatus obj)
+	private void AuthenticationManager_OnAuthenticationStatusChanged(AuthenticationStatus status)
 	{
 		RaisePropertyChanged(nameof(UserIsLoggedIn));
 	}

@@ -127,8 +127,8 @@ namespace Eltador.UserAccounts
 		/// </summary>
 		private static string ParseAccountId(string token)
 		{
-			var jwt = new JwtSecurityTokenHandler();
-			var jwtModel = jwt.ReadJwtToken(token);
+			var tokenHandler = new JwtSecurityTokenHandler();
+			var jwtModel = tokenHandler.ReadJwtToken(token);
 			return jwtModel.Claims.FirstOrDefault(claim => claim.Type == "resource_owner_id")?.Value;
 		}
 	}
