@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Numerics;
 using System.Runtime.Versioning;
 using Eltador.MacInterop;
 using Eltador.SystemInformation;
@@ -27,7 +26,7 @@ public sealed class MacOsSystemInformationProvider : ISystemInformationProvider 
             Manufacturer = Sysctl.CpuVendor ?? "Apple",
             Name = Sysctl.CpuBrandString,
             NumberOfCores = Sysctl.CpuCoreCount is { } count ? (uint?)count : null,
-            MaxClockSpeed = (uint?)Math.Round((double)new BigInteger(Sysctl.MaxCpuFrequency ?? Sysctl.CpuFrequency ?? 0) / 1_000_000),
+            MaxClockSpeed = (uint?)Math.Round((double)(Sysctl.MaxCpuFrequency ?? Sysctl.CpuFrequency ?? 0) / 1_000_000),
         };
     }
 
