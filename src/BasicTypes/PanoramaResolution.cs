@@ -6,17 +6,17 @@ namespace Eltador.BasicTypes;
 public enum PanoramaResolution
 {
     /// <summary>
-    /// The valume of the panorama's resolution
+    /// The value of the panorama's resolution
     /// </summary>
     _2048 = 0,
 
     /// <summary>
-    /// The valume of the panorama's resolution
+    /// The value of the panorama's resolution
     /// </summary>
     _4096 = 1,
 
     /// <summary>
-    /// The valume of the panorama's resolution
+    /// The value of the panorama's resolution
     /// </summary>
     _8192 = 2
 }

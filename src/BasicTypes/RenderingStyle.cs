@@ -16,7 +16,7 @@ public enum RenderingStyle
     WHITE,
 
     /// <summary>
-    /// Describes the "polysterol" rendering style.
+    /// Describes the "polystyrol" rendering style.
     /// </summary>
     POLYSTYROL,
 

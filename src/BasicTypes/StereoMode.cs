@@ -11,7 +11,7 @@ public enum StereoMode
     NONE = 0,
 
     /// <summary>
-    ///  Describes the stereo mode that renders two halfs.
+    ///  Describes the stereo mode that renders two halves.
     /// </summary>
     DUAL_RENDERING_HALF_WIDTH,
 

@@ -5,7 +5,7 @@ namespace Eltador.Collections;
 
 /// <summary>
 /// Represents a flat collection of objects which are considered a single logical collection.  This can 
-/// be useful when displaying multiple colletions together in a collection control such as a ListBox.
+/// be useful when displaying multiple collections together in a collection control such as a ListBox.
 /// </summary>
 /// <remarks>
 /// Changes to the individual collections which are added to the CompositeCollection require notifications

@@ -30,7 +30,7 @@ public interface IProgressInfo : INotifyPropertyChanged
 	/// Display a new percentage-based progress state while taking into account a base progress provided as the first parameter.
 	/// Any previous set values will be overridden.
 	/// </summary>
-	/// <param name="baseProgress">Base progress, less or equal than toalProgress.</param>
+	/// <param name="baseProgress">Base progress, less or equal than totalProgress.</param>
 	/// <param name="partialProgress">Partial progress, less or equal than totalProgress.</param>
 	/// <param name="totalProgress">Total progress, greater than zero.</param>
 	/// <param name="title">Title that is displayed on top of the dialog.</param>
