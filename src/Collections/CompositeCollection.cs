@@ -440,8 +440,6 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
 
         public bool MoveNext()
         {
-            bool returnVal = true;
-
             // While a container is being walked, its enumerator is drained before _index moves on.
             if (_containerEnumerator != null)
             {
@@ -449,7 +447,7 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
                 if (_containerEnumerator.MoveNext())
                 {
                     _current = _containerEnumerator.Current;
-                    return returnVal;
+                    return true;
                 }
                 else
                 {
@@ -465,7 +463,7 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
                 if (!(containerOrItem is CollectionContainer container))
                 {
                     _current = containerOrItem;
-                    return returnVal;
+                    return true;
                 }
                 {
                     // A container whose Collection is null yields a null enumerator. The recursive
@@ -483,9 +481,8 @@ public class CompositeCollection : System.Collections.IList, System.Collections.
             _index = -1;
             _current = null;
             _done = true;
-            returnVal = false;
 
-            return returnVal;
+            return false;
         }
 
         public void Reset()
