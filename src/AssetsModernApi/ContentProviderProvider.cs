@@ -22,7 +22,7 @@ public class ContentProviderProvider : IContentProviderProvider
         return Task.FromResult(_providers.Select(p => p.Guid).ToArray());
     }
 
-    public Uri GetProviderIconUri(int legacyProiderId) => _providers.FirstOrDefault(p => p.LegacyId == legacyProiderId).Icon!;
+    public Uri GetProviderIconUri(int legacyProviderId) => _providers.FirstOrDefault(p => p.LegacyId == legacyProviderId).Icon!;
 
     public Uri GetProviderIconUri(Guid providerId) => _providers.FirstOrDefault(p => p.Guid == providerId).Icon!;
 }

@@ -16,7 +16,7 @@ public interface IContentProviderProvider
     /// a specific URI synchronously.
     /// </summary>
     /// <returns>The <see cref="Uri"/> to an offline content provider's logo, or <see langword="null"/> when none could be found.</returns>
-    Uri GetProviderIconUri(int legacyProiderId);
+    Uri GetProviderIconUri(int legacyProviderId);
 
     /// <summary>
     /// Use provider URIs previously downloaded via <see cref="CacheContentProviderIconUrisAsync"/> to find
