@@ -25,8 +25,8 @@ public class AssetPreviewController
     private readonly IEltadorInstance _instance;
     private readonly IAssetLibrarySourceState _assetLibrarySourceState;
     private readonly IAssetRendererDataProvider _assetRendererDataProvider;
-    private readonly IAssetPackageLoader _legacyAssetLoader;
-    private readonly IAssetFileProvider _legacyAssetFileProvider;
+    private readonly IAssetPackageLoader _localAssetLoader;
+    private readonly IAssetFileProvider _localAssetFileProvider;
     private readonly LocalAssetFileProvider _offlineAssetFileProvider;
     private readonly IAssetPackageLoader _offlineAssetLoader;
     private readonly IRendererAssetWorldState _rendererAssetWorldState;
@@ -58,8 +58,8 @@ public class AssetPreviewController
         _instance = instance;
         _assetLibrarySourceState = assetLibrarySourceState;
         _assetRendererDataProvider = assetRendererDataProvider;
-        _legacyAssetLoader = assetComponentResolver.ResolveAssetPackageLoader(AssetSourceType.LOCAL);
-        _legacyAssetFileProvider = assetComponentResolver.ResolveAssetFileProvider(AssetSourceType.LOCAL);
+        _localAssetLoader = assetComponentResolver.ResolveAssetPackageLoader(AssetSourceType.LOCAL);
+        _localAssetFileProvider = assetComponentResolver.ResolveAssetFileProvider(AssetSourceType.LOCAL);
         _offlineAssetFileProvider = new LocalAssetFileProvider(offlineAssetIndex, fileSystemProvider);
         _offlineAssetLoader = new LocalAssetPackageLoader(_offlineAssetFileProvider);
         _rendererAssetWorldState = rendererAssetWorldState;
@@ -78,9 +78,9 @@ public class AssetPreviewController
         // skipped.
         foreach (var (instance, customizedPreview) in instances.Zip(result))
         {
-            var (member, instanceData) = customizedPreview;
+            var (previewInstance, instanceData) = customizedPreview;
             
-            if (member is not null || instanceData is not null)
+            if (previewInstance is not null || instanceData is not null)
             {
                 dmat4 transform;
 
@@ -232,7 +232,7 @@ public class AssetPreviewController
                 // offline index. Only paths that the file provider resolves are recorded here.
                 if (assetModels.Key == AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
                 {
-                    var (loader, files) = assetModels.Key == AssetSourceType.LOCAL ? (_legacyAssetLoader, _legacyAssetFileProvider)
+                    var (loader, files) = assetModels.Key == AssetSourceType.LOCAL ? (_localAssetLoader, _localAssetFileProvider)
                         : (_offlineAssetLoader, _offlineAssetFileProvider);
                     loader.LoadPackages(assetIds, cancellationToken);
                     foreach (var assetModel in assetModels)
