@@ -94,7 +94,7 @@ public class AssetDownloader
 		try
 		{
 			var assetQueryTask = _assetQueryExecutor.QueryAllAssetsAsync(cancellationToken);
-			var categoriesQueryTask = ((ICategoryQueryExecutor)_assetQueryExecutor).QueryCategoriesAsync(cancellationToken: cancellationToken);
+			var categoriesQueryTask = _assetQueryExecutor.QueryCategoriesAsync(cancellationToken: cancellationToken);
 			var tagsQueryTask = _assetQueryExecutor.QueryTagsAsync(cancellationToken: cancellationToken);
 			var contentProviderIconUrisTask = _contentProviderProvider.CacheContentProviderIconUrisAsync(cancellationToken);
 			await Task.WhenAll(assetQueryTask, categoriesQueryTask, tagsQueryTask, contentProviderIconUrisTask, currentAssetRevisionsTask).ConfigureAwait(false);

@@ -78,7 +78,7 @@ namespace Eltador.Materials
                 //This method sets the alpha of the shaded area to an inverse brightness of the input pixel (from 0 to 255, black to white). Since this
                 //only applies where the bitmap isn't purely transparent, this has no impact on RGBAUNormWith1MaskBitmaps or RGBAUNormWithWhiteBitmaps
                 //but it has the benefit of allowing existing Revit materials to take advantage of this and be semi-transparent when white
-                float brightness = (float)(pixels[k].Blue + pixels[k].Green + pixels[k].Red) / 3.0f;
+                float brightness = (pixels[k].Blue + pixels[k].Green + pixels[k].Red) / 3.0f;
                 // Average brightness inverted: pixel (200, 100, 0) averages 100 and gets alpha
                 // 155, white becomes fully transparent, and fully transparent pixels keep alpha 0.
                 newAlpha = (byte)(floatMaxByteValue - brightness);
@@ -113,7 +113,7 @@ namespace Eltador.Materials
                 //but it has the benefit of allowing existing Revit materials to take advantage of this and be semi-transparent when white
 
                 // In Eltador2D this was inverted. Probably a bug that leads to different behaviour in light vs dark mode.
-                float brightness = (float)(pixels[k].Blue + pixels[k].Green + pixels[k].Red) / 3.0f;
+                float brightness = (pixels[k].Blue + pixels[k].Green + pixels[k].Red) / 3.0f;
                 // Only darker pixels get alpha equal to their brightness; at 160 and above the
                 // original alpha stays.
                 if (brightness < 160)
