@@ -65,9 +65,9 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
 
         // Both the gzip index and QueryGroups.json must exist under the configured directory;
         // either missing makes this method throw.
-        var assets = LoadMetadata(Path.Combine(location, "index.json.gzip"));
+        var assets = LoadMetadata(Path.Combine(location, MetadataIndex));
 
-        var groups = JsonConvert.DeserializeObject<QueryGroupData>(_fileSystemProvider.ReadAllText(Path.Combine(location, "QueryGroups.json")));
+        var groups = JsonConvert.DeserializeObject<QueryGroupData>(_fileSystemProvider.ReadAllText(Path.Combine(location, QueryGroupsIndex)));
 
         // Offline variants carry no usable URLs, so outline and thumbnail paths are rebuilt from
         // the variant Guid, e.g. Outlines/{guid}.json and Thumbnails/{guid}.jpg under the offline
@@ -76,8 +76,8 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
         {
             foreach (var variant in asset.Variants)
             {
-                variant.OutlineUrl = Path.Combine(location, "Outlines", $"{variant.Guid}.json");
-                variant.ThumbnailUrl = Path.Combine(location, "Thumbnails", $"{variant.Guid}.jpg");
+                variant.OutlineUrl = Path.Combine(location, AssetOutlineDirectory, $"{variant.Guid}.json");
+                variant.ThumbnailUrl = Path.Combine(location, ThumbnailDirectory, $"{variant.Guid}.jpg");
             }
         }
 
@@ -101,10 +101,10 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
 
             // Only format version 2 is accepted; any other version throws here and then falls
             // through to the legacy attempt below.
-            if (index.Version != 2)
+            if (index.Version != OfflineMetadataIndexFormat)
             {
                 throw new IOException(
-                    $"Asset index is unsupported. Expected version 2, but found version {index.Version}.");
+                    $"Asset index is unsupported. Expected version {OfflineMetadataIndexFormat}, but found version {index.Version}.");
             }
 
             // Deserializing such a large amount of objects in parallel is a lot faster.
@@ -192,7 +192,7 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
         // the new metadata has two versions:
         // - legacy metadata index -> just an array of json objects (do not have a version)
         // - versioned metadata -> contains an version property
-        using var jsonReader = new JsonTextReader(new StreamReader(new GZipStream(_fileSystemProvider.OpenRead(Path.Combine(directory, "index.json.gzip")), CompressionMode.Decompress)));
+        using var jsonReader = new JsonTextReader(new StreamReader(new GZipStream(_fileSystemProvider.OpenRead(Path.Combine(directory, MetadataIndex)), CompressionMode.Decompress)));
 
         var token = jsonReader.Read();
 
@@ -213,7 +213,7 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
                     return false;
 
                 var levelContainingGzipVersion = jsonReader.ReadAsInt32();
-                return levelContainingGzipVersion != 2;
+                return levelContainingGzipVersion != OfflineMetadataIndexFormat;
             default:
                 return false;
         }
