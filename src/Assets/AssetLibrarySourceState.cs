@@ -19,8 +19,8 @@ namespace Eltador.Assets
     /// </summary>
     public bool CanChangeAssetLibrarySourceConfiguration =>
       !_isCadAssetPlacementInProgress
-      && _rendererAssetInteractionController is { HasPendingChanges: false, IsTransformationToolActive: false, IsPlacingSingleAsset: false } ra
-      && ra.AssetDistributionState
+      && _rendererAssetInteractionController is { HasPendingChanges: false, IsTransformationToolActive: false, IsPlacingSingleAsset: false } controller
+      && controller.AssetDistributionState
         is not AssetDistributionState.Generating
         and not AssetDistributionState.PendingDistribution;
 

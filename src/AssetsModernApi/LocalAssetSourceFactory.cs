@@ -117,10 +117,10 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
             try
             {
                 // Fall back to the unversioned legacy format (3.4).
-                var list = from m in token.ToObject<OfflineAssetMetadata_3_4[]>().AsParallel()
+                var upgradedAssets = from m in token.ToObject<OfflineAssetMetadata_3_4[]>().AsParallel()
                     select UpgradeLegacyMetadata(m);
 
-                return list.ToArray();
+                return upgradedAssets.ToArray();
             }
             catch (Exception innerEx)
             {
@@ -194,9 +194,9 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
         // - versioned metadata -> contains an version property
         using var jsonReader = new JsonTextReader(new StreamReader(new GZipStream(_fileSystemProvider.OpenRead(Path.Combine(directory, MetadataIndex)), CompressionMode.Decompress)));
 
-        var token = jsonReader.Read();
+        var hasToken = jsonReader.Read();
 
-        if (!token)
+        if (!hasToken)
             return false;
 
         switch (jsonReader.TokenType)
@@ -204,16 +204,16 @@ internal sealed class LocalAssetSourceFactory : ILocalAssetSourceFactory
             case JsonToken.StartArray:
                 return true;
             case JsonToken.StartObject:
-                token = jsonReader.Read();
-                if (!token)
+                hasToken = jsonReader.Read();
+                if (!hasToken)
                     return false;
                 // Only a first property named exactly "Version" counts as versioned; an object
                 // starting with another property is not treated as legacy.
                 if (jsonReader.TokenType != JsonToken.PropertyName || (string)jsonReader.Value != "Version")
                     return false;
 
-                var levelContainingGzipVersion = jsonReader.ReadAsInt32();
-                return levelContainingGzipVersion != OfflineMetadataIndexFormat;
+                var indexVersion = jsonReader.ReadAsInt32();
+                return indexVersion != OfflineMetadataIndexFormat;
             default:
                 return false;
         }
