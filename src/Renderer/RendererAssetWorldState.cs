@@ -319,7 +319,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
                                        PlaceholderModelType type = PlaceholderModelType.Selectable)
     {
         // Only a placeholder model registered with AddPlaceholderModel may receive instances.
-        var foundModel = _sentPlaceholders.Values.Any(placeholders => placeholders.Id == placeholderModel.Id);
+        var foundModel = _sentPlaceholders.Values.Any(placeholder => placeholder.Id == placeholderModel.Id);
         if (!foundModel)
         {
             throw new ArgumentException("Unable to add placeholder instance for unknown model.");
@@ -353,7 +353,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
     public void AddPlaceholderInstances((PlaceholderModel placeholderModel, uint instanceId, PlaceholderTransformation placeholderTransformation)[] instanceData, PlaceholderModelType type = PlaceholderModelType.Selectable)
     {
         // Every entry must reference a known model; otherwise nothing is sent.
-        bool foundModel = instanceData.All(instance => _sentPlaceholders.Values.Any(placeholders => placeholders.Id == instance.placeholderModel.Id));
+        bool foundModel = instanceData.All(instance => _sentPlaceholders.Values.Any(placeholder => placeholder.Id == instance.placeholderModel.Id));
         if (!foundModel)
         {
             throw new ArgumentException("Unable to add placeholder instance for unknown model.");
@@ -520,7 +520,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
 
         void RemovePlaceholderInstancesFromEntityGroup()
         {
-            bool errorOccured = false;
+            bool errorOccurred = false;
             using (var scope = _instance.BeginApiScope())
             {
                 if (scope.TryGetEntityGroupApi(out var entityGroupApi))
@@ -528,11 +528,11 @@ public class RendererAssetWorldState : IRendererAssetWorldState
                     foreach ((uint instanceId, uint modelId) in _placeholderInstanceIdToModelId)
                     {
                         var result = entityGroupApi.RemovePlaceholderInstanceFromEntityGroup(EntityGroupId, modelId, instanceId);
-                        errorOccured = errorOccured || result != EltadorResult.Success;
+                        errorOccurred = errorOccurred || result != EltadorResult.Success;
                     }
                 }
 
-                if (errorOccured) throw new EltadorRendererException(EltadorResult.EntityGroupPartiallyUpdated,
+                if (errorOccurred) throw new EltadorRendererException(EltadorResult.EntityGroupPartiallyUpdated,
                                                                      "Could not apply all changes to the asset entity group.");
             }
         }

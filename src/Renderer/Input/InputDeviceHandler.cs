@@ -11,7 +11,7 @@ namespace Eltador.Renderer.Input
     {
         private readonly IEltadorInstance _instance;
 
-        private IDisposable _inputCallBackSubcriptionContext;
+        private IDisposable _inputCallbackSubscriptionContext;
 
         private EltadorInputDevice _inputDevice;
 
@@ -43,7 +43,7 @@ namespace Eltador.Renderer.Input
                 // Subscribe before reading the current device so a change arriving in between is
                 // still reported.
                 inputApi.SubscribeToInputDeviceChangedEvent(
-                    InputApi_OnDeviceChanged, out _inputCallBackSubcriptionContext);
+                    InputApi_OnDeviceChanged, out _inputCallbackSubscriptionContext);
 
                 inputApi.GetInputDevice(out EltadorInputDevice device);
 
@@ -57,7 +57,7 @@ namespace Eltador.Renderer.Input
         /// </summary>
         private void EltadorInstance_OnEltadorStopped(object sender, EventArgs e)
         {
-            _inputCallBackSubcriptionContext?.Dispose();
+            _inputCallbackSubscriptionContext?.Dispose();
         }
 
         private void InputApi_OnDeviceChanged(EltadorInputDevice mainInputDevice)
