@@ -34,13 +34,12 @@ namespace Eltador.Renderer
 		/// </summary>
 		public static IEnumerable<FilePickerFileType> ScreenshotFilePickerFileTypes => ScreenshotFormats.Select(ff =>
 		{
-			FilePickerFileType result = new(ff.Title)
+			return new FilePickerFileType(ff.Title)
 			{
 				Patterns = ff.Extensions.Select(ext => $"*.{ext}").ToList(),
 				AppleUniformTypeIdentifiers = new[] { "public.image" },
 				MimeTypes = ["image/*"]
 			};
-			return result;
 		}).ToList();
 
 		public FileFormat(string title, params string[] extensions)

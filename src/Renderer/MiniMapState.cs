@@ -17,7 +17,7 @@ namespace Eltador.Renderer
 
       set
       {
-        SetProperty(ref _isMiniMapActive, value); ;
+        SetProperty(ref _isMiniMapActive, value);
       }
     }
   }

@@ -93,7 +93,7 @@ namespace Eltador.Renderer
 
       Dispatcher.UIThread.Post(() =>
       {
-        Source = currentContext?.Document ?? null;
+        Source = currentContext?.Document;
       });
     }
   }

@@ -197,7 +197,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
         }
 
         // The transform is cached before the entity group is updated.
-        _localAssetInstanceTransforms[instance] = new ValueTuple<SentModelInstance, dmat4>(instance, transformation);
+        _localAssetInstanceTransforms[instance] = (instance, transformation);
         uint modelId = (uint)instance.Model.ModelId;
         uint instanceId = (uint)instance.InstanceId;
         EltadorResult TryAddInstanceToEntityGroup(IEltadorEntityGroupApi api) => api.AddModelInstanceToEntityGroup(EntityGroupId, modelId, instanceId);

@@ -51,15 +51,14 @@ public sealed class VideoPathFileManager
 	/// </summary>
 	public void SavePath(ICadDocument? document, string videoPathFilename)
 	{
-		VideoPath value;
-		if (document == null || !_videoCaptureState.VideoPaths.TryGetValue(document, out value))
+		if (document == null || !_videoCaptureState.VideoPaths.TryGetValue(document, out var videoPath))
 		{
 			throw new InvalidOperationException(Eltador.Localization.Commands.VideoSavePath_Error_NoPath_Body);
 		}
 		_projectSettings.SetLastUsedPath("VideoPathFileManager", videoPathFilename);
-		_fileSystemProvider.WriteAllBytes(videoPathFilename, value.Data);
+		_fileSystemProvider.WriteAllBytes(videoPathFilename, videoPath.Data);
 		// Marked clean only after the write returned without an exception.
-		value.State = VideoPathState.Clean;
+		videoPath.State = VideoPathState.Clean;
 	}
 
 	/// <summary>

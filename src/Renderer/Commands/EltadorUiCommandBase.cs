@@ -3,7 +3,6 @@ using Avalonia.Threading;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
-using Avalonia.Controls;
 using Eltador.AvaloniaTheme;
 using Eltador.Commands;
 using Eltador.License;
@@ -51,7 +50,7 @@ namespace Eltador.Renderer.Commands
                             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
                             // Also asks Avalonia to requery commands bound through routed
                             // commands.
-                            RoutedCommand.InvalidateRequerySuggested((TopLevel)null);
+                            RoutedCommand.InvalidateRequerySuggested(null);
                         });
                     }
                     break;
