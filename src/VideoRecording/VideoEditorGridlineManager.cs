@@ -25,7 +25,7 @@ public class VideoEditorGridlineManager : ObservableObject
 		}
 		set
 		{
-			if (SetProperty(ref _showGridlines, value, "ShowGridlines"))
+			if (SetProperty(ref _showGridlines, value))
 			{
 				ApplyGridlines();
 			}

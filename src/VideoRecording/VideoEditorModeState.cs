@@ -54,8 +54,8 @@ public class VideoEditorModeState : BaseApplicationModeState
 		{
 			_settingsProvider.CurrentSettingsData.SettingChanged -= h;
 		});
-		PropertyChangedWeakEventManager.AddHandler(rendererActiveDocumentObserver, RendererActiveDocumentObserver_OnPropertyChanged, this, Array.Empty<string>());
-		PropertyChangedWeakEventManager.AddHandler(viewExportManager, ViewExportManager_OnIsExportInProgressChanged, this, new string[] { "IsExportInProgress" });
+		PropertyChangedWeakEventManager.AddHandler(rendererActiveDocumentObserver, RendererActiveDocumentObserver_OnPropertyChanged, this);
+		PropertyChangedWeakEventManager.AddHandler(viewExportManager, ViewExportManager_OnIsExportInProgressChanged, this, nameof(IViewExportManager.IsExportInProgress));
 		_videoCaptureState = videoCaptureState;
 	}
 
@@ -66,17 +66,17 @@ public class VideoEditorModeState : BaseApplicationModeState
 
 	private void ObservableSettingsData_OnSettingChanged(object sender, SettingChangedEventArgs e)
 	{
-		RaisePropertyChanged("IsAvailable");
+		RaisePropertyChanged(nameof(IsAvailable));
 	}
 
 	private void RendererActiveDocumentObserver_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		RaisePropertyChanged("IsAvailable");
+		RaisePropertyChanged(nameof(IsAvailable));
 	}
 
 	private void ViewExportManager_OnIsExportInProgressChanged(object sender, PropertyChangedEventArgs e)
 	{
-		RaisePropertyChanged("IsAvailable");
+		RaisePropertyChanged(nameof(IsAvailable));
 	}
 
 	/// <summary>
