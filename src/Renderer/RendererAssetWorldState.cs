@@ -22,7 +22,7 @@ public class RendererAssetWorldState : IRendererAssetWorldState
     /// Id of the one renderer entity group that holds every selectable instance. It is created when
     /// the instance starts and re-created by ClearAllAssetInstances.
     /// </summary>
-    public const int EntityGroupId = 1;
+    public const int EntityGroupId = (int)EntityGroupIds.Assets;
     /// <summary>
     /// Set only inside UpdatePlaceholderInstance, so the remove-then-add it does is not reported as
     /// a removal.
