@@ -1,5 +1,5 @@
 using System;
-using RenderingApi = Eltador.RendererApi.Keyframe;
+using RenderingApiKeyframe = Eltador.RendererApi.Keyframe;
 
 namespace Eltador.VideoRecording
 {
@@ -7,9 +7,9 @@ namespace Eltador.VideoRecording
     {
         private const float InternalUnsetValue = -1f;
 
-        private RenderingApi _keyframe = RenderingApi.Default;
+        private RenderingApiKeyframe _keyframe = RenderingApiKeyframe.Default;
 
-        public VideoPathKeyframe(RenderingApi keyframe, int index = -1)
+        public VideoPathKeyframe(RenderingApiKeyframe keyframe, int index = -1)
         {
             _keyframe = keyframe;
             Index = index;
@@ -81,6 +81,6 @@ namespace Eltador.VideoRecording
 
         public float EffectiveFocalDistance => _keyframe.EffectiveFocalDistance;
 
-        public RenderingApi GetRenderingApiKeyFrame() => _keyframe;
+        public RenderingApiKeyframe GetRenderingApiKeyFrame() => _keyframe;
     }
 }

@@ -1,14 +1,14 @@
 using System;
 
-using RenderingApi = Eltador.RendererApi.VideoPathParams;
+using RenderingApiVideoPathParams = Eltador.RendererApi.VideoPathParams;
 
 namespace Eltador.VideoRecording
 {
     public class VideoPathProperties
     {
-        private RenderingApi _videoPathParams;
+        private RenderingApiVideoPathParams _videoPathParams;
 
-        public VideoPathProperties(RenderingApi videoPathParams)
+        public VideoPathProperties(RenderingApiVideoPathParams videoPathParams)
         {
             _videoPathParams = videoPathParams;
         }
@@ -31,6 +31,6 @@ namespace Eltador.VideoRecording
             set => _videoPathParams.EasingInOut = value;
         }
 
-        public RenderingApi GetRenderingApiVidepPathParams() => _videoPathParams;
+        public RenderingApiVideoPathParams GetRenderingApiVidepPathParams() => _videoPathParams;
     }
 }
