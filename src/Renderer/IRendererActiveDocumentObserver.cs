@@ -15,7 +15,7 @@ public interface IRendererActiveDocumentObserver : INotifyPropertyChanged
 	/// true: Indicates an associated document that can be directly accessed.
 	/// false: Indicates an associated document that can't be directly accessed or a document that no longer
 	/// exists (e.g. because it has been closed)
-	/// null: Indicates uncertainity, e.g. because a document isn't recognized as open but can't be
+	/// null: Indicates uncertainty, e.g. because a document isn't recognized as open but can't be
 	/// proven closed because it hasn't been initialized yet.
 	/// </summary>
 	bool? IsSourceAccessible { get; }

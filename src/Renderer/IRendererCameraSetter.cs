@@ -25,7 +25,7 @@ public interface IRendererCameraSetter
     /// instance addresses the new attributes of the viewport. This function will complete its task asynchronous and return early.
     /// </summary>
     /// <param name="camera">New camera parameters.</param>
-    /// <param name="transitionFlags">A addition flags to indicate the intension of the camera set.</param>
+    /// <param name="transitionFlags">Additional flags to indicate the intention of the camera set.</param>
     void Set(EltadorAPI.CameraParams camera, CameraTransitionFlags transitionFlags = CameraTransitionFlags.None);
 
         
@@ -34,7 +34,7 @@ public interface IRendererCameraSetter
     /// <see cref="ICameraAggregationContext"/> into a single method.
     /// </summary>
     /// <param name="camera">New camera parameters.</param>
-    /// <param name="transitionFlags">A addition flags to indicate the intension of the camera set.</param>
+    /// <param name="transitionFlags">Additional flags to indicate the intention of the camera set.</param>
     /// <returns>An object to awaits the camera set completion.</returns>
     Task<SetCameraResult> SetAsync(EltadorAPI.CameraParams camera, CameraTransitionFlags transitionFlags = CameraTransitionFlags.None);
         

@@ -107,7 +107,7 @@ public class ThumbnailCreator
     private Task<byte[]> StartScreenshotCaptureAsync(IEltadorCaptureApi captureApi, SettingsData settings, ISet<Type> settingsScope)
     {
         // Use a temp directory instead of saving the generated screenshot in the current save directory
-        // A temp directory has the advantege that a possibly existing screenshot is not overwritten
+        // A temp directory has the advantage that a possibly existing screenshot is not overwritten
         var tempScreenshotFilename = System.IO.Path.Combine(FileSystem.TempPath.GetTempPath(), $"EltadorThumbnail_{Guid.NewGuid()}.jpg");
 
         // Snapshots only the keys in scope so that exactly those can be restored after the
