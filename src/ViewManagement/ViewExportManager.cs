@@ -155,12 +155,12 @@ public class ViewExportManager : ObservableObject, IViewExportManager
 			// Camera calls made before the context is disposed are collected by it; its
 			// CameraResultTask completes only after Dispose, so the result is awaited after the
 			// finally block.
-			ICameraAggregationContext camera_context = _cameraSetter.OpenCameraAggregationContext();
+			ICameraAggregationContext cameraContext = _cameraSetter.OpenCameraAggregationContext();
 			try
 			{
 				cameraTransitionScope = new CameraTransitionScope(this);
-				Camera camera_information;
-				ViewSunPosition? sun_position;
+				Camera camera;
+				ViewSunPosition? sunPosition;
 				bool hasSunPosition;
 				// When geometry must be exported, the sun comes only from stored view data; the
 				// CAD view's own sun position is read only when no export is needed and no stored
@@ -170,53 +170,53 @@ public class ViewExportManager : ObservableObject, IViewExportManager
 					// The session is assumed to exist here; a null session throws, and the catch
 					// below logs it.
 					await _getCadRenderingSession()!.ExportViewAsync(view);
-					camera_information = await view.GetCameraAsync();
-					hasSunPosition = _eltadorViewDataManager.TryGetSunPosition(view, out sun_position);
+					camera = await view.GetCameraAsync();
+					hasSunPosition = _eltadorViewDataManager.TryGetSunPosition(view, out sunPosition);
 					// The returned task is not awaited; completion is observed through the
 					// aggregation context.
-					SetFullCameraAsync(camera_information);
+					SetFullCameraAsync(camera);
 				}
 				else
 				{
-					camera_information = await view.GetCameraAsync();
-					hasSunPosition = _eltadorViewDataManager.TryGetSunPosition(view, out sun_position);
+					camera = await view.GetCameraAsync();
+					hasSunPosition = _eltadorViewDataManager.TryGetSunPosition(view, out sunPosition);
 					if (!hasSunPosition)
 					{
-						Cad.Views.SunPosition cad_view_sun_position = await view.GetSunPositionAsync();
-						_sunSettingsUpdater.SendSunAndLocation(SunPositionConverter.ToSunAndLocationSettings(cad_view_sun_position), true);
+						Cad.Views.SunPosition cadSunPosition = await view.GetSunPositionAsync();
+						_sunSettingsUpdater.SendSunAndLocation(SunPositionConverter.ToSunAndLocationSettings(cadSunPosition), true);
 					}
-					SetFullCameraAsync(camera_information);
+					SetFullCameraAsync(camera);
 					// Only the reported view is updated here, because the geometry already in the
 					// renderer is kept.
 					await _getCadRenderingSession()!.SetReportedViewAsync(view);
 				}
 				if (hasSunPosition)
 				{
-					EltadorAPI.TimeData timeData = ViewSunPositionConverter.ToTimeData(sun_position);
+					EltadorAPI.TimeData timeData = ViewSunPositionConverter.ToTimeData(sunPosition);
 					_sunSettingsUpdater.SendTimeData(timeData, true);
 				}
 				// Applying the preset can change camera settings, so an orthographic camera is
 				// sent again afterwards to keep its projection.
 				await ApplyLinkedPresetAsync(view);
-				if (camera_information is OrthogonalCamera && _eltadorCameraProjectionState.IsInOrthographicMode)
+				if (camera is OrthogonalCamera && _eltadorCameraProjectionState.IsInOrthographicMode)
 				{
-					SetFullCameraAsync(camera_information);
+					SetFullCameraAsync(camera);
 				}
 			}
 			finally
 			{
-				camera_context.Dispose();
+				cameraContext.Dispose();
 			}
 			if (awaitCameraTransition)
 			{
-				cameraTransitionResult = await camera_context.CameraResultTask;
+				cameraTransitionResult = await cameraContext.CameraResultTask;
 				cameraTransitionScope.Dispose();
 			}
 			else
 			{
 				// Without awaiting, the scope stays open until the renderer finishes, so
 				// IsCameraUpdateInProgress stays true after this method returns.
-				camera_context.CameraResultTask.ContinueWith(delegate
+				cameraContext.CameraResultTask.ContinueWith(delegate
 				{
 					cameraTransitionScope.Dispose();
 				});
