@@ -23,11 +23,11 @@ public class FileSystemSettingsProvider : ISettingsProvider
 
     public SettingsData Read(string filePath)
     {
-        var encryptedStorage = _fileSystemProvider.ReadAllBytes(filePath);
+        var storedContent = _fileSystemProvider.ReadAllBytes(filePath);
 
         // The stored bytes must be converted first; the XML serializer cannot read the file
         // content as it is stored.
-        using var fileStream = new MemoryStream(_settingsConverter.ConvertToDeserializableState(encryptedStorage));
+        using var fileStream = new MemoryStream(_settingsConverter.ConvertToDeserializableState(storedContent));
         var settings = (SettingsData) XmlSerializer.Deserialize(fileStream);
         // Applied to every read, so callers never see values the sanitizer would reject.
         _settingsSanitizer.Sanitize(settings);

@@ -233,10 +233,10 @@ namespace Eltador.EltadorSettings.Legacy
 			if (element != null)
 			{
 				// Stored values are multiplied by 3.6, for example 50 becomes 180.
-				float chnn = XmlConvert.ToSingle(element.Value);
-				chnn *= 3.6f;
+				float rotation = XmlConvert.ToSingle(element.Value);
+				rotation *= 3.6f;
 
-				element.Value = XmlConvert.ToString(chnn);
+				element.Value = XmlConvert.ToString(rotation);
 			}
 		}
 
@@ -312,10 +312,10 @@ namespace Eltador.EltadorSettings.Legacy
 			var chromaticAberrationElement = doc.Root.Descendants("ChromaticAberration").SingleOrDefault();
 			if (chromaticAberrationElement != null)
 			{
-				float chnn = XmlConvert.ToSingle(chromaticAberrationElement.Value);
+				float aberration = XmlConvert.ToSingle(chromaticAberrationElement.Value);
 				// Scales the value by 100 onto the newer slider range, for example 0.3 becomes 30.
-				chnn *= 100;
-				chromaticAberrationElement.Value = XmlConvert.ToString(chnn);
+				aberration *= 100;
+				chromaticAberrationElement.Value = XmlConvert.ToString(aberration);
 			}
 
 			var panoramaResolutionElement = doc.Root.Descendants("PanoramaResolution").SingleOrDefault();
