@@ -169,15 +169,15 @@ namespace Eltador.ViewManagement
 
             // Validation runs over all entries first and writes happen afterwards, so the provider
             // is not modified while its metadata is being enumerated.
-            foreach (var embeddedViewData in _embeddedEltadorViewsProvider.AllMetadata)
+            foreach (var metadata in _embeddedEltadorViewsProvider.AllMetadata)
             {
-                var eltadorViewData = _embeddedEltadorViewsProvider.GetPayload(embeddedViewData.Id);
+                var eltadorViewData = _embeddedEltadorViewsProvider.GetPayload(metadata.Id);
 
                 // A link to a renamed preset is rewritten with the preset's new name.
                 if (eltadorViewData.VisualSettings != null && TryGetUpdatedSettingsName(eltadorViewData.VisualSettings, out var updatedName))
                 {
                     eltadorViewData.VisualSettings.Name = updatedName;
-                    updatedViewsData[embeddedViewData.Id] = new EmbeddedData<EltadorViewData>(embeddedViewData.Name, eltadorViewData);
+                    updatedViewsData[metadata.Id] = new EmbeddedData<EltadorViewData>(metadata.Name, eltadorViewData);
                 }
 
                 var validationState = IsValid(eltadorViewData);
@@ -189,7 +189,7 @@ namespace Eltador.ViewManagement
                     case EltadorViewDataValidationStates.Invalid:
                     case EltadorViewDataValidationStates.InvalidFavoriteState:
                     case EltadorViewDataValidationStates.InvalidVisualSettings:
-                        deletionCandidates[embeddedViewData.Id] = validationState;
+                        deletionCandidates[metadata.Id] = validationState;
                         break;
                 }
             }
@@ -289,7 +289,7 @@ namespace Eltador.ViewManagement
                 await _visualSettingsManager.SaveVisualSettingsIntoActivePresetAsync();
             }
 
-            var (guid, eltadorViewEmbeddedData) = _embeddedEltadorViewsProvider.GetOrCreateEmbeddedData(viewName);
+            var (id, eltadorViewEmbeddedData) = _embeddedEltadorViewsProvider.GetOrCreateEmbeddedData(viewName);
 
             // Non-favourite is stored as null rather than IsFavorite false, matching what
             // validation treats as valid.
@@ -297,7 +297,7 @@ namespace Eltador.ViewManagement
             eltadorViewEmbeddedData.Payload.VisualSettings = settings;
             eltadorViewEmbeddedData.Payload.SunPosition = sunPosition;
 
-            await _embeddedEltadorViewsProvider.SetAsync(guid, eltadorViewEmbeddedData);
+            await _embeddedEltadorViewsProvider.SetAsync(id, eltadorViewEmbeddedData);
 
             RaiseEltadorViewsDataChanged();
         }
@@ -473,9 +473,9 @@ namespace Eltador.ViewManagement
                 if(!_embeddedEltadorViewsProvider.AllMetadata.Any())
                     return;
 
-                foreach (var viewData in _embeddedEltadorViewsProvider.AllMetadata)
+                foreach (var metadata in _embeddedEltadorViewsProvider.AllMetadata)
                 {
-                    if(!_embeddedEltadorViewsProvider.TryGetPayload(viewData.Id, out var embeddedData))
+                    if(!_embeddedEltadorViewsProvider.TryGetPayload(metadata.Id, out var embeddedData))
                         continue;
 
                     // Only the first entry referencing the old name is renamed; the loop stops
@@ -489,7 +489,7 @@ namespace Eltador.ViewManagement
                     // The entry is rewritten under the new name so later lookups by view name find
                     // it.
                     var updatedViewData = new EmbeddedData<EltadorViewData>(e.View.Name, eltadorViewData);
-                    await _embeddedEltadorViewsProvider.SetAsync(viewData.Id, updatedViewData);
+                    await _embeddedEltadorViewsProvider.SetAsync(metadata.Id, updatedViewData);
                     EltadorViewsDataChanged?.Invoke(this, EventArgs.Empty);
                     break;
                 }
