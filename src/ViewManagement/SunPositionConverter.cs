@@ -30,9 +30,9 @@ namespace Eltador.ViewManagement
                 // Explicit sun starts from the renderer defaults and replaces only the explicit
                 // sun direction.
                 case ExplicitSunPosition explicitSun:
-                    var resultS = Renderer.SunAndLocationSettings.Default;
-                    resultS.ExplicitSun = CreateExplicitSun(explicitSun);
-                    return resultS;
+                    var settings = Renderer.SunAndLocationSettings.Default;
+                    settings.ExplicitSun = CreateExplicitSun(explicitSun);
+                    return settings;
                 case PlaceAndTimeSunPosition placeAndTimeSun:
                     return new Renderer.SunAndLocationSettings
                     {
