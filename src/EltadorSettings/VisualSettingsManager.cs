@@ -233,9 +233,9 @@ public class VisualSettingsManager : ObservableObject
     {
         await EnsureLatestPresetChangesAreSavedAsync(presetId);
 
-        if (_embeddedSettingsProvider.TryGetSettingsData(presetId, out var preset))
+        if (_embeddedSettingsProvider.TryGetSettingsData(presetId, out var settings))
         {
-            _settingsImporterExporter.Export(filename, preset);
+            _settingsImporterExporter.Export(filename, settings);
         }
     }
 
@@ -377,8 +377,8 @@ public class VisualSettingsManager : ObservableObject
     /// </summary>
     public void LoadActivePresetSettings()
     {
-        var activePreset = GetActivePresetSettings();
-        LoadPresetSettings(activePreset);
+        var activePresetSettings = GetActivePresetSettings();
+        LoadPresetSettings(activePresetSettings);
     }
 
     public void LoadPresetSettings(Guid id)
