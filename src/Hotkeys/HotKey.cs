@@ -26,7 +26,7 @@ public sealed class HotKey : IHotKey
     /// Only the key setting decides activity; leftover modifiers alone do not make the hotkey
     /// active.
     /// </summary>
-    public bool IsActive => _pureKey.ActiveValue != 0;
+    public bool IsActive => _pureKey.ActiveValue != (int)PhysicalKey.None;
 
     public event EventHandler RegistrationChanged;
 

@@ -15,7 +15,7 @@ public sealed class HotKeySelectionHelper : IHotKeySelectHelper
     /// <summary>
     /// A full hotkey needs only a non-modifier key; modifiers are optional.
     /// </summary>
-    public bool HasFullHotKey => _key != 0;
+    public bool HasFullHotKey => _key != PhysicalKey.None;
 
 
     /// <summary>
