@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Eltador.EltadorSettings.Converter;
-using Eltador.EltadorSettings.Legacy;
 
 namespace Eltador.EltadorSettings
 {

@@ -1,5 +1,3 @@
-using Eltador.EltadorSettings.Legacy;
-
 namespace Eltador.EltadorSettings
 {
     /// <summary>
