@@ -10,7 +10,7 @@ public interface ICommandBase : INotifyPropertyChanged
 {
     /// <summary>
     /// Most of the time, the title of the command.
-    /// At design time it can also be another placeholder or anything else nonness that's searchable.
+    /// At design time it can also be another placeholder or anything else nonsense that's searchable.
     /// </summary>
     /// <remarks>
     /// At runtime, a command's Title should never be null or empty. If the Title looks like a translation key,
@@ -20,7 +20,7 @@ public interface ICommandBase : INotifyPropertyChanged
 
     /// <summary>
     /// Most of the time, the tooltip value.
-    /// At design time it can also be another placeholder or anything else nonness that's searchable.
+    /// At design time it can also be another placeholder or anything else nonsense that's searchable.
     /// This should be normalized by <see cref="DescriptionHelper"/> because usually also the info for the short-cut is wanted.
     /// </summary>
     /// <remarks>

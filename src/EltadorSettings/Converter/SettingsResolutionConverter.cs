@@ -32,10 +32,10 @@ namespace Eltador.EltadorSettings.Converter
 				case ScreenshotResolution.CUSTOM:
 					if (aspectRatio.HasValue)
 					{
-						// update y dependent on the aspect ratio und the current x setting
+						// update y dependent on the aspect ratio and the current x setting
 						y = (uint)Math.Round(x / aspectRatio.Value);
 
-						// 8192 is the current max resolution of the file writer, restrict the afected values
+						// 8192 is the current max resolution of the file writer, restrict the affected values
 						if (y > 8192)
 						{
 							y = 8192;

@@ -15,7 +15,7 @@ namespace Eltador.EltadorSettings.Legacy
         /// <summary>
         /// Converts the given deserialized data within local environment into serializable settings data.
         /// </summary>
-        /// <param name="content">The data tor convert.</param>
+        /// <param name="content">The data to convert.</param>
         /// <returns>The converted serializable data.</returns>
         byte[] ConvertToSerializableState(byte[] content);
     }
