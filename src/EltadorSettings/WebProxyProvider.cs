@@ -35,9 +35,9 @@ public class WebProxyProvider : IWebProxyProvider
             return WebRequest.GetSystemWebProxy();
         }
 
-        // The port is cast to int, so a stored value outside the valid port range makes the
+        // A stored port outside the valid port range (a negative one) makes the
         // WebProxy constructor throw.
-        return new WebProxy(_settings.WebProxySettings.Url, (int) _settings.WebProxySettings.Port)
+        return new WebProxy(_settings.WebProxySettings.Url, _settings.WebProxySettings.Port)
             {
                 Credentials = new NetworkCredential(_settings.WebProxySettings.Username, _settings.WebProxySettings.Password)
             };
