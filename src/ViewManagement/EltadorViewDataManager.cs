@@ -180,7 +180,7 @@ namespace Eltador.ViewManagement
                     updatedViewsData[metadata.Id] = new EmbeddedData<EltadorViewData>(metadata.Name, eltadorViewData);
                 }
 
-                var validationState = IsValid(eltadorViewData);
+                var validationState = Validate(eltadorViewData);
                 
                 switch (validationState)
                 {
@@ -247,7 +247,7 @@ namespace Eltador.ViewManagement
             }
 
             // A view counts as existing only by exact name match with a view in the document.
-            EltadorViewDataValidationStates IsValid(EltadorViewData eltadorViewData)
+            EltadorViewDataValidationStates Validate(EltadorViewData eltadorViewData)
             {
                 var viewExists = allViewsInRendererDocument.Any(x => x.Name == eltadorViewData.ViewReference.Name);
                 if (!viewExists)
