@@ -34,7 +34,7 @@ public class ViewExportManager : ObservableObject, IViewExportManager
 				_owner._cameraUpdateScopes.Add(this);
 				if (_owner._cameraUpdateScopes.Count == 1)
 				{
-					_owner.RaisePropertyChanged("IsCameraUpdateInProgress");
+					_owner.RaisePropertyChanged(nameof(IsCameraUpdateInProgress));
 				}
 			}
 		}
@@ -47,7 +47,7 @@ public class ViewExportManager : ObservableObject, IViewExportManager
 				// event again nor miscounts.
 				if (_owner._cameraUpdateScopes.Remove(this) && _owner._cameraUpdateScopes.Count == 0)
 				{
-					_owner.RaisePropertyChanged("IsCameraUpdateInProgress");
+					_owner.RaisePropertyChanged(nameof(IsCameraUpdateInProgress));
 				}
 			}
 		}
@@ -93,7 +93,7 @@ public class ViewExportManager : ObservableObject, IViewExportManager
 		}
 		private set
 		{
-			SetProperty(ref _isExportInProgress, value, "IsExportInProgress");
+			SetProperty(ref _isExportInProgress, value);
 		}
 	}
 

@@ -22,8 +22,8 @@ public class ViewManagementModeState : BaseApplicationModeState
 		instance.AddStoppedWeakEventHandler(EltadorInstance_OnStopped, this);
 		_viewExportManager = viewExportManager;
 		// An empty filter means every property change of the observer re-evaluates IsAvailable.
-		PropertyChangedWeakEventManager.AddHandler(rendererActiveDocumentObserver, RendererActiveDocumentObserver_OnPropertyChanged, this, Array.Empty<string>());
-		PropertyChangedWeakEventManager.AddHandler(viewExportManager, ViewExportManager_OnIsExportInProgressChanged, this, new string[] { "IsExportInProgress" });
+		PropertyChangedWeakEventManager.AddHandler(rendererActiveDocumentObserver, RendererActiveDocumentObserver_OnPropertyChanged, this);
+		PropertyChangedWeakEventManager.AddHandler(viewExportManager, ViewExportManager_OnIsExportInProgressChanged, this, nameof(IViewExportManager.IsExportInProgress));
 	}
 
 	private void EltadorInstance_OnStopped(object sender, EventArgs e)
@@ -33,11 +33,11 @@ public class ViewManagementModeState : BaseApplicationModeState
 
 	private void RendererActiveDocumentObserver_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		RaisePropertyChanged("IsAvailable");
+		RaisePropertyChanged(nameof(IsAvailable));
 	}
 
 	private void ViewExportManager_OnIsExportInProgressChanged(object sender, PropertyChangedEventArgs e)
 	{
-		RaisePropertyChanged("IsAvailable");
+		RaisePropertyChanged(nameof(IsAvailable));
 	}
 }
